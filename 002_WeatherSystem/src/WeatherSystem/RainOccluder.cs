@@ -1,0 +1,6 @@
+namespace WeatherSystem
+{
+	public class RainOccluder : UnityEngine.MonoBehaviour
+	{
+	}
+}
