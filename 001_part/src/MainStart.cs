@@ -112,7 +112,7 @@ public class MainStart : MonoBehaviour
         {
             Debug.LogError(string.Format("Load assembly failed; error: {0}", error));
             // read dll from origin
-            var buffer = loadOriginBuffer("x3dLogic.bytes");
+            var buffer = loadBuffer("x3dLogic.bytes", true);
             assembly = Assembly.Load(buffer);
             logic_type = assembly.GetType("xClientProxy");
             gameObject.AddComponent(logic_type);
@@ -122,13 +122,13 @@ public class MainStart : MonoBehaviour
 
     }
 
-    private byte[] loadBuffer(string dll_name = "")
+    private byte[] loadBuffer(string dll_name = "", bool fromOrigin = false)
     {
         // -------读取最新的dll----------
         var buffer_url = GetWritablePath(@"misc/android/" + dll_name);
         var buffer_new_url = GetWritablePath(@"misc/android/" + dll_name + ".new");
         byte[] buffer;
-        if (dllStatus.Replace && !dllStatus.Update || !dllStatus.Replace && dllStatus.Update)
+        if (!fromOrigin && (dllStatus.Replace && !dllStatus.Update || !dllStatus.Replace && dllStatus.Update))
         {
             if (File.Exists(buffer_new_url))
             {

@@ -1,0 +1,151 @@
+// Stand-in of UnityEngine.AssetBundle. The stand-in bundle format is a text file listing the asset
+// names it holds, one a line; LoadAsset hands back a blank placeholder of the asked type named after
+// the entry, or null when the bundle does not list it.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+
+namespace UnityEngine
+{
+    public class AsyncOperation : YieldInstruction
+    {
+        public bool isDone { get; internal set; } = true;
+        public float progress { get { return isDone ? 1f : 0f; } }
+        public int priority { get; set; }
+        public bool allowSceneActivation { get; set; } = true;
+        public event Action<AsyncOperation> completed { add { value(this); } remove { } }
+    }
+
+    public class AssetBundleCreateRequest : AsyncOperation
+    {
+        public AssetBundle assetBundle { get; internal set; }
+    }
+
+    public class AssetBundleRequest : AsyncOperation
+    {
+        public Object asset { get; internal set; }
+        public Object[] allAssets { get; internal set; }
+    }
+
+    public class AssetBundle : Object
+    {
+        readonly List<string> m_Entries = new List<string>();
+        readonly Dictionary<string, Object> m_Loaded = new Dictionary<string, Object>();
+
+        AssetBundle(string name, string text)
+        {
+            this.name = name;
+            foreach (var line in text.Split('\n'))
+            {
+                var entry = line.Trim();
+                if (entry.Length > 0) m_Entries.Add(entry);
+            }
+        }
+
+        public bool isStreamedSceneAssetBundle { get { return false; } }
+
+        public static AssetBundle LoadFromFile(string path)
+        {
+            if (!File.Exists(path))
+            {
+                Debug.LogError("Unable to open archive file: " + path);
+                return null;
+            }
+            return new AssetBundle(Path.GetFileName(path), File.ReadAllText(path));
+        }
+
+        public static AssetBundle LoadFromFile(string path, uint crc) { return LoadFromFile(path); }
+        public static AssetBundle LoadFromFile(string path, uint crc, ulong offset) { return LoadFromFile(path); }
+
+        public static AssetBundle LoadFromMemory(byte[] binary)
+        {
+            if (binary == null) return null;
+            return new AssetBundle("memory", Encoding.UTF8.GetString(binary));
+        }
+
+        public static AssetBundle LoadFromMemory(byte[] binary, uint crc) { return LoadFromMemory(binary); }
+
+        public static AssetBundleCreateRequest LoadFromFileAsync(string path) { return new AssetBundleCreateRequest { assetBundle = LoadFromFile(path) }; }
+        public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc) { return LoadFromFileAsync(path); }
+        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) { return new AssetBundleCreateRequest { assetBundle = LoadFromMemory(binary) }; }
+        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary, uint crc) { return LoadFromMemoryAsync(binary); }
+
+        public string[] GetAllAssetNames() { return m_Entries.ToArray(); }
+
+        public bool Contains(string assetName) { return FindEntry(assetName) != null; }
+
+        string FindEntry(string assetName)
+        {
+            if (assetName == null) return null;
+            foreach (var e in m_Entries)
+                if (string.Equals(e, assetName, StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(Path.GetFileNameWithoutExtension(e), assetName, StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(Path.GetFileName(e), assetName, StringComparison.OrdinalIgnoreCase))
+                    return e;
+            return null;
+        }
+
+        public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
+        public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
+
+        public Object LoadAsset(string name, Type type)
+        {
+            var entry = FindEntry(name);
+            if (entry == null) return null;
+            var key = entry + "|" + type.FullName;
+            Object asset;
+            if (!m_Loaded.TryGetValue(key, out asset))
+            {
+                asset = Placeholder.Create(type, Path.GetFileNameWithoutExtension(entry));
+                m_Loaded[key] = asset;
+            }
+            return asset;
+        }
+
+        public AssetBundleRequest LoadAssetAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
+        public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object { return LoadAssetAsync(name, typeof(T)); }
+        public AssetBundleRequest LoadAssetAsync(string name, Type type)
+        {
+            var a = LoadAsset(name, type);
+            return new AssetBundleRequest { asset = a, allAssets = a == null ? new Object[0] : new[] { a } };
+        }
+
+        public Object[] LoadAllAssets() { return LoadAllAssets(typeof(Object)); }
+        public T[] LoadAllAssets<T>() where T : Object { return Array.ConvertAll(LoadAllAssets(typeof(T)), o => (T)o); }
+        public Object[] LoadAllAssets(Type type)
+        {
+            var list = new List<Object>();
+            foreach (var e in m_Entries) list.Add(LoadAsset(e, type));
+            return list.ToArray();
+        }
+
+        public AssetBundleRequest LoadAllAssetsAsync() { var all = LoadAllAssets(); return new AssetBundleRequest { allAssets = all, asset = all.Length > 0 ? all[0] : null }; }
+
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+            if (unloadAllLoadedObjects)
+                foreach (var o in m_Loaded.Values) DestroyImmediate(o);
+            m_Loaded.Clear();
+            DestroyImmediate(this);
+        }
+    }
+
+    /// <summary>Stand-in only: the blank asset of a type, named after its entry.</summary>
+    public static class Placeholder
+    {
+        public static Object Create(Type type, string name)
+        {
+            Object o;
+            if (type == typeof(Object) || type == typeof(GameObject))
+            {
+                var go = new GameObject(name);
+                GameObject.s_All.Remove(go);
+                o = go;
+            }
+            else o = (Object)Activator.CreateInstance(type, true);
+            o.name = name;
+            return o;
+        }
+    }
+}

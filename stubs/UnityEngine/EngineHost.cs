@@ -1,0 +1,73 @@
+// Stand-in only, not Unity API: the host that runs frames of the stand-in engine, as Unity's player
+// loop does: Start before a behaviour's first Update, then Update, Invoke and coroutines, LateUpdate,
+// the cameras' render messages, then the deferred destroys.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class EngineHost
+    {
+        /// <summary>The fixed time step a frame advances.</summary>
+        public static float FrameStep = 1f / 30f;
+
+        /// <summary>Run for each enabled camera after LateUpdate (set by the camera stand-in).</summary>
+        internal static Action RenderCameras;
+
+        internal static void OnBehaviourEnabled(Behaviour b) { }
+        internal static void OnBehaviourDisabled(Behaviour b) { }
+
+        public static void RunFrames(int count)
+        {
+            for (int i = 0; i < count; i++) RunFrame();
+        }
+
+        public static void RunFrame()
+        {
+            Time.Advance(FrameStep);
+            var behaviours = ActiveBehaviours();
+            foreach (var b in behaviours)
+            {
+                if (b.m_Started || !b.isActiveAndEnabled) continue;
+                b.m_Started = true;
+                Messages.Send(b, "Start");
+            }
+            foreach (var b in behaviours)
+                if (b.m_Started && b.isActiveAndEnabled) Messages.Send(b, "Update");
+            foreach (var b in ActiveBehaviours())
+            {
+                b.RunInvokes();
+                b.RunCoroutines();
+            }
+            foreach (var b in behaviours)
+                if (b.m_Started && b.isActiveAndEnabled) Messages.Send(b, "LateUpdate");
+            if (RenderCameras != null) RenderCameras();
+            Object.FlushDestroys();
+        }
+
+        /// <summary>Destroys every object and sets the clock back to zero, for a fresh scene.</summary>
+        public static void Reset()
+        {
+            foreach (var go in GameObject.s_All.ToArray())
+                if (go.transform.parent == null) go.DestroyNow();
+            Object.FlushDestroys();
+            GameObject.s_All.Clear();
+            Time.Reset();
+        }
+
+        static List<MonoBehaviour> ActiveBehaviours()
+        {
+            var list = new List<MonoBehaviour>();
+            foreach (var go in GameObject.s_All.ToArray())
+            {
+                if (!go.activeInHierarchy) continue;
+                foreach (var c in go.m_Components.ToArray())
+                {
+                    var mb = c as MonoBehaviour;
+                    if (mb != null && !mb.m_Destroyed) list.Add(mb);
+                }
+            }
+            return list;
+        }
+    }
+}

@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    /// <summary>A fresh scene for each test: its own folders, an empty engine and a record of the log.</summary>
+    public abstract class Scene : IDisposable
+    {
+        protected readonly string Root;
+        protected readonly List<string> Log = new List<string>();
+        readonly Application.LogCallback m_Listener;
+
+        protected Scene()
+        {
+            EngineHost.Reset();
+            Root = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            CopyDirectory(Path.Combine(AppContext.BaseDirectory, "StreamingAssets"), Path.Combine(Root, "StreamingAssets"));
+            Application.SetRoot(Root);
+            Directory.CreateDirectory(Application.persistentDataPath);
+            m_Listener = (text, stack, type) => Log.Add(type + ": " + text);
+            Application.logMessageReceived += m_Listener;
+        }
+
+        protected bool Logged(string part) { return Log.Exists(l => l.Contains(part)); }
+
+        static void CopyDirectory(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            if (!Directory.Exists(from)) return;
+            foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(to, Path.GetRelativePath(from, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target, true);
+            }
+        }
+
+        public virtual void Dispose()
+        {
+            Application.logMessageReceived -= m_Listener;
+            EngineHost.Reset();
+            try { Directory.Delete(Root, true); } catch (IOException) { }
+        }
+    }
+}
