@@ -13,7 +13,7 @@ public class GrassNode
     public Color buttomColor;
     public Vector3 position;
     public float height = 1.0f;
-    public ShowLevel showLevel = ShowLevel.Hight;
+    public GrassGPUManager.ShowLevel showLevel = GrassGPUManager.ShowLevel.High;
 
 
     public GrassNode(Transform tf)

@@ -151,6 +151,14 @@ public class ResCommon
         mInstance.getIcon = delegate (UITexture t, string n, string p, voidDelegate f, bool l)
         {
         };
+        mInstance.checkDecodingAtlas = delegate (UISprite sp)
+        {
+            return false;
+        };
+        mInstance.cancelDecodingAtlas = delegate (UISprite sp)
+        {
+            return false;
+        };
     }
 
     public delegate bool CheckDecodingAtlas(UISprite sp);

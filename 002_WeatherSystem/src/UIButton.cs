@@ -608,6 +608,7 @@ public class UIButton : UIWidgetContainer
         {
             mNormalSprite = mSprite.spriteName;
         }
+        mInitDone = true;
     }
 
     bool mExcute = false;

@@ -164,7 +164,7 @@ public class UIExFrameASprite : UISprite
 		return sprite;
 	}
 
-	public static UIExFrameASprite Create(string name, GameObject parent, string atlas, string sprite)
+	public static UIExFrameASprite Create(string name, GameObject parent, string atlas = null, string sprite = null)
 	{
 		if (parent == null) return null;
 
@@ -184,6 +184,10 @@ public class UIExFrameASprite : UISprite
 		sp.PerfectAfterLoad = true;
 		sp.ignoreBatch = true;
 		sp.AtlasName = atlas;
+		if (!string.IsNullOrEmpty(sprite))
+		{
+			sp.SpriteName = sprite;
+		}
 		sp.depth = NGUITools.CalculateNextDepth(parent);
 		sp.mIntervalSec = 0.3f;
 		return sp;

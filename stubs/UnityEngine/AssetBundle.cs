@@ -97,7 +97,7 @@ namespace UnityEngine
             Object asset;
             if (!m_Loaded.TryGetValue(key, out asset))
             {
-                asset = Placeholder.Create(type, Path.GetFileNameWithoutExtension(entry));
+                asset = Placeholder.Create(type, Path.HasExtension(entry) ? Path.GetFileNameWithoutExtension(entry) : entry);
                 m_Loaded[key] = asset;
             }
             return asset;

@@ -14,6 +14,9 @@ namespace UnityEngine
         /// <summary>Run for each enabled camera after LateUpdate (set by the camera stand-in).</summary>
         internal static Action RenderCameras;
 
+        /// <summary>Run at the start of each frame, before any script.</summary>
+        internal static Action FrameStarted;
+
         internal static void OnBehaviourEnabled(Behaviour b) { }
         internal static void OnBehaviourDisabled(Behaviour b) { }
 
@@ -25,6 +28,7 @@ namespace UnityEngine
         public static void RunFrame()
         {
             Time.Advance(FrameStep);
+            if (FrameStarted != null) FrameStarted();
             var behaviours = ActiveBehaviours();
             foreach (var b in behaviours)
             {
@@ -53,6 +57,8 @@ namespace UnityEngine
             Object.FlushDestroys();
             GameObject.s_All.Clear();
             Time.Reset();
+            Shader.ResetGlobals();
+            Input.ResetState();
         }
 
         static List<MonoBehaviour> ActiveBehaviours()

@@ -57,6 +57,9 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             if (componentType == null) throw new ArgumentNullException("componentType");
+            foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+                foreach (var t in new[] { req.m_Type0, req.m_Type1 })
+                    if (t != null && GetComponent(t) == null) AddComponent(t);
             var c = (Component)Activator.CreateInstance(componentType, true);
             c.m_GameObject = this;
             m_Components.Add(c);

@@ -16,6 +16,7 @@ namespace UnityEngine
         public static Vector2 right { get { return new Vector2(1f, 0f); } }
         public float magnitude { get { return Mathf.Sqrt(x * x + y * y); } }
         public float sqrMagnitude { get { return x * x + y * y; } }
+        public float SqrMagnitude() { return x * x + y * y; }
         public Vector2 normalized { get { float m = magnitude; return m > 1E-05f ? this / m : zero; } }
         public void Set(float newX, float newY) { x = newX; y = newY; }
         public void Normalize() { this = normalized; }
