@@ -98,6 +98,11 @@ namespace UnityEngine
 
         public void ResetProjectionMatrix() { m_Projection = null; }
 
+        public Shader replacementShader { get; private set; }
+        public string replacementTag { get; private set; }
+        public void SetReplacementShader(Shader shader, string replacementTag) { replacementShader = shader; this.replacementTag = replacementTag; }
+        public void ResetReplacementShader() { replacementShader = null; replacementTag = null; }
+
         public Matrix4x4 worldToCameraMatrix
         {
             get { return Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * transform.worldToLocalMatrix; }

@@ -55,6 +55,11 @@ namespace UnityEngine
             FrameDraws.Add(new DrawRecord { kind = "Blit", sourceTexture = source, target = dest });
         }
 
+        public static void Blit(Texture source, Material mat, int pass = -1)
+        {
+            FrameDraws.Add(new DrawRecord { kind = "Blit", sourceTexture = source, material = mat, pass = pass });
+        }
+
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1)
         {
             FrameDraws.Add(new DrawRecord { kind = "Blit", sourceTexture = source, target = dest, material = mat, pass = pass });

@@ -1,4 +1,4 @@
-// Stand-in of UnityEngine.LayerMask, with Unity's built-in layers and the project's "UI" layer.
+// Stand-in of UnityEngine.LayerMask, with Unity's built-in layers and the project's own layers.
 namespace UnityEngine
 {
     public struct LayerMask
@@ -9,6 +9,7 @@ namespace UnityEngine
         {
             s_Names[0] = "Default"; s_Names[1] = "TransparentFX"; s_Names[2] = "Ignore Raycast";
             s_Names[4] = "Water"; s_Names[5] = "UI";
+            s_Names[8] = "ZWrite"; s_Names[9] = "PostProcess"; s_Names[10] = "Terrain"; s_Names[11] = "Collider";
         }
 
         int m_Mask;

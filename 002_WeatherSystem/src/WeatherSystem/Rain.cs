@@ -238,7 +238,7 @@ namespace WeatherSystem
                     }
                     if (horLen > movingThreshhold)
                     {
-                        Vector3 v = tiltScale * Mathf.Clamp(0, MAX_MOVING_SPEED, horLen) * horDir + rainSpeed * finalXZDir;
+                        Vector3 v = tiltScale * Mathf.Clamp(horLen, 0, MAX_MOVING_SPEED) * horDir + rainSpeed * finalXZDir;
                         v.Normalize();
                         Quaternion q = Quaternion.FromToRotation(Vector3.down, v);
                         rainConeTrans.rotation = q;
@@ -578,11 +578,11 @@ namespace WeatherSystem
             }
         }
 
-        public void TweenRainColor(Color from, Color to, float duration, Weather.TweenType tweenType, Action callback = null)
+        public void TweenRainColor(Color from, Color to, float duration, TweenType tweenType, Action callback = null)
         {
             StartCoroutine(TweenRainColorThread(from, to, duration, tweenType, callback));
         }
-        IEnumerator TweenRainColorThread(Color from, Color to, float duration, Weather.TweenType tweenType, Action callback)
+        IEnumerator TweenRainColorThread(Color from, Color to, float duration, TweenType tweenType, Action callback)
         {
             float accumulation = 0f;
             while (accumulation <= duration)

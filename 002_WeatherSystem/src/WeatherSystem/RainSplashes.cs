@@ -300,7 +300,7 @@ namespace WeatherSystem
 			if (relativePos.x < -1.5f || relativePos.x > 1.5f ||
 				relativePos.z < -1.5f || relativePos.z > 1.5f)
 			{
-				index = Index.Center;
+				index = Index.OutOfRange;
 			}
 			else if (relativePos.x > -1.5f && relativePos.x <= -0.5f)
 			{

@@ -408,7 +408,7 @@ namespace WeatherSystem
 
 		public int QueryWeatherInitStatus(WeatherController.WeatherType weather)
 		{
-			if ( !WeatherDict.ContainsKey(weather)|| WeatherDict[weather].GetStatus()==Weather.Status.None)
+			if ( !WeatherDict.ContainsKey(weather)|| WeatherDict[weather].GetStatus()==Weather.Status.NotInit)
 			{
 				return 0;
 			}

@@ -734,7 +734,7 @@ namespace WeatherSystem
 
 		public void BeginStrikeTest()
 		{
-			if (this.strikeTweenData == null && this.lightningConfig == null) return;
+			if (this.strikeTweenData == null || this.lightningConfig == null) return;
 			if (this.strikeTweenData != null)
 			{
 				this.lightningConfig.strikeTweenData = new StrikeTweenData[this.strikeTweenData.Length];
@@ -773,7 +773,7 @@ namespace WeatherSystem
 		public void Start()
 		{
 			var assemblies = AppDomain.CurrentDomain.GetAssemblies();
-			bool hasMainStart = false;
+			hasMainStart = false;
 			Type typeWithMainStart = null;
 			if (assemblies != null)
 			{
