@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Rendering;
 using System.Collections.Generic;
 using System;
-using Framework.Data;
 
 /// <summary>
 /// 法二光源看过去(通过渲染深度图的方式,原深度图的使用,应该是读取一次,在之后的时间进行判断,以达到节省渲染效率的要求)
@@ -392,13 +391,13 @@ public class ProjectionShadowMap : MonoBehaviour
     {
         if (!enabled)
             return;
-        if (!obj2Render.ContainsKey(obj))
-            return;
         if (obj == null)
         {
             QLog.Log("SetShadowObjHide obj is null!");
             return;
         }
+        if (!obj2Render.ContainsKey(obj))
+            return;
         Transform findT = obj.transform;
         List<string> notShowMats = new List<string>();
         for (int i = 0; i < hide.Length; i++)

@@ -1172,8 +1172,8 @@ public class ShaderGlobalCtrl : MonoBehaviour
         Shader.SetGlobalVector("_GlobalCameraLightDir", gCameraLightDir);
         Shader.SetGlobalColor("_GlobalCameraLightColorLinear", GammaToLinearSpace(gCameraLightColor));
         Shader.SetGlobalColor("_EnvRimColor", EnvRimColor);
-        Shader.SetGlobalFloat("_SceneRampThreshold", SceneRampThreshold);
-        Shader.SetGlobalFloat("_SceneRampSmooth",SceneRampSmooth);
+        Shader.SetGlobalFloat("_O1SceneRampThreshold", SceneRampThreshold);
+        Shader.SetGlobalFloat("_O1SceneRampSmooth",SceneRampSmooth);
         Shader.SetGlobalFloat("_SceneOutline", SceneOutline);
         Shader.SetGlobalColor("_SceneOutlineColor", SceneOutlineColor);
         Shader.SetGlobalColor("_O1SceneHighLightColor", sceneHighLightColor);

@@ -15,7 +15,7 @@ public class SkyCtrl:MonoBehaviour
     //天空球的材质球
     public Material skyMat;
     public SkySetting setting;
-    public CloudSetting cloudsSettings;
+    public SKYPARAMSCOLLECTION.CloudParam cloudsSettings;
     public TimeCtrl tCtrl;
     private Quaternion sunEuler;
     private Matrix4x4 moon_wtl;

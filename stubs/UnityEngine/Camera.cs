@@ -23,6 +23,10 @@ namespace UnityEngine
     {
         public delegate void CameraCallback(Camera cam);
 
+        public enum MonoOrStereoscopicEye { Left = 0, Right = 1, Mono = 2 }
+
+        public MonoOrStereoscopicEye stereoActiveEye { get { return MonoOrStereoscopicEye.Mono; } }
+
         public static CameraCallback onPreCull;
         public static CameraCallback onPreRender;
         public static CameraCallback onPostRender;
@@ -97,6 +101,32 @@ namespace UnityEngine
         }
 
         public void ResetProjectionMatrix() { m_Projection = null; }
+
+        readonly Dictionary<Rendering.CameraEvent, List<Rendering.CommandBuffer>> m_Buffers = new Dictionary<Rendering.CameraEvent, List<Rendering.CommandBuffer>>();
+
+        public int commandBufferCount { get { int n = 0; foreach (var l in m_Buffers.Values) n += l.Count; return n; } }
+
+        public void AddCommandBuffer(Rendering.CameraEvent evt, Rendering.CommandBuffer buffer)
+        {
+            List<Rendering.CommandBuffer> list;
+            if (!m_Buffers.TryGetValue(evt, out list)) m_Buffers[evt] = list = new List<Rendering.CommandBuffer>();
+            list.Add(buffer);
+        }
+
+        public void RemoveCommandBuffer(Rendering.CameraEvent evt, Rendering.CommandBuffer buffer)
+        {
+            List<Rendering.CommandBuffer> list;
+            if (m_Buffers.TryGetValue(evt, out list)) list.RemoveAll(b => b == buffer);
+        }
+
+        public void RemoveCommandBuffers(Rendering.CameraEvent evt) { m_Buffers.Remove(evt); }
+        public void RemoveAllCommandBuffers() { m_Buffers.Clear(); }
+
+        public Rendering.CommandBuffer[] GetCommandBuffers(Rendering.CameraEvent evt)
+        {
+            List<Rendering.CommandBuffer> list;
+            return m_Buffers.TryGetValue(evt, out list) ? list.ToArray() : new Rendering.CommandBuffer[0];
+        }
 
         public Shader replacementShader { get; private set; }
         public string replacementTag { get; private set; }

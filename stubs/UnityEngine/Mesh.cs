@@ -35,11 +35,13 @@ namespace UnityEngine
         public void SetTriangles(int[] tris, int submesh) { subMeshCount = System.Math.Max(subMeshCount, submesh + 1); m_SubMeshes[submesh] = (int[])tris.Clone(); }
         public void SetTriangles(List<int> tris, int submesh) { SetTriangles(tris.ToArray(), submesh); }
         public void SetIndices(int[] indices, MeshTopology topology, int submesh) { SetTriangles(indices, submesh); }
+        public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds) { SetTriangles(indices, submesh); }
         public void SetVertices(List<Vector3> inVertices) { vertices = inVertices.ToArray(); }
         public void SetNormals(List<Vector3> inNormals) { normals = inNormals.ToArray(); }
         public void SetColors(List<Color> inColors) { colors = inColors.ToArray(); }
         public void SetColors(List<Color32> inColors) { colors32 = inColors.ToArray(); }
         public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); else if (channel == 1) uv2 = uvs.ToArray(); else uv3 = uvs.ToArray(); }
+        public void SetUVs(int channel, List<Vector3> uvs) { SetUVs(channel, uvs.ConvertAll(v => (Vector2)v)); }
         public void MarkDynamic() { }
         public void UploadMeshData(bool markNoLongerReadable) { }
         public void RecalculateNormals() { }

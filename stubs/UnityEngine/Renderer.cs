@@ -21,6 +21,12 @@ namespace UnityEngine
         public Vector4 realtimeLightmapScaleOffset { get; set; } = new Vector4(1f, 1f, 0f, 0f);
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
+        readonly MaterialPropertyBlock m_Block = new MaterialPropertyBlock();
+
+        public bool HasPropertyBlock() { return !m_Block.isEmpty; }
+        public void SetPropertyBlock(MaterialPropertyBlock properties) { m_Block.Clear(); if (properties != null) m_Block.m_Props.CopyFrom(properties.m_Props); }
+        public void GetPropertyBlock(MaterialPropertyBlock dest) { dest.Clear(); dest.m_Props.CopyFrom(m_Block.m_Props); }
+
         public Material sharedMaterial
         {
             get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
@@ -56,6 +62,13 @@ namespace UnityEngine
     }
 
     public class MeshRenderer : Renderer { }
+
+    public class SkinnedMeshRenderer : Renderer
+    {
+        public Mesh sharedMesh { get; set; }
+        public Transform[] bones { get; set; } = new Transform[0];
+        public Transform rootBone { get; set; }
+    }
 
     public class MeshFilter : Component
     {
