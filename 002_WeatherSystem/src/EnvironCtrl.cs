@@ -159,7 +159,6 @@ public class EnvironCtrl : MonoBehaviour
         myCam = GetComponent<Camera>();
         CreateMaterialsAndTextures();
         mat_copy = new Material(shaderCopy);
-        InitLegacy();
         m_sourceDescriptor.width = myCam.pixelWidth;
         m_sourceDescriptor.height = myCam.pixelHeight;
 
