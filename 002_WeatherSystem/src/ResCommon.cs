@@ -151,6 +151,37 @@ public class ResCommon
         mInstance.getIcon = delegate (UITexture t, string n, string p, voidDelegate f, bool l)
         {
         };
+        mInstance.loadTextureFromBytes = delegate (string resName, int width, int height, TextureFormat format)
+        {
+            AssetBundle bundle = mInstance.getbundleInStreamingAsset(resName.TrimStart('/'));
+            if (bundle == null)
+            {
+                return null;
+            }
+            string[] names = bundle.GetAllAssetNames();
+            TextAsset raw = names.Length > 0 ? bundle.LoadAsset<TextAsset>(names[0]) : null;
+            bundle.Unload(false);
+            if (raw == null)
+            {
+                return null;
+            }
+            Texture2D tex = new Texture2D(width, height, format, false, true);
+            tex.LoadRawTextureData(raw.bytes);
+            tex.Apply(false, true);
+            return tex;
+        };
+        mInstance.loadTextureFromBundle = delegate (string resName)
+        {
+            AssetBundle bundle = mInstance.getbundleInStreamingAsset(resName.TrimStart('/'));
+            if (bundle == null)
+            {
+                return null;
+            }
+            string[] names = bundle.GetAllAssetNames();
+            Texture2D tex = names.Length > 0 ? bundle.LoadAsset<Texture2D>(names[0]) : null;
+            bundle.Unload(false);
+            return tex;
+        };
         mInstance.checkDecodingAtlas = delegate (UISprite sp)
         {
             return false;

@@ -23,6 +23,7 @@ public class TLColorFadingEvent : PlayableBehaviour
 		if (cmr)
 			hdr = cmr.GetComponent<HDRHelper>();
         allTime = (float)playable.GetDuration();
+        passTime = 0.0f;
         if (hdr) {
 			hdr.OpenColorFading = true;
 			hdr.cf_fadingColor = color;

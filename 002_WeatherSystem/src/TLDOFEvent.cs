@@ -25,6 +25,7 @@ public class TLDOFEvent : PlayableBehaviour
         if (cmr)
             hdr = cmr.GetComponent<HDRHelper>();
         allTime = (float)playable.GetDuration();
+        passTime = 0.0f;
         if (hdr)
         {
             hdr.OpenDOF = true;

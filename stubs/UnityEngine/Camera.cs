@@ -5,6 +5,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    [Flags]
+    public enum CameraType { Game = 1, SceneView = 2, Preview = 4, VR = 8, Reflection = 16 }
+
     public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     [Flags]
@@ -64,6 +67,10 @@ namespace UnityEngine
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
         public RenderTexture targetTexture { get; set; }
+        public CameraType cameraType { get; set; } = CameraType.Game;
+        public RenderBuffer activeColorBuffer { get; private set; }
+        public RenderBuffer activeDepthBuffer { get; private set; }
+        public void SetTargetBuffers(RenderBuffer colorBuffer, RenderBuffer depthBuffer) { activeColorBuffer = colorBuffer; activeDepthBuffer = depthBuffer; }
         public DepthTextureMode depthTextureMode { get; set; }
         public bool allowHDR { get; set; }
         public bool allowMSAA { get; set; }

@@ -30,6 +30,8 @@ namespace UnityEngine.Rendering
         public static implicit operator RenderTargetIdentifier(int nameID) { return new RenderTargetIdentifier(nameID); }
         public static implicit operator RenderTargetIdentifier(string name) { return new RenderTargetIdentifier(name); }
         public static implicit operator RenderTargetIdentifier(Texture tex) { return new RenderTargetIdentifier(tex); }
+        public static implicit operator RenderTargetIdentifier(RenderBuffer buf) { return new RenderTargetIdentifier(buf.texture); }
+        public bool Equals(RenderTargetIdentifier o) { return type == o.type && nameID == o.nameID && texture == o.texture; }
 
         public override string ToString()
         {
