@@ -88,7 +88,7 @@ public class GrassGPUManager : MonoBehaviour
     [DoNotToLua]
     public void InitData(Transform root, GrassData grassData)
     {
-        if (root == null || grassData == null)
+        if (root == null || grassData == null || root.childCount == 0)
             return;
         if (root.childCount > 0)
         {

@@ -182,6 +182,55 @@ public class ResCommon
             bundle.Unload(false);
             return tex;
         };
+        mInstance.loadGrassRes = delegate (string sceneName, GrassGPUManager manager)
+        {
+            // The scene's grass: scene/grass/{scene}.json names the grass prefabs (each in its
+            // bundle) and the groups of instances, each instance as x, y, z, scale.
+            string path = mInstance.getFilePathWithVersion("scene/grass/" + sceneName + ".json");
+            if (!File.Exists(path))
+            {
+                QLog.LogError("[keypath] loadGrassRes: file not exist, path = {0}", path);
+                return;
+            }
+            LitJson.JsonData json = LitJson.JsonMapper.ToObject(File.ReadAllText(path));
+            System.Func<LitJson.JsonData, float> num = delegate (LitJson.JsonData d)
+            {
+                return d.IsDouble ? (float)(double)d : (int)d;
+            };
+            GrassData grassData = ScriptableObject.CreateInstance<GrassData>();
+            GameObject root = new GameObject("GrassRoot_" + sceneName);
+            LitJson.JsonData assets = json["assets"];
+            for (int i = 0; i < assets.Count; i++)
+            {
+                GrassAsset asset = new GrassAsset();
+                asset.index = (int)assets[i]["index"];
+                asset.prefabPath = (string)assets[i]["prefabPath"];
+                asset.fbxBundle = (string)assets[i]["fbxBundle"];
+                grassData.mGrassAssetList.Add(asset);
+                AssetBundle bundle = mInstance.getbundleInStreamingAsset(asset.fbxBundle);
+                GameObject prefab = bundle != null ? bundle.LoadAsset<GameObject>(asset.prefabPath) : null;
+                GameObject grass = prefab != null ? Object.Instantiate(prefab) : new GameObject(asset.prefabPath);
+                grass.transform.SetParent(root.transform, false);
+            }
+            LitJson.JsonData groups = json["groups"];
+            for (int i = 0; i < groups.Count; i++)
+            {
+                LitJson.JsonData instances = groups[i]["instances"];
+                GrassGroup group = new GrassGroup(i, instances.Count);
+                group.assetIndex = (int)groups[i]["assetIndex"];
+                group.boundRadius = num(groups[i]["boundRadius"]);
+                LitJson.JsonData center = groups[i]["position"];
+                group.position = new Vector3(num(center[0]), num(center[1]), num(center[2]));
+                for (int j = 0; j < instances.Count; j++)
+                {
+                    LitJson.JsonData p = instances[j];
+                    float scale = num(p[3]);
+                    group.matrixArray[j] = Matrix4x4.TRS(new Vector3(num(p[0]), num(p[1]), num(p[2])), Quaternion.identity, new Vector3(scale, scale, scale));
+                }
+                grassData.mGrassGroupList.Add(group);
+            }
+            manager.InitData(root.transform, grassData);
+        };
         mInstance.checkDecodingAtlas = delegate (UISprite sp)
         {
             return false;

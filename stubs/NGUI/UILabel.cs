@@ -17,7 +17,31 @@ public class UILabel : UIWidget
     [SerializeField] int mFontSize = 20;
     [SerializeField] Overflow mOverflow = Overflow.ShrinkContent;
 
+    static readonly BetterList<UILabel> mList = new BetterList<UILabel>();
+
+    /// <summary>The dynamic font the label prints with.</summary>
+    public Font trueTypeFont;
+
     public override WidgetType widgetType { get { return WidgetType.Label; } }
+
+    protected override void OnEnable()
+    {
+        base.OnEnable();
+        mList.Add(this);
+    }
+
+    protected override void OnDisable()
+    {
+        mList.Remove(this);
+        base.OnDisable();
+    }
+
+    /// <summary>A font's texture was rebuilt: the labels printing with it must be filled again.</summary>
+    public static void OnFontChanged(Font font)
+    {
+        foreach (var label in mList.ToArray())
+            if (label != null && label.trueTypeFont == font) label.MarkAsChanged();
+    }
 
     public string text
     {

@@ -73,6 +73,8 @@ namespace UnityEngine
 
         public string[] GetAllAssetNames() { return m_Entries.ToArray(); }
 
+        public string[] GetAllScenePaths() { return m_Entries.FindAll(e => e.EndsWith(".unity", StringComparison.OrdinalIgnoreCase)).ToArray(); }
+
         public bool Contains(string assetName) { return FindEntry(assetName) != null; }
 
         string FindEntry(string assetName)

@@ -10,6 +10,7 @@ namespace UnityEngine
             s_Names[0] = "Default"; s_Names[1] = "TransparentFX"; s_Names[2] = "Ignore Raycast";
             s_Names[4] = "Water"; s_Names[5] = "UI";
             s_Names[8] = "ZWrite"; s_Names[9] = "PostProcess"; s_Names[10] = "Terrain"; s_Names[11] = "Collider";
+            s_Names[12] = "Building"; s_Names[13] = "SeneItem"; s_Names[14] = "Plants"; s_Names[15] = "Mountain";
         }
 
         int m_Mask;

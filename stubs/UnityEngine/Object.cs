@@ -9,7 +9,7 @@ namespace UnityEngine
         static int s_NextId = 1;
         internal static readonly List<Object> s_PendingDestroy = new List<Object>();
 
-        readonly int m_InstanceId = s_NextId++;
+        int m_InstanceId = s_NextId++;
         internal bool m_Destroyed;
         string m_Name = "";
 
@@ -58,6 +58,42 @@ namespace UnityEngine
         }
 
         public static void DontDestroyOnLoad(Object target) { }
+
+        public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
+        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent, false); }
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Instantiate((Object)original, parent, worldPositionStays); }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
+        public static Object Instantiate(Object original) { return Instantiate(original, null, false); }
+
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
+        {
+            var clone = Instantiate(original, null, false);
+            var t = clone is GameObject ? ((GameObject)clone).transform : clone is Component ? ((Component)clone).transform : null;
+            if (t != null) t.SetPositionAndRotation(position, rotation);
+            return clone;
+        }
+
+        /// <summary>Copies the object: a GameObject with its children and components (references inside the copied hierarchy point at the copies), or an asset.</summary>
+        public static Object Instantiate(Object original, Transform parent, bool worldPositionStays)
+        {
+            if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
+            var comp = original as Component;
+            var go = comp != null ? comp.gameObject : original as GameObject;
+            if (go == null)
+            {
+                var copy = (Object)original.MemberwiseClone();
+                copy.m_InstanceId = s_NextId++;
+                copy.name = original.name + "(Clone)";
+                return copy;
+            }
+            var map = new Dictionary<Object, Object>();
+            var clone = Cloning.CloneHierarchy(go, map);
+            clone.name = go.name + "(Clone)";
+            Cloning.CopyFields(map);
+            if (parent != null) clone.transform.SetParent(parent, worldPositionStays);
+            if (clone.activeInHierarchy) clone.transform.PropagateActive(true);
+            return comp != null ? map[comp] : clone;
+        }
 
         internal virtual void DestroyNow() { m_Destroyed = true; }
 
