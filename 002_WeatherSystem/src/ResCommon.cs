@@ -231,6 +231,31 @@ public class ResCommon
             }
             manager.InitData(root.transform, grassData);
         };
+        mInstance.convertWebpTexture = delegate (byte[] texAsset, int textureCategory, bool useRGB565, bool nolongerReadable)
+        {
+            Sdcb.SimdCodecs.Webp.WebpInfo info;
+            if (texAsset == null || !Sdcb.SimdCodecs.Webp.WebpDecoder.TryReadInfo(texAsset, out info))
+            {
+                QLog.LogError("[keypath] convertWebpTexture: not a webp image");
+                return null;
+            }
+            byte[] rgba = new byte[info.Width * info.Height * 4];
+            Sdcb.SimdCodecs.Webp.WebpDecoder.DecodeTo(texAsset, rgba);
+            // Unity textures start at the bottom row, images at the top one.
+            Color32[] pixels = new Color32[info.Width * info.Height];
+            for (int y = 0; y < info.Height; y++)
+            {
+                for (int x = 0; x < info.Width; x++)
+                {
+                    int i = ((info.Height - 1 - y) * info.Width + x) * 4;
+                    pixels[y * info.Width + x] = new Color32(rgba[i], rgba[i + 1], rgba[i + 2], rgba[i + 3]);
+                }
+            }
+            Texture2D tex = new Texture2D(info.Width, info.Height, useRGB565 ? TextureFormat.RGB565 : TextureFormat.RGBA32, false);
+            tex.SetPixels32(pixels);
+            tex.Apply(false, nolongerReadable);
+            return tex;
+        };
         mInstance.checkDecodingAtlas = delegate (UISprite sp)
         {
             return false;

@@ -11,7 +11,7 @@ public class UIRichlabel : UIWidget
     [HideInInspector]
     [SerializeField] protected int mLineInterval = 2;
     [HideInInspector]
-    [SerializeField] private UIHAlign mAlign = UIHAlign.Left;
+    [SerializeField] private UIHAlign mAlign = UIHAlign.UIAlign_AtLeft;
 
     private bool mDirty = true;
     [HideInInspector]

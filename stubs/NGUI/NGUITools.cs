@@ -123,6 +123,47 @@ public static class NGUIMath
     }
 
     public static float Lerp(float from, float to, float factor) { return from * (1f - factor) + to * factor; }
+
+    /// <summary>A pixel rectangle of a texture in 0..1 texture coordinates.</summary>
+    public static Rect ConvertToTexCoords(Rect rect, int width, int height, bool flipY = false)
+    {
+        var final = rect;
+        if (width != 0f && height != 0f)
+        {
+            final.xMin = rect.xMin / width;
+            final.xMax = rect.xMax / width;
+            if (flipY)
+            {
+                final.yMin = 1f - rect.yMax / height;
+                final.yMax = 1f - rect.yMin / height;
+            }
+            else
+            {
+                final.yMin = rect.yMin / height;
+                final.yMax = rect.yMax / height;
+            }
+        }
+        return final;
+    }
+
+    /// <summary>The bounds of the widgets under a transform, in its local space.</summary>
+    public static Bounds CalculateRelativeWidgetBounds(Transform trans)
+    {
+        var widgets = trans.GetComponentsInChildren<UIWidget>();
+        if (widgets.Length == 0) return new Bounds(Vector3.zero, Vector3.zero);
+        bool first = true;
+        var b = new Bounds();
+        foreach (var w in widgets)
+        {
+            foreach (var corner in w.worldCorners)
+            {
+                var p = trans.InverseTransformPoint(corner);
+                if (first) { b = new Bounds(p, Vector3.zero); first = false; }
+                else b.Encapsulate(p);
+            }
+        }
+        return b;
+    }
 }
 
 /// <summary>NGUI's list with an exposed buffer.</summary>
@@ -131,7 +172,19 @@ public class BetterList<T> : IEnumerable<T>
     public T[] buffer;
     public int size = 0;
 
+    public BetterList() { }
+
+    public BetterList(BetterList<T> other)
+    {
+        if (other == null || other.size == 0) return;
+        buffer = new T[other.buffer.Length];
+        Array.Copy(other.buffer, buffer, other.size);
+        size = other.size;
+    }
+
     public T this[int i] { get { return buffer[i]; } set { buffer[i] = value; } }
+
+    public void Add(ref T item) { Add(item); }
 
     void AllocateMore()
     {

@@ -59,6 +59,10 @@ public class UIPanel : UIRect
 
     public void SetDirty() { mRebuild = true; }
 
+    public void SortWidgets() { widgets.Sort((a, b) => a.depth.CompareTo(b.depth)); }
+
+    public void RebuildAllDrawCalls() { mRebuild = true; FillDrawCalls(startingRenderQueue); }
+
     public void AddWidget(UIWidget w)
     {
         if (!widgets.Contains(w)) widgets.Add(w);

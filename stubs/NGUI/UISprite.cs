@@ -29,6 +29,30 @@ public class UISprite : UIBasicSprite
     [SerializeField] string mSpriteName;
     [SerializeField] protected string mAtlasName;
 
+    [NonSerialized] protected UISpriteData mSprite;
+    [NonSerialized] protected Rect mOuterUV = new Rect(0f, 0f, 1f, 1f);
+    [NonSerialized] protected Rect mInnerUV = new Rect(0f, 0f, 1f, 1f);
+    /// <summary>The fork's grey mode.</summary>
+    [NonSerialized] public bool mGray = false;
+
+    /// <summary>The outer UV rectangle as the geometry uses it (x min, y min, x max, y max), flipped as the fork draws it.</summary>
+    public Vector4 drawingUVs
+    {
+        get
+        {
+            switch (mFlip)
+            {
+                case Flip.Horizontally: return new Vector4(mOuterUV.xMax, mOuterUV.yMin, mOuterUV.xMin, mOuterUV.yMax);
+                case Flip.Vertically: return new Vector4(mOuterUV.xMin, mOuterUV.yMax, mOuterUV.xMax, mOuterUV.yMin);
+                case Flip.Both: return new Vector4(mOuterUV.xMax, mOuterUV.yMax, mOuterUV.xMin, mOuterUV.yMin);
+                default: return new Vector4(mOuterUV.xMin, mOuterUV.yMin, mOuterUV.xMax, mOuterUV.yMax);
+            }
+        }
+    }
+
+    /// <summary>The colour the geometry is drawn with: the widget's colour with its alpha.</summary>
+    public Color32 drawingColor { get { var c = color; c.a = alpha; return c; } }
+
     /// <summary>The fork's flag: the atlas name changed and the atlas must be loaded again.</summary>
     [NonSerialized] public bool dirty = false;
     /// <summary>The fork's flag: size the sprite to its atlas sprite once the atlas is loaded.</summary>
@@ -190,6 +214,21 @@ public class UITexture : UIBasicSprite
     [SerializeField] Rect mRect = new Rect(0f, 0f, 1f, 1f);
 
     public override WidgetType widgetType { get { return WidgetType.Texture; } }
+
+    /// <summary>The fork's dynamic-atlas members: whether the texture shows a region of the atlas, and which atlas.</summary>
+    [NonSerialized] public bool useDynamicAtlas = false;
+    [NonSerialized] public UIDynamicAtlas dynamicAtlas;
+    bool mGrayTex;
+
+    /// <summary>The fork's grey mode.</summary>
+    public bool Gray { get { return mGrayTex; } set { if (mGrayTex != value) { mGrayTex = value; MarkAsChanged(); } } }
+
+    /// <summary>Takes the widget out of its panel and puts it back, so the panel draws it anew.</summary>
+    public void RebindPanel()
+    {
+        panel = null;
+        CreatePanel();
+    }
 
     public override Texture mainTexture
     {

@@ -68,6 +68,9 @@ public class UIWidget : UIRect
     [NonSerialized] public UIDrawCall drawCall;
     /// <summary>The fork's hook: called with the widget's draw call when its panel gives it another one (null when none).</summary>
     public Action<UIDrawCall> onDrawCallChanged;
+    public delegate void OnPostFillCallback(UIWidget widget, int bufferOffset, BetterList<Vector3> verts, BetterList<Vector2> uvs, BetterList<Color32> cols);
+    /// <summary>Called after the widget fills its geometry, to change it.</summary>
+    public OnPostFillCallback onPostFill;
     [NonSerialized] public bool ignoreBatch = false;
     [NonSerialized] public int groupIndex = -1;
 
@@ -107,11 +110,13 @@ public class UIWidget : UIRect
 
     public Vector2 localSize { get { return new Vector2(mWidth, mHeight); } }
 
-    public int depth
+    public virtual int depth
     {
         get { return mDepth; }
         set { if (mDepth != value) { mDepth = value; if (mPanel != null) mPanel.SetDirty(); } }
     }
+
+    public UIRoot root { get { return GetComponentInParent<UIRoot>(); } }
 
     public int raycastDepth { get { return (panel != null ? panel.depth * 1000 : 0) + mDepth; } }
 
@@ -212,6 +217,11 @@ public class UIWidget : UIRect
         if (mPanel != null) mPanel.RemoveWidget(this);
         mPanel = null;
         base.OnDisable();
+    }
+
+    protected virtual void OnDestroy()
+    {
+        if (mPanel != null) mPanel.RemoveWidget(this);
     }
 
     internal void AssignDrawCall(UIDrawCall dc)

@@ -31,6 +31,7 @@ namespace UnityEngine
     public class AssetBundle : Object
     {
         readonly List<string> m_Entries = new List<string>();
+        string m_ContentFolder;
         readonly Dictionary<string, Object> m_Loaded = new Dictionary<string, Object>();
 
         AssetBundle(string name, string text)
@@ -52,7 +53,7 @@ namespace UnityEngine
                 Debug.LogError("Unable to open archive file: " + path);
                 return null;
             }
-            return new AssetBundle(Path.GetFileName(path), File.ReadAllText(path));
+            return new AssetBundle(Path.GetFileName(path), File.ReadAllText(path)) { m_ContentFolder = Path.ChangeExtension(path, null) };
         }
 
         public static AssetBundle LoadFromFile(string path, uint crc) { return LoadFromFile(path); }
@@ -99,7 +100,11 @@ namespace UnityEngine
             Object asset;
             if (!m_Loaded.TryGetValue(key, out asset))
             {
-                asset = Placeholder.Create(type, Path.HasExtension(entry) ? Path.GetFileNameWithoutExtension(entry) : entry);
+                var assetName = Path.HasExtension(entry) ? Path.GetFileNameWithoutExtension(entry) : entry;
+                var content = m_ContentFolder == null ? null : Path.Combine(m_ContentFolder, entry);
+                if (type == typeof(Object)) type = Placeholder.TypeOf(entry);
+                if (type == typeof(TextAsset) && content != null && File.Exists(content)) asset = TextAsset.FromBytes(assetName, File.ReadAllBytes(content));
+                else asset = Placeholder.Create(type, assetName);
                 m_Loaded[key] = asset;
             }
             return asset;
@@ -133,9 +138,24 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Stand-in only: the blank asset of a type, named after its entry.</summary>
+    /// <summary>Stand-in only: the blank asset of a type, named after its entry. A text asset of a bundle
+    /// loaded from a file takes its bytes from the file of the same entry in the folder named after
+    /// the bundle, when there is one.</summary>
     public static class Placeholder
     {
+        /// <summary>The asset type an entry's extension names, for loads that ask for any type.</summary>
+        public static Type TypeOf(string entry)
+        {
+            switch (Path.GetExtension(entry).ToLowerInvariant())
+            {
+                case ".bytes": case ".txt": case ".json": case ".xml": case ".lua": return typeof(TextAsset);
+                case ".png": case ".jpg": case ".tga": case ".psd": return typeof(Texture2D);
+                case ".mat": return typeof(Material);
+                case ".shader": return typeof(Shader);
+                default: return typeof(GameObject);
+            }
+        }
+
         public static Object Create(Type type, string name)
         {
             Object o;

@@ -17,6 +17,7 @@ namespace UnityEngine
         public int minX, maxX, minY, maxY;
         public Vector2 uvBottomLeft, uvBottomRight, uvTopLeft, uvTopRight;
         public int bearing { get { return minX; } }
+        public float width { get { return advance; } }
     }
 
     public sealed class Font : Object

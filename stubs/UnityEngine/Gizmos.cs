@@ -44,5 +44,6 @@ namespace UnityEngine
         public static T Load<T>(string path) where T : Object { return null; }
         public static Object Load(string path) { return null; }
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
+        public static void UnloadAsset(Object assetToUnload) { }
     }
 }
