@@ -281,9 +281,13 @@ public class MiniHtmlParser
             }
             // The body is parsed with tags on, so nested tags push further atoms. The closing tag
             // is then read as "</", a letter run, optional spaces and '>'.
+            int bodyStart = m_data_list.size;
             s = DataParse(s, "</", true);
             if (s >= mTxtLen || mTxt[s++] != '<' || mTxt[s++] != '/')
             {
+                // The body's segments go too: the whole tag is read again as plain text.
+                while (m_data_list.size > bodyStart)
+                    m_data_list.RemoveAt(m_data_list.size - 1);
                 m_atom_stack.RemoveAt(m_atom_stack.size - 1);
                 return false;
             }
@@ -310,6 +314,7 @@ public class MiniHtmlParser
     void ResetData()
     {
         mDataLen = 0;
+        mData = string.Empty;
     }
 
     /// <summary>
