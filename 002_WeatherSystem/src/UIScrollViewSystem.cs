@@ -1166,7 +1166,10 @@ public class UIScrollViewSystem : MonoBehaviour
             tmp.Clear();
             tmp.Add(item.gameObject);
             tmp.Add(cell.index);
-            tmp.AddRange(cell.node.table);
+            if (cell.node.table != null)
+            {
+                tmp.AddRange(cell.node.table);
+            }
             mOnCellInvisible.LazyCall(tmp.ToArray());
             cell.forceUpdate = false;
         }
@@ -1694,6 +1697,11 @@ public class UIScrollViewSystem : MonoBehaviour
     public void DeleteCell(int index)
     {
         RemoveCell(index);
+        for (int i = index; i < mCellList.size; ++i)
+        {
+            mCellList[i].index = i;
+        }
+        mCellCountToSet = mCellList.size;
         needRecalCell = true;
         ResetAllFlag();
         needDock = true;

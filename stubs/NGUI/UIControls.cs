@@ -3,9 +3,29 @@
 using System.Collections.Generic;
 using UnityEngine;
 
+/// <summary>On a cell, hands the touch on to the UIScrollViewSystem among its parents.</summary>
 public class UIDragScrollView : MonoBehaviour
 {
     public UIScrollView scrollView;
+
+    UIScrollViewSystem mSystem;
+
+    UIScrollViewSystem system
+    {
+        get
+        {
+            if (mSystem == null) mSystem = GetComponentInParent<UIScrollViewSystem>();
+            return mSystem;
+        }
+    }
+
+    void OnPress(bool pressed) { if (enabled && system != null) system.Press(pressed); }
+
+    void OnDrag(Vector2 delta) { if (enabled && system != null) system.Drag(delta); }
+
+    void OnDragStart() { if (enabled && system != null) system.OnDragStart(); }
+
+    void OnDragEnd() { if (enabled && system != null) system.OnDragEnd(); }
 }
 
 public class UIInput : UIWidgetContainer

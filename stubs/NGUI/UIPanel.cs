@@ -12,6 +12,8 @@ public class UIPanel : UIRect
     public List<UIWidget> widgets = new List<UIWidget>();
     public List<UIDrawCall> drawCalls = new List<UIDrawCall>();
     public int startingRenderQueue = 3000;
+    /// <summary>The fork's flag: the panel works out its widgets' bounding box again.</summary>
+    public bool rebuildBoundingBox = false;
     public int sortingOrder = 0;
     public Vector2 clipSoftness = new Vector2(4f, 4f);
 
@@ -43,6 +45,17 @@ public class UIPanel : UIRect
     public Vector4 finalClipRegion
     {
         get { return hasClipping ? mClipRange : new Vector4(0f, 0f, GetWindowSize().x, GetWindowSize().y); }
+    }
+
+    /// <summary>The corners of the clip region in the panel's space: bottom-left, top-left, top-right, bottom-right.</summary>
+    public Vector3[] localCorners
+    {
+        get
+        {
+            var cr = finalClipRegion;
+            float x0 = cr.x - 0.5f * cr.z, y0 = cr.y - 0.5f * cr.w, x1 = x0 + cr.z, y1 = y0 + cr.w;
+            return new[] { new Vector3(x0, y0), new Vector3(x0, y1), new Vector3(x1, y1), new Vector3(x1, y0) };
+        }
     }
 
     /// <summary>The corners of the clip region in world space: bottom-left, top-left, top-right, bottom-right.</summary>

@@ -236,10 +236,29 @@ public class UITexture : UIBasicSprite
         set { if (mTexture != value) { mTexture = value; MarkAsChanged(); } }
     }
 
+    Material mShaderMat;
+
+    /// <summary>The texture's material; with a shader only, one made with that shader, as NGUI's draw call does.</summary>
     public override Material material
     {
-        get { return mMat; }
+        get
+        {
+            if (mMat != null || mShader == null) return mMat;
+            if (mShaderMat == null || mShaderMat.shader != mShader) mShaderMat = new Material(mShader) { name = mShader.name };
+            return mShaderMat;
+        }
         set { if (mMat != value) { mMat = value; MarkAsChanged(); } }
+    }
+
+    /// <summary>The fork's border fade (top, down, left, right), sent to the texture's draw-call material as _BorderTransparent.</summary>
+    public Vector4 borderTransparent { get; private set; }
+
+    public void InitBorderTransparent(float top, float down, float left, float right)
+    {
+        borderTransparent = new Vector4(top, down, left, right);
+        var mat = drawCall != null ? drawCall.dynamicMaterial : material;
+        if (mat != null) mat.SetVector("_BorderTransparent", borderTransparent);
+        MarkAsChanged();
     }
 
     public override Shader shader

@@ -212,6 +212,11 @@ public class UIWidget : UIRect
         CreatePanel();
     }
 
+    protected override void OnUpdate()
+    {
+        if (mPanel == null) CreatePanel();
+    }
+
     protected override void OnDisable()
     {
         if (mPanel != null) mPanel.RemoveWidget(this);

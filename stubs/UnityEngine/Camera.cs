@@ -142,7 +142,7 @@ namespace UnityEngine
 
         public Matrix4x4 worldToCameraMatrix
         {
-            get { return Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * transform.worldToLocalMatrix; }
+            get { return Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse; }
         }
 
         public Matrix4x4 cameraToWorldMatrix { get { return worldToCameraMatrix.inverse; } }

@@ -222,7 +222,9 @@ namespace UnityEngine
             foreach (Transform child in transform) child.gameObject.DestroyNow();
             bool wasActive = activeInHierarchy;
             for (int i = m_Components.Count - 1; i >= 0; i--) m_Components[i].Deactivate(wasActive, true);
-            transform.SetParent(null, false);
+            var t = (Transform)m_Components[0];
+            if (!ReferenceEquals(t.m_Parent, null)) t.m_Parent.m_Children.Remove(t);
+            t.m_Parent = null;
             foreach (var c in m_Components) c.m_Destroyed = true;
             m_Destroyed = true;
             s_All.Remove(this);

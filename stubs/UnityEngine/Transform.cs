@@ -9,7 +9,7 @@ namespace UnityEngine
     public class Transform : Component, IEnumerable
     {
         internal Transform m_Parent;
-        readonly List<Transform> m_Children = new List<Transform>();
+        internal readonly List<Transform> m_Children = new List<Transform>();
         Vector3 m_LocalPosition = Vector3.zero;
         Quaternion m_LocalRotation = Quaternion.identity;
         Vector3 m_LocalScale = Vector3.one;
@@ -64,12 +64,12 @@ namespace UnityEngine
 
         public void SetParent(Transform p, bool worldPositionStays)
         {
-            if (p == this) return;
+            if (ReferenceEquals(p, this)) return;
             var pos = position; var rot = rotation; var scale = lossyScale;
             bool wasActive = gameObject != null && gameObject.activeInHierarchy;
-            if (m_Parent != null) m_Parent.m_Children.Remove(this);
+            if (!ReferenceEquals(m_Parent, null)) m_Parent.m_Children.Remove(this);
             m_Parent = p;
-            if (p != null) p.m_Children.Add(this);
+            if (!ReferenceEquals(p, null)) p.m_Children.Add(this);
             if (worldPositionStays)
             {
                 position = pos; rotation = rot;
