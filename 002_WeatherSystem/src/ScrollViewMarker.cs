@@ -24,9 +24,38 @@ public class ScrollViewMarker
 
 	public static void Start()
 	{
+		ScrollViewMarker.timeStart = Time.realtimeSinceStartup;
+		if (WindowMarker.recordingDetail)
+		{
+			UIProfiler.Start();
+		}
 	}
 
 	public static void End(string n)
 	{
+		if (!WindowMarker.recording)
+		{
+			return;
+		}
+		ScrollViewProfiler p = new ScrollViewProfiler();
+		p.name = n;
+		p.startTime = ScrollViewMarker.timeStart;
+		p.endTime = Time.realtimeSinceStartup;
+		p.totalTime = p.endTime - p.startTime;
+		p.frame = Time.frameCount;
+		if (WindowMarker.recordingDetail)
+		{
+			UIProfiler.Collect(ref p.profilerList);
+		}
+		ScrollViewProfiler total;
+		if (ScrollViewMarker.scrollProfiler.TryGetValue(n, out total))
+		{
+			total.totalTime += p.totalTime;
+		}
+		else
+		{
+			ScrollViewMarker.scrollProfiler.Add(n, p);
+		}
+		WindowMarker.MarkScrollView(p);
 	}
 }

@@ -135,32 +135,55 @@ public class UIProfiler
 	[DoNotToLua]
 	public static void Start()
 	{
+		UIProfiler.profilerInfo = new Dictionary<string, ProfilerInfo>();
+		UIProfiler.current = null;
+		UIProfiler.Collectting = true;
 	}
 
 	[DoNotProfiler]
 	[Conditional("ENABLE_PROFILER")]
 	public static void BeginSample(string msg)
 	{
+		Begin(msg);
 	}
 
 	[DoNotProfiler]
 	[Conditional("ENABLE_PROFILER")]
 	public static void EndSample()
 	{
+		End();
 	}
 
 	[DoNotProfiler]
 	public static void Begin(string s)
 	{
+		if (!UIProfiler.Collectting)
+		{
+			return;
+		}
+		ProfilerInfo.Get(s).Start();
 	}
 
 	[DoNotProfiler]
 	public static void End()
 	{
+		if (!UIProfiler.Collectting || UIProfiler.current == null)
+		{
+			return;
+		}
+		UIProfiler.current.Stop();
 	}
 
 	[DoNotToLua]
 	public static void Collect(ref List<ProfilerInfo> l)
 	{
+		UIProfiler.Collectting = false;
+		if (UIProfiler.profilerInfo == null)
+		{
+			return;
+		}
+		l.AddRange(UIProfiler.profilerInfo.Values);
+		l.Sort(ProfilerInfo.Comparison);
+		UIProfiler.profilerInfo.Clear();
 	}
 }

@@ -362,26 +362,72 @@ public class WindowMarker
 	[DoNotToLua]
 	public void MarkResInit(string n, ResStat s, float t, int width, int height)
 	{
+		if (s == ResStat.INIT_BEGIN)
+		{
+			currentResLoadMarker = new ResInitMarker();
+			currentResLoadMarker.resName = n;
+			currentResLoadMarker.initStartTime = t;
+			currentResLoadMarker.width = width;
+			currentResLoadMarker.height = height;
+			resMarkerList.Add(currentResLoadMarker);
+		}
+		else if (currentResLoadMarker != null && currentResLoadMarker.resName == n)
+		{
+			currentResLoadMarker.initEndTime = t;
+			currentResLoadMarker = null;
+		}
 	}
 
 	[DoNotToLua]
 	public static void MarkDrawCallMessage(string windowName, int drawcalls, int trianglles, int verts)
 	{
+		if (!WindowMarker.recording || WhiteList.Contain(windowName))
+		{
+			return;
+		}
+		WindowMarker windowMarker = WindowMarker.GetMarker(windowName);
+		windowMarker.drawcallCount = drawcalls;
+		windowMarker.triangleCount = trianglles;
+		windowMarker.vertCount = verts;
 	}
 
 	[DoNotToLua]
 	public static void MarkResInit(string atlasName, ResStat st, int width, int height)
 	{
+		if (!WindowMarker.recording || !WindowMarker.startCollectRes)
+		{
+			return;
+		}
+		for (int i = 0; i < WindowMarker.unFinishMarker.Count; i++)
+		{
+			WindowMarker.unFinishMarker[i].MarkResInit(atlasName, st, Time.realtimeSinceStartup, width, height);
+		}
 	}
 
 	[DoNotToLua]
 	public static void MartResLoad(string resName, float startTime, float endTime)
 	{
+		for (int i = 0; i < WindowMarker.unFinishMarker.Count; i++)
+		{
+			ResLoadMark resLoadMark = new ResLoadMark();
+			resLoadMark.resName = resName;
+			resLoadMark.startTime = startTime;
+			resLoadMark.endTime = endTime;
+			WindowMarker.unFinishMarker[i].resLoadList.Add(resLoadMark);
+		}
 	}
 
 	[DoNotToLua]
 	public static void MarkPanelUpdate(float s, float e)
 	{
+		for (int i = 0; i < WindowMarker.unFinishMarker.Count; i++)
+		{
+			PanelMarker panelMarker = new PanelMarker();
+			panelMarker.startTime = s;
+			panelMarker.endTime = e;
+			panelMarker.frame = Time.frameCount;
+			WindowMarker.unFinishMarker[i].panelUpdateList.Add(panelMarker);
+		}
 	}
 
 	[DoNotToLua]
@@ -397,21 +443,51 @@ public class WindowMarker
 	[DoNotToLua]
 	public static void MarkNetRecv(string netid, float s, float e)
 	{
+		for (int i = 0; i < WindowMarker.unFinishMarker.Count; i++)
+		{
+			NetMarker netMarker = new NetMarker();
+			netMarker.label = netid;
+			netMarker.startTime = s;
+			netMarker.endTime = e;
+			WindowMarker.unFinishMarker[i].netUpdateList.Add(netMarker);
+		}
 	}
 
 	[DoNotToLua]
 	public static void EnableMarker(string windowName, bool actived)
 	{
+		if (actived)
+		{
+			WindowMarker.disabledMarkers.Remove(windowName);
+		}
+		else
+		{
+			WindowMarker.disabledMarkers.Add(windowName);
+		}
 	}
+
+	private static HashSet<string> disabledMarkers = new HashSet<string>();
 
 	[DoNotToLua]
 	public static void Mark(string windowName, WindowOpenStat st)
 	{
+		if (!WindowMarker.recording || WhiteList.Contain(windowName) || WindowMarker.disabledMarkers.Contains(windowName))
+		{
+			return;
+		}
+		WindowMarker windowMarker = WindowMarker.GetMarker(windowName);
+		windowMarker.layoutName = WindowMarker.againMarketList.ContainsValue(windowMarker) ? windowName + "_Again_Open" : windowName;
+		windowMarker.MarkState(st, Time.realtimeSinceStartup);
 	}
 
 	[DoNotToLua]
 	public static void CountObject(string windowName, GameObject o)
 	{
+		if (!WindowMarker.recording || o == null || WhiteList.Contain(windowName))
+		{
+			return;
+		}
+		WindowMarker.GetMarker(windowName).ScriptsCount = o.GetComponentsInChildren<MonoBehaviour>(true).Length;
 	}
 
 	[DoNotToLua]

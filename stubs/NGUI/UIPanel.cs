@@ -9,6 +9,9 @@ public class UIPanel : UIRect
 {
     public static List<UIPanel> list = new List<UIPanel>();
 
+    /// <summary>The fork's per-frame hook for the real-time recorder, called once a frame from the panels' update.</summary>
+    public static voidDelegate profilerUpdate;
+
     public List<UIWidget> widgets = new List<UIWidget>();
     public List<UIDrawCall> drawCalls = new List<UIDrawCall>();
     public int startingRenderQueue = 3000;
@@ -126,6 +129,7 @@ public class UIPanel : UIRect
     void LateUpdate()
     {
         if (list.Count == 0 || list[0] != this) return;
+        if (profilerUpdate != null) profilerUpdate();
         list.RemoveAll(p => p == null);
         list.Sort((a, b) => a.depth.CompareTo(b.depth));
         int rq = startingRenderQueue;
