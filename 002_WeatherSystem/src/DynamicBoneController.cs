@@ -306,6 +306,7 @@ public class DynamicBoneController : MonoBehaviour
             {
                 case ColliderState.NotDoing:
                     isCollider = FaceCollider(collider, ref face, ref normal, ref dist);
+                    mCollisionFace[faceIdx] = face;
                     break;
                 case ColliderState.Done:
                     isCollider = false;

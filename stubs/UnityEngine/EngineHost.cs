@@ -17,6 +17,9 @@ namespace UnityEngine
         /// <summary>Run at the start of each frame, before any script.</summary>
         internal static Action FrameStarted;
 
+        /// <summary>True while a frame runs; input set between frames belongs to the next one.</summary>
+        internal static bool InFrame;
+
         internal static void OnBehaviourEnabled(Behaviour b) { }
         internal static void OnBehaviourDisabled(Behaviour b) { }
 
@@ -28,6 +31,7 @@ namespace UnityEngine
         public static void RunFrame()
         {
             Time.Advance(FrameStep);
+            InFrame = true;
             if (FrameStarted != null) FrameStarted();
             var behaviours = ActiveBehaviours();
             foreach (var b in behaviours)
@@ -47,6 +51,7 @@ namespace UnityEngine
                 if (b.m_Started && b.isActiveAndEnabled) Messages.Send(b, "LateUpdate");
             if (RenderCameras != null) RenderCameras();
             Object.FlushDestroys();
+            InFrame = false;
         }
 
         /// <summary>Destroys every object and sets the clock back to zero, for a fresh scene.</summary>
@@ -59,6 +64,7 @@ namespace UnityEngine
             Time.Reset();
             Shader.ResetGlobals();
             Input.ResetState();
+            InFrame = false;
         }
 
         static List<MonoBehaviour> ActiveBehaviours()

@@ -1,5 +1,6 @@
 // Stand-in of UnityEngine.Input, KeyCode and TouchScreenKeyboard: the device's state, set by the
-// host or a test; key and button "down" and "up" hold for the frame they are set in.
+// host or a test; key and button "down" and "up" hold for the frame they are set in, or for the
+// next frame when set between frames.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -30,8 +31,9 @@ namespace UnityEngine
         /// <summary>Stand-in only: presses or releases a key (or mouse button as Mouse0..2) in this frame.</summary>
         public static void SetKey(KeyCode key, bool down)
         {
-            if (down) { if (s_Held.Add(key)) s_Down[key] = Time.frameCount; }
-            else if (s_Held.Remove(key)) s_Up[key] = Time.frameCount;
+            int frame = EngineHost.InFrame ? Time.frameCount : Time.frameCount + 1;
+            if (down) { if (s_Held.Add(key)) s_Down[key] = frame; }
+            else if (s_Held.Remove(key)) s_Up[key] = frame;
         }
 
         /// <summary>Stand-in only: the value an axis reads.</summary>

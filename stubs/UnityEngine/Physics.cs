@@ -10,6 +10,11 @@ namespace UnityEngine
         public Transform transform { get { return null; } }
     }
 
+    public class Rigidbody : Component
+    {
+        public bool freezeRotation { get; set; }
+    }
+
     public static class Physics
     {
         public static bool Raycast(Vector3 origin, Vector3 direction) { return false; }
