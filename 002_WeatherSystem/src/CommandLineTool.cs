@@ -34,7 +34,7 @@ public class CommandLineTool
 			proc.StartInfo.RedirectStandardOutput = true;
 			proc.StartInfo.RedirectStandardError = true;
 			proc.StartInfo.FileName = args[0];
-			proc.StartInfo.Arguments = args[1];
+			proc.StartInfo.Arguments = args.Length > 1 ? args[1] : string.Empty;
 			proc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 			proc.StartInfo.CreateNoWindow = false;
 			proc.Start();
