@@ -203,10 +203,6 @@ public class DynamicBone : MonoBehaviour
         for (int i = 1; i < m_Particles.Count; i++)
         {
             Particle p = m_Particles[i];
-            if (p.m_ParentIndex < 0)
-            {
-                continue;
-            }
             Particle p0 = m_Particles[p.m_ParentIndex];
             Vector3 localPos = p.m_Transform != null ? p.m_Transform.localPosition : p.m_EndOffset;
             Matrix4x4 m0 = p0.m_Transform.localToWorldMatrix;
@@ -283,10 +279,6 @@ public class DynamicBone : MonoBehaviour
         for (int i = 1; i < m_Particles.Count; i++)
         {
             Particle p = m_Particles[i];
-            if (p.m_ParentIndex < 0)
-            {
-                continue;
-            }
             Particle p0 = m_Particles[p.m_ParentIndex];
             if (p0.m_ParentIndex >= 0 && p0.m_Transform.childCount <= 1)
             {

@@ -41,7 +41,7 @@ static bool known(LogAgent *agent)
 
 static void close_agent(LogAgent *agent)
 {
-    if (known(agent) && agent->out != NULL)
+    if (agent->out != NULL)
     {
         fclose(agent->out);
         agent->out = NULL;
@@ -107,9 +107,13 @@ int LogManager_SetCatagory(LogAgent *agent, const char *catagory, const char *ou
 
 int LogManager_Stop(LogAgent *agent)
 {
+    int result = -1;
     pthread_mutex_lock(&lock);
-    int result = known(agent) ? 0 : -1;
-    close_agent(agent);
+    if (known(agent))
+    {
+        close_agent(agent);
+        result = 0;
+    }
     pthread_mutex_unlock(&lock);
     return result;
 }
