@@ -107,12 +107,13 @@ namespace Game.Tests
             controller.StopRaining();
 
             var blue = new Color(0f, 0f, 1f, 1f);
-            controller.BeginRaining(cam, mover, red, blue, 0.5f, TweenType.Linear, Weather.Quality.Low);
-            EngineHost.RunFrames(8);
+            var target = new Color(0.9f, 0.8f, 0.7f, 0.6f);
+            controller.BeginRaining(cam, mover, red, target, 1f, TweenType.Cubic_EaseIn, Weather.Quality.Low);
+            EngineHost.RunFrames(15);
             var mid = mat.GetColor("_Color");
-            Assert.InRange(mid.b, 0.4f, 0.6f);
-            EngineHost.RunFrames(10);
-            Assert.Equal(blue, mat.GetColor("_Color"));
+            Assert.InRange(mid.g, 0.05f, 0.15f);
+            EngineHost.RunFrames(20);
+            Assert.Equal(target, mat.GetColor("_Color"));
         }
 
         [Fact]
@@ -120,6 +121,13 @@ namespace Game.Tests
         {
             controller.RegistRain(RainPath);
             var cam = MakeCamera();
+            Screen.width = 1920;
+            Screen.height = 1080;
+            controller.BeginRaining_DownSample(cam, null, Weather.Quality.Low, 0.7f, 0.9f);
+            Assert.Equal(1344, GameObject.Find("PostProcesCam").GetComponent<Camera>().targetTexture.width);
+            controller.StopRaining();
+            Screen.width = 1280;
+            Screen.height = 720;
             controller.BeginRaining_DownSample(cam, null, Weather.Quality.Low, 0.5f, 0.6f);
             var adapter = cam.GetComponent<RainDownSampledAdapter>();
             Assert.NotNull(adapter);
@@ -210,7 +218,7 @@ namespace Game.Tests
 
         static void ConfigLightning(WeatherController c)
         {
-            c.ConfigLightningEffect(3, 3, 5, 45f, 10f, 20f, 0.7f, 2f, 100f, 80f, 10f, 0f, 8, 8, 1, 2,
+            c.ConfigLightningEffect(3, 3, 20, 45f, 10f, 20f, 0.7f, 2f, 100f, 80f, 10f, 0f, 8, 8, 1, 2,
                 Color.white, new Color(0.8f, 0.5f, 0.9f, 1f), 0.35f, 45f, 0.7f, 2f);
         }
 
@@ -226,18 +234,22 @@ namespace Game.Tests
             AssertNear(10f, cores[0].intensity);
             Assert.Equal(new Color(0.8f, 0.5f, 0.9f, 1f), (Color)cores[0].insideColor, new ColorComparer());
 
+            EngineHost.RunFrames(3);
+            controller.BeginLightning(new Vector2(5f, 5f), 10f, 2f, 0.5f, TweenType.Linear, Weather.Quality.High);
             EngineHost.RunFrames(8);
-            foreach (var core in cores)
+            float mid = cores[0].intensity;
+            Assert.InRange(mid, 2.5f, 9.5f);
+            EngineHost.RunFrames(20);
+            AssertNear(2f, cores[0].intensity);
+            var meshes = cores.Select(core => core.GetComponent<MeshFilter>().sharedMesh).ToArray();
+            foreach (var mesh in meshes)
             {
-                var mesh = core.GetComponent<MeshFilter>().sharedMesh;
                 Assert.NotNull(mesh);
                 Assert.True(mesh.vertexCount >= 4);
                 Assert.InRange(mesh.bounds.max.y, 0f, 101f);
             }
-            float mid = cores[0].intensity;
-            Assert.InRange(mid, 2.5f, 9.5f);
-            EngineHost.RunFrames(10);
-            AssertNear(2f, cores[0].intensity);
+            Assert.Equal(3, meshes.Select(m => m.vertices[1]).Distinct().Count());
+            Assert.DoesNotContain(Log, l => l.Contains("Exception"));
 
             controller.StopLightning(true);
             EngineHost.RunFrame();
@@ -285,11 +297,13 @@ namespace Game.Tests
             Assert.Equal(70f * 6.5f, controller.snow.transform.Find("ColdDome").localScale.x, 3);
 
             proxy.LoadLightningConfigPreset();
-            proxy.lightningConfig.frame = 2;
             proxy.ApplyLightningConfig();
+            proxy.strikeTweenData = null;
             proxy.BeginStrikeTest();
             Assert.True(controller.lightning.gameObject.activeSelf);
             Assert.Equal(3, controller.lightning.GetComponentsInChildren<LightningCore>().Length);
+            EngineHost.RunFrames(25);
+            Assert.All(controller.lightning.GetComponentsInChildren<LightningCore>(), c => Assert.NotNull(c.GetComponent<MeshFilter>().sharedMesh));
 
             System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Root, "lua", "scene"));
             System.IO.File.WriteAllText(System.IO.Path.Combine(Root, "lua", "scene", "weather_ctrl.lua"),

@@ -222,8 +222,8 @@ namespace WeatherSystem
             }
         };
 
-        static int segQCapacity = 0;
-        static Queue<Segment> genSegQ = null;
+        int segQCapacity = 0;
+        Queue<Segment> genSegQ = null;
 
         public void Initialzie(Shader shader)
         {
@@ -275,6 +275,7 @@ namespace WeatherSystem
             float widthAttenuation, float segmentWidth, float randomMidOffsetRadius, float randomRotation,
             Vector3 start, Vector3 end, Action<Mesh> afterGenerated)
         {
+            StopAllCoroutines();
             StartCoroutine(GenerateThread(totalFrames, iteration, maxForkGeneration, forkLengthScalar,
                 widthAttenuation, segmentWidth, randomMidOffsetRadius, randomRotation,
                 start, end, afterGenerated));
@@ -342,7 +343,7 @@ namespace WeatherSystem
             lightningMF.sharedMesh = m;
         }
 
-        static Queue<Segment> GetSegQ(int capacity)
+        Queue<Segment> GetSegQ(int capacity)
         {
             if (segQCapacity < capacity || null == genSegQ)
             {
@@ -423,8 +424,8 @@ namespace WeatherSystem
             yield break;
         }
 
-        static List<Vector3> segPoints = null;
-        static List<Vector3> GetSegPoints(int capacity){
+        List<Vector3> segPoints = null;
+        List<Vector3> GetSegPoints(int capacity){
             if (null != segPoints && segPoints.Capacity < capacity) {
                 segPoints.Capacity = capacity;
             } else if (null == segPoints) {

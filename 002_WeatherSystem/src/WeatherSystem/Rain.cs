@@ -599,6 +599,7 @@ namespace WeatherSystem
                 accumulation += Time.deltaTime;
                 yield return null;
             }
+            if (null != rainMat) rainMat.SetColor(UNIFORM_RAIN_COLOR, to);
             if (null != callback)
             {
                 callback();

@@ -126,10 +126,8 @@ namespace WeatherSystem
 			{
 				dsCam.enabled = true;
 
-				if (!dsCam.targetTexture)
-				{
-					RegenRT(dsCam);
-				}
+				IsResolutionChanged();
+				RegenRT(dsCam);
 			}
 			enabled = true;
 		}

@@ -734,7 +734,7 @@ namespace WeatherSystem
 
 		public void BeginStrikeTest()
 		{
-			if (this.strikeTweenData == null || this.lightningConfig == null) return;
+			if (this.lightningConfig == null) return;
 			if (this.strikeTweenData != null)
 			{
 				this.lightningConfig.strikeTweenData = new StrikeTweenData[this.strikeTweenData.Length];
