@@ -3,8 +3,8 @@ using UnityEngine.Rendering;
 
 /// <summary>
 /// Renders its camera into a colour texture and a depth texture of the camera's size, so the
-/// depth is there for the effects to read (_CameraDepthTexture). It is valid only where the
-/// device renders depth textures.
+/// depth is there for the effects to read (_CameraDepthTexture), and presents the colour texture
+/// to the screen after the camera's effects. It is valid only where the device renders depth textures.
 /// </summary>
 [RequireComponent(typeof(Camera))]
 public class DepthHelper : MonoBehaviour
@@ -52,6 +52,14 @@ public class DepthHelper : MonoBehaviour
         }
         mCamera.SetTargetBuffers(new RenderBuffer(), new RenderBuffer());
         Shader.SetGlobalTexture("_CameraDepthTexture", null);
+    }
+
+    void OnPostRender()
+    {
+        if (valid)
+        {
+            Graphics.Blit(colorRT, (RenderTexture)null);
+        }
     }
 
     void OnDestroy()

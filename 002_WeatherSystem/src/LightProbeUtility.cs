@@ -68,12 +68,12 @@ public static class LightProbeUtility
         SHBb = b[2];
         SHC = cTerm;
 
-        Shader.SetGlobalVector("unity_SHAr", SHAr);
-        Shader.SetGlobalVector("unity_SHAg", SHAg);
-        Shader.SetGlobalVector("unity_SHAb", SHAb);
-        Shader.SetGlobalVector("unity_SHBr", SHBr);
-        Shader.SetGlobalVector("unity_SHBg", SHBg);
-        Shader.SetGlobalVector("unity_SHBb", SHBb);
-        Shader.SetGlobalVector("unity_SHC", SHC);
+        Shader.SetGlobalVector("unity_SHAr", a[0]);
+        Shader.SetGlobalVector("unity_SHAg", a[1]);
+        Shader.SetGlobalVector("unity_SHAb", a[2]);
+        Shader.SetGlobalVector("unity_SHBr", b[0]);
+        Shader.SetGlobalVector("unity_SHBg", b[1]);
+        Shader.SetGlobalVector("unity_SHBb", b[2]);
+        Shader.SetGlobalVector("unity_SHC", cTerm);
     }
 }

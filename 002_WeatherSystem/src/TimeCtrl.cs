@@ -5,7 +5,8 @@ using UnityEngine;
 /// length, turns the sun 15 degrees an hour (rising at sunriseHour, highest six hours later)
 /// and the moon opposite it, and works out the solar and lunar fractions the sky gradients are
 /// evaluated at: the height of the sun or moon mapped to 0 (lowest) .. 0.5 (horizon) .. 1
-/// (highest). It is night while the sun is below the horizon.
+/// (highest). It is night while the sun is below the horizon. The sun and the moon stand far out
+/// from the main camera, against the direction they shine in, where the light shafts read them.
 /// </summary>
 public class TimeCtrl : MonoBehaviour
 {
@@ -23,6 +24,7 @@ public class TimeCtrl : MonoBehaviour
 
     public MyTime GameTime = new MyTime();
     public bool isNight;
+    public float celestialDistance = 10000f;
 
     public void UpdateTime()
     {
@@ -38,13 +40,16 @@ public class TimeCtrl : MonoBehaviour
         GameTime.lunarTime = 0.5f - 0.5f * sunHeight;
         isNight = sunHeight < 0f;
 
+        Vector3 centre = Camera.main != null ? Camera.main.transform.position : transform.position;
         if (Sun != null)
         {
             Sun.transform.rotation = Quaternion.Euler(sunAngle, sunAzimuth, 0f);
+            Sun.transform.position = centre - Sun.transform.forward * celestialDistance;
         }
         if (Moon != null)
         {
             Moon.transform.rotation = Quaternion.Euler(sunAngle + 180f, sunAzimuth, 0f);
+            Moon.transform.position = centre - Moon.transform.forward * celestialDistance;
         }
     }
 }

@@ -197,6 +197,9 @@ namespace Game.Tests
             Assert.Same(depth.depthRT, Shader.GetGlobalTexture("_CameraDepthTexture"));
             EngineHost.RunFrame();
             Assert.Equal(depth.colorRT.name, Buffer.Find("Blit")[0].args[0].ToString());
+            var shown = Graphics.FrameDraws.Last();
+            Assert.Same(depth.colorRT, shown.sourceTexture);
+            Assert.Null(shown.target);
             hdr.OpenDepth = false;
             Assert.False(depth.enabled);
 

@@ -131,7 +131,7 @@ namespace Game.Tests
         [Fact]
         public void CameraChainRecordsSkyAndImageEffectBuffersAsTheFlagsAsk()
         {
-            BuildSky(12f);
+            BuildSky(15f);
             Assert.Single(cam.GetCommandBuffers(CameraEvent.BeforeForwardOpaque));
             Assert.Single(cam.GetCommandBuffers(CameraEvent.BeforeImageEffects));
             EngineHost.RunFrame();
@@ -152,6 +152,14 @@ namespace Game.Tests
             Assert.Equal(1024, environ.LutTexHalf.width);
             Assert.Equal(TextureFormat.RGBAHalf, environ.LutTexHalf.format);
             Assert.Same(environ.LutTexHalf, ((Material)uber.args[2]).GetTexture("_LutTex"));
+            var shafts = (Material)effects.Find("Blit").First(b => b.args[2] is Material m && m.shader.name == "Sky/Shafts").args[2];
+            var afternoon = shafts.GetVector("_SunPosition");
+            Assert.True(afternoon.z > 0f && afternoon.y > 1f, afternoon.ToString());
+            Assert.NotEqual(Vector4.zero, ((Material)uber.args[2]).GetVector("_SunColor"));
+            time.Timeline = 9f;
+            EngineHost.RunFrame();
+            Assert.True(shafts.GetVector("_SunPosition").z < 0f);
+            Assert.Equal(Vector4.zero, ((Material)uber.args[2]).GetVector("_SunColor"));
 
             environ.openBloom = false;
             environ.openLightShaft = false;
@@ -224,6 +232,10 @@ namespace Game.Tests
             float down = Vector4.Dot(ar, new Vector4(0f, -1f, 0f, 1f)) - c.x;
             Assert.True(up > 0.6f && up < 1f, "up " + up);
             Assert.True(down < 0.4f && down > 0f, "down " + down);
+            Assert.Equal(ar, Shader.GetGlobalVector("unity_SHAr"));
+
+            LightProbeUtility.SetGradientAmbientSHCoefficients(new Color(0.1f, 0.1f, 0.1f, 1f), Color.black, Color.black, 0.2f, 0.2f, 0.2f, out ar, out ag, out ab, out br, out bg, out bb, out c);
+            ShaderGlobalCtrl.InitEditorEnv();
             Assert.Equal(ar, Shader.GetGlobalVector("unity_SHAr"));
         }
 
