@@ -295,6 +295,8 @@ public class MiniHtmlParser
             Eat(ref s);
             if (s >= mTxtLen || mTxt[s++] != '>')
             {
+                while (m_data_list.size > bodyStart)
+                    m_data_list.RemoveAt(m_data_list.size - 1);
                 m_atom_stack.RemoveAt(m_atom_stack.size - 1);
                 return false;
             }

@@ -863,6 +863,7 @@ public class UIRichlabel : UIWidget
         if (!mDirty) return;
         currentRichLabel = this;
         mRichNodeList.Clear();
+        mRelayoutByUser = false;
         mDirty = false;
         if (!string.IsNullOrEmpty(mText))
         {

@@ -702,6 +702,7 @@ public class UIScrollViewSystem : MonoBehaviour
         ResetAllFlag();// 将子节点数据缓存缓存 强制刷新出来
         int firstIndex = GetFirstCellIndex();
         Init();
+        if (bHasMask) SetMaskTexture(maskTexture);
         MoveTo(firstIndex, true);
     }
 
@@ -2136,7 +2137,7 @@ public class UIScrollViewSystem : MonoBehaviour
         if (targetTexture != null)
         {
             // 设置真实的纹理
-            Material material = targetTexture.drawCall.dynamicMaterial;
+            Material material = targetTexture.drawCall != null ? targetTexture.drawCall.dynamicMaterial : targetTexture.material;
             if (material != null)
             {
                 material.SetTexture("_MaskTex", tex);

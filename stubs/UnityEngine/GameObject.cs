@@ -219,9 +219,9 @@ namespace UnityEngine
         internal override void DestroyNow()
         {
             if (m_Destroyed) return;
-            foreach (Transform child in transform) child.gameObject.DestroyNow();
             bool wasActive = activeInHierarchy;
             for (int i = m_Components.Count - 1; i >= 0; i--) m_Components[i].Deactivate(wasActive, true);
+            foreach (Transform child in transform) child.gameObject.DestroyNow();
             var t = (Transform)m_Components[0];
             if (!ReferenceEquals(t.m_Parent, null)) t.m_Parent.m_Children.Remove(t);
             t.m_Parent = null;

@@ -21,6 +21,7 @@ namespace Game.Tests
             var result = parser.Parse("ab<font color='#ff0000' size=\"20\">cd<b>ef</b></font><br/>gh").ToArray().Select(Segment).ToArray();
             Assert.Equal(new[] { "ab[]", "cd[font.color=#ff0000.size=20]", "ef[font.color=#ff0000.size=20/b]", "[br]", "gh[]" }, result);
             Assert.Equal(new[] { "a<b>c[]" }, parser.Parse("a<b>c").ToArray().Select(Segment).ToArray());
+            Assert.Equal(new[] { "n<s>shut</s[]" }, parser.Parse("n<s>shut</s").ToArray().Select(Segment).ToArray());
         }
 
         UIRichlabel MakeLabel(string text, int width = 300, int height = 100)
@@ -81,6 +82,10 @@ namespace Game.Tests
             var placed = Labels(rich).Single();
             Assert.Equal(new Vector3(5f, -7f, 0f), placed.transform.localPosition);
             Assert.Equal(rich.depth + 4 + 2 + 1, placed.depth);
+
+            rich.text = "aaaaaaaaaaaaaa bbbb<br>cc";
+            EngineHost.RunFrame();
+            Assert.Equal(3, Labels(rich).Length);
         }
 
         [Fact]
@@ -152,7 +157,7 @@ namespace Game.Tests
             var first = UIRichlabel.Create(root, "one two", 300, 40);
             EngineHost.RunFrame();
             var widget = Labels(first).Single();
-            Object.Destroy(first);
+            Object.Destroy(first.gameObject);
             EngineHost.RunFrame();
             var second = UIRichlabel.Create(root, "three", 300, 40);
             EngineHost.RunFrame();

@@ -23,6 +23,7 @@ namespace Game.Tests
             Screen.width = 1280;
             Screen.height = 720;
             typeof(ResCommon).GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(UIRichlabel).GetField("WidgetPool", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Root = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
             CopyDirectory(Path.Combine(AppContext.BaseDirectory, "StreamingAssets"), Path.Combine(Root, "StreamingAssets"));
             Application.SetRoot(Root);

@@ -9,7 +9,7 @@ namespace Game.Tests
         GameObject root;
         Camera uiCam;
 
-        UIScrollViewSystem MakeList(int count, UIScrollViewSystem.Movement movement = UIScrollViewSystem.Movement.Vertical, string dic = "")
+        UIScrollViewSystem MakeList(int count, UIScrollViewSystem.Movement movement = UIScrollViewSystem.Movement.Vertical, string dic = "", bool mask = false)
         {
             root = MakeUIRoot();
             root.transform.localScale = Vector3.one * (2f / 720f);
@@ -29,7 +29,7 @@ namespace Game.Tests
             StartLua("log = {} function update(go, i, ...) table.insert(log, 'u' .. i .. ':' .. go.name) end " +
                      "function invisible(go, i) table.insert(log, 'x' .. i) end function scrolled() table.insert(log, 'scroll') end " +
                      "function stopped() table.insert(log, 'stop') end function released(d) table.insert(log, 'release') end");
-            var view = UIScrollViewSystem.Create(root, new Vector2(400f, 300f), new Vector2(400f, 100f), count, movement, template, Fn("update"), dic, 1f, false);
+            var view = UIScrollViewSystem.Create(root, new Vector2(400f, 300f), new Vector2(400f, 100f), count, movement, template, Fn("update"), dic, 1f, mask);
             view.SetCellInvisibleCallBack(Fn("invisible"));
             view.SetOnScrollCallBack(Fn("scrolled"));
             view.SetMoveStopCallBack(Fn("stopped"));
@@ -194,8 +194,11 @@ namespace Game.Tests
         [Fact]
         public void RenderCameraSleepsScreenChangesRebuildAndMaskAndBorderApply()
         {
-            var view = MakeList(20);
+            var view = MakeList(20, mask: true);
             Frame();
+            var mask = new Texture2D(4, 4) { name = "mask" };
+            view.SetMaskTexture(mask);
+            Assert.Same(mask, view.transform.Find("renderTexture").GetComponent<UITexture>().drawCall.dynamicMaterial.GetTexture("_MaskTex"));
             view.justFrameCount = 0;
             var cam = view.GetComponentInChildren<UICamera>().GetComponent<Camera>();
             for (int i = 0; i < 4; i++) Frame();
@@ -213,8 +216,7 @@ namespace Game.Tests
 
             Frame();
             var target = view.transform.Find("renderTexture").GetComponent<UITexture>();
-            var mask = new Texture2D(4, 4) { name = "mask" };
-            view.SetMaskTexture(mask);
+            Assert.Equal("Unlit/CameraRenderMask", target.drawCall.dynamicMaterial.shader.name);
             Assert.Same(mask, target.drawCall.dynamicMaterial.GetTexture("_MaskTex"));
             view.OpenBorderTransparent(10f, 20f, 0f, 0f);
             Assert.Equal("Unlit/CameraRenderAlphaBlend", target.shader.name);
