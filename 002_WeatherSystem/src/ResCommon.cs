@@ -200,6 +200,7 @@ public class ResCommon
             GrassData grassData = ScriptableObject.CreateInstance<GrassData>();
             GameObject root = new GameObject("GrassRoot_" + sceneName);
             LitJson.JsonData assets = json["assets"];
+            System.Collections.Generic.SortedList<int, GameObject> prefabsByIndex = new System.Collections.Generic.SortedList<int, GameObject>();
             for (int i = 0; i < assets.Count; i++)
             {
                 GrassAsset asset = new GrassAsset();
@@ -210,8 +211,10 @@ public class ResCommon
                 AssetBundle bundle = mInstance.getbundleInStreamingAsset(asset.fbxBundle);
                 GameObject prefab = bundle != null ? bundle.LoadAsset<GameObject>(asset.prefabPath) : null;
                 GameObject grass = prefab != null ? Object.Instantiate(prefab) : new GameObject(asset.prefabPath);
-                grass.transform.SetParent(root.transform, false);
+                prefabsByIndex.Add(asset.index, grass);
             }
+            foreach (GameObject grass in prefabsByIndex.Values)
+                grass.transform.SetParent(root.transform, false);
             LitJson.JsonData groups = json["groups"];
             for (int i = 0; i < groups.Count; i++)
             {

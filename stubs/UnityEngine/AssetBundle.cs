@@ -1,6 +1,8 @@
 // Stand-in of UnityEngine.AssetBundle. The stand-in bundle format is a text file listing the asset
 // names it holds, one a line; LoadAsset hands back a blank placeholder of the asked type named after
-// the entry, or null when the bundle does not list it.
+// the entry, or null when the bundle does not list it. A prefab's placeholder carries the components
+// that the file of its entry in the folder named after the bundle lists, one a line (a MeshFilter
+// with a blank mesh, a renderer with a blank material).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -104,7 +106,7 @@ namespace UnityEngine
                 var content = m_ContentFolder == null ? null : Path.Combine(m_ContentFolder, entry);
                 if (type == typeof(Object)) type = Placeholder.TypeOf(entry);
                 if (type == typeof(TextAsset) && content != null && File.Exists(content)) asset = TextAsset.FromBytes(assetName, File.ReadAllBytes(content));
-                else asset = Placeholder.Create(type, assetName);
+                else asset = Placeholder.Create(type, assetName, content);
                 m_Loaded[key] = asset;
             }
             return asset;
@@ -140,7 +142,7 @@ namespace UnityEngine
 
     /// <summary>Stand-in only: the blank asset of a type, named after its entry. A text asset of a bundle
     /// loaded from a file takes its bytes from the file of the same entry in the folder named after
-    /// the bundle, when there is one.</summary>
+    /// the bundle, when there is one; so does a prefab the components it lists.</summary>
     public static class Placeholder
     {
         /// <summary>The asset type an entry's extension names, for loads that ask for any type.</summary>
@@ -156,13 +158,21 @@ namespace UnityEngine
             }
         }
 
-        public static Object Create(Type type, string name)
+        public static Object Create(Type type, string name, string content = null)
         {
             Object o;
             if (type == typeof(Object) || type == typeof(GameObject))
             {
                 var go = new GameObject(name);
                 GameObject.s_All.Remove(go);
+                if (content != null && File.Exists(content))
+                    foreach (var line in File.ReadAllLines(content))
+                    {
+                        if (line.Trim().Length == 0) continue;
+                        var c = go.AddComponent(Type.GetType("UnityEngine." + line.Trim(), true));
+                        if (c is MeshFilter) ((MeshFilter)c).sharedMesh = new Mesh { name = name };
+                        if (c is Renderer) ((Renderer)c).sharedMaterial = new Material((Shader)null) { name = name };
+                    }
                 o = go;
             }
             else o = (Object)Activator.CreateInstance(type, true);

@@ -36,6 +36,8 @@ namespace Game.Tests
             Assert.Equal(new[] { 64, 100 }, InstancedCounts());
             var near = Graphics.FrameDraws.First(d => d.count == 100);
             Assert.Equal(new Vector3(-2.5f, 0f, 7.5f), near.matrices[0].MultiplyPoint3x4(Vector3.zero));
+            Assert.Equal("grass_a", near.mesh.name);
+            Assert.Equal("grass_a", near.material.name);
 
             role.position = new Vector3(1f, 0f, 2f);
             EngineHost.RunFrame();
@@ -48,6 +50,21 @@ namespace Game.Tests
             cam.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
             EngineHost.RunFrames(2);
             Assert.Equal(new[] { 10 }, InstancedCounts());
+
+            cam.transform.rotation = Quaternion.identity;
+            string bundle = "\"fbxBundle\":\"scene/grass/grass_a.unity3d\"";
+            System.IO.File.WriteAllText(System.IO.Path.Combine(Application.streamingAssetsPath, "scene/grass/mixed.json"),
+                "{\"assets\":[{\"index\":1,\"prefabPath\":\"fern\"," + bundle + "},{\"index\":0,\"prefabPath\":\"grass_a\"," + bundle + "}]," +
+                "\"groups\":[{\"assetIndex\":0,\"position\":[0,0,5],\"boundRadius\":1.0,\"instances\":[[0,0,5,1]]}]}");
+            new GameObject("mixed").AddComponent<GrassGPUManager>().InitGrass("mixed", cam, role);
+            SystemInfo.supportsInstancing = false;
+            var plain = new GameObject("plain").AddComponent<GrassGPUManager>();
+            plain.showLevel = GrassGPUManager.ShowLevel.low;
+            plain.InitGrass("meadow", cam, role);
+            SystemInfo.supportsInstancing = true;
+            EngineHost.RunFrames(2);
+            Assert.Equal("grass_a", Graphics.FrameDraws.Single(d => d.kind == "DrawMeshInstanced" && d.count == 1).mesh.name);
+            Assert.Contains(Graphics.FrameDraws, d => d.kind == "DrawMesh" && d.mesh.name == "grass_a");
 
             var bare = new GameObject("bare").AddComponent<GrassGPUManager>();
             bare.MainCamera = cam;
