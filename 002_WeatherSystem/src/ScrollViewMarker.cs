@@ -54,7 +54,7 @@ public class ScrollViewMarker
 		}
 		else
 		{
-			ScrollViewMarker.scrollProfiler.Add(n, p);
+			ScrollViewMarker.scrollProfiler.Add(n, new ScrollViewProfiler { name = n, startTime = p.startTime, endTime = p.endTime, totalTime = p.totalTime, frame = p.frame });
 		}
 		WindowMarker.MarkScrollView(p);
 	}

@@ -381,7 +381,7 @@ public class WindowMarker
 	[DoNotToLua]
 	public static void MarkDrawCallMessage(string windowName, int drawcalls, int trianglles, int verts)
 	{
-		if (!WindowMarker.recording || WhiteList.Contain(windowName))
+		if (!WindowMarker.recording || WhiteList.Contain(windowName) || WindowMarker.disabledMarkers.Contains(windowName))
 		{
 			return;
 		}
@@ -483,7 +483,7 @@ public class WindowMarker
 	[DoNotToLua]
 	public static void CountObject(string windowName, GameObject o)
 	{
-		if (!WindowMarker.recording || o == null || WhiteList.Contain(windowName))
+		if (!WindowMarker.recording || o == null || WhiteList.Contain(windowName) || WindowMarker.disabledMarkers.Contains(windowName))
 		{
 			return;
 		}

@@ -15,6 +15,7 @@ namespace Game.Tests
             WindowMarker.unFinishMarker.Clear();
             WindowMarker.againReadMarkList.Clear();
             WindowMarker.againMarketList.Clear();
+            ScrollViewMarker.scrollProfiler.Clear();
             WindowMarker.recording = true;
         }
 
@@ -103,7 +104,11 @@ namespace Game.Tests
             Assert.Equal(2, bag.ScriptsCount);
             Assert.Empty(WindowMarker.unFinishMarker);
 
+            var scroll = bag.scrollViewUpdateList.Single();
+            double scrolled = scroll.totalTime;
             var again = OpenWindow("bag");
+            Assert.Equal(scrolled, scroll.totalTime);
+            Assert.NotSame(ScrollViewMarker.scrollProfiler["list"], scroll);
             Assert.NotSame(bag, again);
             Assert.Equal("bag_Again_Open", again.layoutName);
 
@@ -113,6 +118,8 @@ namespace Game.Tests
             Assert.True(WhiteList.Contain("debug"));
             WindowMarker.EnableMarker("shop", false);
             WindowMarker.Mark("shop", WindowOpenStat.OPEN_WINDOW_BEGIN);
+            WindowMarker.MarkDrawCallMessage("shop", 1, 2, 3);
+            WindowMarker.CountObject("shop", new GameObject("shop"));
             Assert.False(WindowMarker.markerList.ContainsKey("shop"));
             WindowMarker.EnableMarker("shop", true);
             OpenWindow("shop");
