@@ -1,5 +1,6 @@
 // Stand-in of ComponentAce zlib's ZStream: the members DataDeflate calls, handing the real work to
-// System.IO.Compression's zlib format.
+// System.IO.Compression's zlib format. As zlib does, data that does not shrink is stored, and a
+// stream that ends before its Adler-32 check is an error.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -55,12 +56,19 @@ namespace ComponentAce.Compression.Libs.zlib
             {
                 TakeInput();
                 if (flush != Z_FINISH) return Z_OK;
-                var packed = new MemoryStream();
-                using (var z = new ZLibStream(packed, m_Level, true)) m_Input.WriteTo(z);
-                m_Pending = packed.ToArray();
+                m_Pending = Pack(m_Level);
+                var stored = Pack(CompressionLevel.NoCompression);
+                if (stored.Length < m_Pending.Length) m_Pending = stored;
                 m_PendingPos = 0;
             }
             return GiveOutput();
+        }
+
+        byte[] Pack(CompressionLevel level)
+        {
+            var packed = new MemoryStream();
+            using (var z = new ZLibStream(packed, level, true)) m_Input.WriteTo(z);
+            return packed.ToArray();
         }
 
         public int deflateEnd()
@@ -93,6 +101,12 @@ namespace ComponentAce.Compression.Libs.zlib
                     msg = e.Message;
                     return Z_DATA_ERROR;
                 }
+                var input = m_Input.ToArray();
+                if (input.Length < 6 || System.Buffers.Binary.BinaryPrimitives.ReadUInt32BigEndian(input.AsSpan(input.Length - 4)) != Adler32(plain.ToArray()))
+                {
+                    msg = "incomplete or corrupt stream";
+                    return Z_DATA_ERROR;
+                }
                 m_Pending = plain.ToArray();
                 m_PendingPos = 0;
             }
@@ -104,6 +118,17 @@ namespace ComponentAce.Compression.Libs.zlib
             m_Input = null;
             m_Pending = null;
             return Z_OK;
+        }
+
+        static uint Adler32(byte[] data)
+        {
+            uint a = 1, b = 0;
+            foreach (var x in data)
+            {
+                a = (a + x) % 65521;
+                b = (b + a) % 65521;
+            }
+            return (b << 16) | a;
         }
 
         void TakeInput()

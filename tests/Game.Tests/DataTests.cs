@@ -98,6 +98,16 @@ namespace Game.Tests
             Assert.Equal(input, output);
 
             Assert.Equal(-1, DataDeflate.Inflate(Sample(40), 40, output, output.Length));
+            Assert.Equal(-1, DataDeflate.Inflate(packed, packedLength / 2, output, output.Length));
+
+            var noise = new byte[3000];
+            new System.Random(7).NextBytes(noise);
+            var stored = new byte[3064];
+            int storedLength = DataDeflate.Deflate(ref stored, stored.Length, ref noise, noise.Length);
+            Assert.InRange(storedLength, 3000, 3013);
+            var back = new byte[3000];
+            Assert.Equal(3000, DataDeflate.Inflate(stored, storedLength, back, back.Length));
+            Assert.Equal(noise, back);
         }
 
         [Fact]
