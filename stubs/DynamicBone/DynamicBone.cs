@@ -1,6 +1,7 @@
 // Stand-in for the dynamic bone plug-in that DynamicBoneController drives, written from the
-// controller's calls: a verlet spring chain built from m_Root's hierarchy, pushed out of its
-// colliders and the controller's faces, and written back to the bone transforms.
+// controller's calls: a verlet spring chain built from m_Root's hierarchy when it starts or the
+// controller sets its reference, pushed out of its colliders and the controller's faces, and
+// written back to the bone transforms.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -37,6 +38,14 @@ public class DynamicBone : MonoBehaviour
     private int mColliderCount = 1;
     private float mBoneTotalLength;
     private Vector3 mObjectPrevPosition;
+
+    void Start()
+    {
+        if (m_Particles.Count == 0)
+        {
+            SetupParticles();
+        }
+    }
 
     public void SetControllerRef(DynamicBoneController controller)
     {

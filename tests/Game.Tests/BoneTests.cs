@@ -95,7 +95,6 @@ namespace Game.Tests
             bone.m_Template._Gravity = new Vector3(0, -100, 0);
             var sagging = Controller(false);
             sagging.AddDyBone(bone);
-            bone.SetControllerRef(sagging);
             EngineHost.RunFrames(30);
             Assert.True(Tip(hang).position.y < -0.2f, Tip(hang).position.ToString());
             AssertNear(1f, (Tip(hang).position - hang.position).magnitude);
