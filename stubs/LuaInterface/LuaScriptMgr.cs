@@ -1,4 +1,5 @@
-// Stand-in of the game's Lua binding (the script manager), handing the Lua work to MoonSharp.
+// Stand-in of the game's Lua binding (the script manager, its path delegate and the DoNotToLua
+// attribute), handing the Lua work to MoonSharp.
 using System;
 using LuaInterface;
 
@@ -55,11 +56,6 @@ public class LuaScriptMgr
     public void PushGlobalIndexToLua(string name, object value)
     {
         lua[name] = value;
-    }
-
-    public LuaFunction GetLuaFunction(string name)
-    {
-        return lua.GetFunction(name);
     }
 
     public void Destroy()

@@ -11,13 +11,10 @@ public class UICamera : MonoBehaviour
         public Vector2 pos;
         public Vector2 lastPos;
         public Vector2 delta;
-        public Vector2 totalDelta;
         public GameObject last;
         public GameObject current;
         public GameObject pressed;
         public GameObject dragged;
-        public bool dragStarted = false;
-        public float pressTime = 0f;
     }
 
     public static BetterList<UICamera> list = new BetterList<UICamera>();
@@ -25,7 +22,6 @@ public class UICamera : MonoBehaviour
     public static MouseOrTouch currentTouch = null;
     public static int currentTouchID = -1;
     public static Vector2 lastEventPosition = Vector2.zero;
-    public static GameObject hoveredObject;
 
     public bool debug = false;
     /// <summary>The fork's camera that takes the touches for this UI camera (its own camera when unset).</summary>
@@ -34,8 +30,6 @@ public class UICamera : MonoBehaviour
     public Vector4 raycastRect = Vector4.zero;
 
     Camera mCam;
-
-    public Camera cachedCamera { get { if (mCam == null) mCam = GetComponent<Camera>(); return mCam; } }
 
     public static void Notify(GameObject go, string funcName, object obj)
     {

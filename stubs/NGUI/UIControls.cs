@@ -42,7 +42,6 @@ public class UIScrollView : MonoBehaviour
 
     public Movement movement = Movement.Horizontal;
     public ShowCondition showScrollBars = ShowCondition.OnlyIfNeeded;
-    public UIProgressBar horizontalScrollBar;
     public UIProgressBar verticalScrollBar;
 
     UIPanel mPanel;

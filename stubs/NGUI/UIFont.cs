@@ -7,7 +7,6 @@ public class UIFont : MonoBehaviour
 {
     public int defaultSize = 32;
     public Material material;
-    public bool isDynamic { get { return false; } }
 
     public static UIFont CreateSDF(string name)
     {

@@ -227,7 +227,6 @@ public class UIRoot : MonoBehaviour
     public static List<UIRoot> list = new List<UIRoot>();
 
     public Scaling scalingStyle = Scaling.Flexible;
-    public int manualWidth = 1280;
     public int manualHeight = 720;
     public int minimumHeight = 320;
     public int maximumHeight = 1536;

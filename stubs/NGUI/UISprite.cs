@@ -19,7 +19,6 @@ public class UIBasicSprite : UIWidget
     public virtual Type type { get { return mType; } set { if (mType != value) { mType = value; MarkAsChanged(); } } }
     public FillDirection fillDirection { get { return mFillDirection; } set { if (mFillDirection != value) { mFillDirection = value; MarkAsChanged(); } } }
     public float fillAmount { get { return mFillAmount; } set { float v = Mathf.Clamp01(value); if (mFillAmount != v) { mFillAmount = v; MarkAsChanged(); } } }
-    public bool invert { get { return mInvert; } set { if (mInvert != value) { mInvert = value; MarkAsChanged(); } } }
     public Flip flip { get { return mFlip; } set { if (mFlip != value) { mFlip = value; MarkAsChanged(); } } }
 }
 
@@ -176,8 +175,6 @@ public class UISpriteData
     public int x = 0, y = 0, width = 0, height = 0;
     public int borderLeft = 0, borderRight = 0, borderTop = 0, borderBottom = 0;
     public int paddingLeft = 0, paddingRight = 0, paddingTop = 0, paddingBottom = 0;
-
-    public bool hasBorder { get { return (borderLeft | borderRight | borderTop | borderBottom) != 0; } }
 }
 
 public class UIAtlas : MonoBehaviour
@@ -196,13 +193,6 @@ public class UIAtlas : MonoBehaviour
         if (string.IsNullOrEmpty(name)) return null;
         foreach (var s in mSprites) if (s.name == name) return s;
         return null;
-    }
-
-    public BetterList<string> GetListOfSprites()
-    {
-        var list = new BetterList<string>();
-        foreach (var s in mSprites) list.Add(s.name);
-        return list;
     }
 }
 

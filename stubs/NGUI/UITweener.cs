@@ -1,4 +1,4 @@
-// Stand-in of the game's NGUI fork: tweens that advance on Update over their duration with the
+// Stand-in of the game's NGUI fork: tweens (UITweener, TweenScale) that advance on Update over their duration with the
 // game's TweenType easing (None shapes the time with animationCurve instead), and tell
 // onfinishedCallBack which way they ran when done.
 using System;
@@ -17,7 +17,6 @@ public abstract class UITweener : MonoBehaviour
     public bool ignoreTimeScale = true;
     public float delay = 0f;
     public float duration = 1f;
-    public int tweenGroup = 0;
     public List<EventDelegate> onFinished = new List<EventDelegate>();
     /// <summary>The fork's finish hook: called with true when a forward run ends, false for a reverse one.</summary>
     public Action<bool> onfinishedCallBack;
@@ -40,10 +39,6 @@ public abstract class UITweener : MonoBehaviour
             return mAmountPerDelta;
         }
     }
-
-    public float tweenFactor { get { return mFactor; } set { mFactor = Mathf.Clamp01(value); } }
-
-    public bool isForward { get { return amountPerDelta > 0f; } }
 
     protected virtual void Start() { Update(); }
 

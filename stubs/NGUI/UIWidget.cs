@@ -14,7 +14,6 @@ public class UIRect : MonoBehaviour
     protected Transform mTrans;
     protected bool mStarted = false;
 
-    public GameObject cachedGameObject { get { if (mGo == null) mGo = gameObject; return mGo; } }
     public Transform cachedTransform { get { if (mTrans == null) mTrans = transform; return mTrans; } }
 
     public virtual float alpha { get; set; } = 1f;
@@ -108,8 +107,6 @@ public class UIWidget : UIRect
         set { if (mHeight != value) { mHeight = Mathf.Max(2, value); MarkAsChanged(); } }
     }
 
-    public Vector2 localSize { get { return new Vector2(mWidth, mHeight); } }
-
     public virtual int depth
     {
         get { return mDepth; }
@@ -117,8 +114,6 @@ public class UIWidget : UIRect
     }
 
     public UIRoot root { get { return GetComponentInParent<UIRoot>(); } }
-
-    public int raycastDepth { get { return (panel != null ? panel.depth * 1000 : 0) + mDepth; } }
 
     public UIPanel panel
     {
@@ -190,14 +185,6 @@ public class UIWidget : UIRect
         pos.y = Mathf.Round(pos.y);
         pos.z = Mathf.Round(pos.z);
         cachedTransform.localPosition = pos;
-    }
-
-    public void SetRect(float x, float y, float w, float h)
-    {
-        var offset = pivotOffset;
-        cachedTransform.localPosition = new Vector3(x + offset.x * w, y + offset.y * h);
-        width = Mathf.RoundToInt(w);
-        height = Mathf.RoundToInt(h);
     }
 
     public virtual void CheckNeedOpenWindow() { }

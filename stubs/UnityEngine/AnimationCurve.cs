@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
-
     public struct Keyframe
     {
         public float time, value, inTangent, outTangent;
@@ -21,8 +19,6 @@ namespace UnityEngine
         public AnimationCurve() { }
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
-        public WrapMode preWrapMode { get; set; }
-        public WrapMode postWrapMode { get; set; }
         public int length { get { return m_Keys.Count; } }
         public Keyframe this[int index] { get { return m_Keys[index]; } }
 
@@ -42,18 +38,12 @@ namespace UnityEngine
             return i;
         }
 
-        public void MoveKey(int index, Keyframe key) { m_Keys.RemoveAt(index); AddKey(key); }
-        public void RemoveKey(int index) { m_Keys.RemoveAt(index); }
-
         public float Evaluate(float time)
         {
             if (m_Keys.Count == 0) return 0f;
             var first = m_Keys[0];
             var last = m_Keys[m_Keys.Count - 1];
             if (m_Keys.Count == 1) return first.value;
-            float span = last.time - first.time;
-            if (time > last.time && (postWrapMode == WrapMode.Loop || postWrapMode == WrapMode.PingPong) && span > 0f)
-                time = postWrapMode == WrapMode.Loop ? first.time + Mathf.Repeat(time - first.time, span) : first.time + Mathf.PingPong(time - first.time, span);
             if (time <= first.time) return first.value;
             if (time >= last.time) return last.value;
             int i = 1;
@@ -72,11 +62,6 @@ namespace UnityEngine
         {
             float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
         }
 
         public static AnimationCurve Constant(float timeStart, float timeEnd, float value)

@@ -8,8 +8,6 @@ namespace UnityEngine
         OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16
     }
 
-    public enum SystemLanguage { Chinese = 6, English = 10, ChineseSimplified = 40, ChineseTraditional = 41, Unknown = 42 }
-
     public static class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
@@ -21,16 +19,9 @@ namespace UnityEngine
         public static string dataPath { get; set; } = Environment.CurrentDirectory + "/Data";
         public static string streamingAssetsPath { get; set; } = Environment.CurrentDirectory + "/StreamingAssets";
         public static string persistentDataPath { get; set; } = Environment.CurrentDirectory + "/persistent";
-        public static string temporaryCachePath { get; set; } = System.IO.Path.GetTempPath();
         public static bool isPlaying { get; set; } = true;
-        public static bool isEditor { get; set; }
         public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.ChineseSimplified;
-        public static string version { get; set; } = "1.0";
-        public static string unityVersion { get { return "2017.4.0f1"; } }
-        public static int targetFrameRate { get; set; } = 30;
-        public static bool runInBackground { get; set; }
 
         /// <summary>Stand-in only: points the three folders at one root, data beside the streaming assets.</summary>
         public static void SetRoot(string root)
@@ -39,9 +30,6 @@ namespace UnityEngine
             streamingAssetsPath = root + "/StreamingAssets";
             persistentDataPath = root + "/persistent";
         }
-
-        public static void Quit() { }
-        public static void OpenURL(string url) { }
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {

@@ -15,8 +15,6 @@ namespace UnityEngine
         public bool isDone { get; internal set; } = true;
         public float progress { get { return isDone ? 1f : 0f; } }
         public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed { add { value(this); } remove { } }
     }
 
     public class AssetBundleCreateRequest : AsyncOperation
@@ -45,8 +43,6 @@ namespace UnityEngine
                 if (entry.Length > 0) m_Entries.Add(entry);
             }
         }
-
-        public bool isStreamedSceneAssetBundle { get { return false; } }
 
         public static AssetBundle LoadFromFile(string path)
         {
@@ -128,8 +124,6 @@ namespace UnityEngine
             foreach (var e in m_Entries) list.Add(LoadAsset(e, type));
             return list.ToArray();
         }
-
-        public AssetBundleRequest LoadAllAssetsAsync() { var all = LoadAllAssets(); return new AssetBundleRequest { allAssets = all, asset = all.Length > 0 ? all[0] : null }; }
 
         public void Unload(bool unloadAllLoadedObjects)
         {

@@ -1,5 +1,6 @@
-// Stand-in of UnityEngine.Camera: holds its settings, computes its projections, and is "rendered"
-// by EngineHost each frame by sending the render messages and callbacks; nothing is drawn.
+// Stand-in of UnityEngine.Camera (with Ray and the camera enums): holds its settings, computes its
+// projections, and is "rendered" by EngineHost each frame by sending the render messages and
+// callbacks; nothing is drawn.
 using System;
 using System.Collections.Generic;
 
@@ -52,9 +53,6 @@ namespace UnityEngine
             }
         }
 
-        public static Camera[] allCameras { get { return s_Enabled.FindAll(c => c.isActiveAndEnabled).ToArray(); } }
-        public static int allCamerasCount { get { return allCameras.Length; } }
-
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public float fieldOfView { get; set; } = 60f;
@@ -62,7 +60,6 @@ namespace UnityEngine
         public float farClipPlane { get; set; } = 1000f;
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
-        public int eventMask { get; set; } = -1;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
@@ -77,8 +74,6 @@ namespace UnityEngine
         public bool useOcclusionCulling { get; set; } = true;
         public bool forceIntoRenderTexture { get; set; }
         public float[] layerCullDistances { get; set; } = new float[32];
-        public bool layerCullSpherical { get; set; }
-        public int targetDisplay { get; set; }
         Matrix4x4? m_Projection;
 
         public Rect pixelRect
@@ -107,8 +102,6 @@ namespace UnityEngine
             set { m_Projection = value; }
         }
 
-        public void ResetProjectionMatrix() { m_Projection = null; }
-
         readonly Dictionary<Rendering.CameraEvent, List<Rendering.CommandBuffer>> m_Buffers = new Dictionary<Rendering.CameraEvent, List<Rendering.CommandBuffer>>();
 
         public int commandBufferCount { get { int n = 0; foreach (var l in m_Buffers.Values) n += l.Count; return n; } }
@@ -126,7 +119,6 @@ namespace UnityEngine
             if (m_Buffers.TryGetValue(evt, out list)) list.RemoveAll(b => b == buffer);
         }
 
-        public void RemoveCommandBuffers(Rendering.CameraEvent evt) { m_Buffers.Remove(evt); }
         public void RemoveAllCommandBuffers() { m_Buffers.Clear(); }
 
         public Rendering.CommandBuffer[] GetCommandBuffers(Rendering.CameraEvent evt)
@@ -138,14 +130,11 @@ namespace UnityEngine
         public Shader replacementShader { get; private set; }
         public string replacementTag { get; private set; }
         public void SetReplacementShader(Shader shader, string replacementTag) { replacementShader = shader; this.replacementTag = replacementTag; }
-        public void ResetReplacementShader() { replacementShader = null; replacementTag = null; }
 
         public Matrix4x4 worldToCameraMatrix
         {
             get { return Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse; }
         }
-
-        public Matrix4x4 cameraToWorldMatrix { get { return worldToCameraMatrix.inverse; } }
 
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
@@ -184,22 +173,7 @@ namespace UnityEngine
             return new Vector3((position.x - r.x) / r.width, (position.y - r.y) / r.height, position.z);
         }
 
-        public Vector3 ViewportToScreenPoint(Vector3 position)
-        {
-            var r = pixelRect;
-            return new Vector3(r.x + position.x * r.width, r.y + position.y * r.height, position.z);
-        }
-
         public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
-
-        public Ray ViewportPointToRay(Vector3 position)
-        {
-            var near = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-            var far = ViewportToWorldPoint(new Vector3(position.x, position.y, farClipPlane));
-            return new Ray(near, far - near);
-        }
-
-        public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }
 
         /// <summary>Sends the render messages to this camera's components, as a render would.</summary>
         public void Render()

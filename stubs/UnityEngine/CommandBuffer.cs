@@ -1,5 +1,6 @@
 // Stand-in of UnityEngine.Rendering.CommandBuffer: keeps the list of commands recorded into it;
-// nothing is executed.
+// nothing is executed. Also the types its commands take (CameraEvent, RenderTargetIdentifier,
+// RenderTextureDescriptor and the texture enums).
 using System.Collections.Generic;
 
 namespace UnityEngine.Rendering
@@ -55,7 +56,6 @@ namespace UnityEngine.Rendering
         public readonly List<Command> commands = new List<Command>();
 
         public string name { get; set; } = "";
-        public int sizeInBytes { get { return commands.Count * 16; } }
 
         void Add(string name, params object[] args) { commands.Add(new Command { name = name, args = args }); }
 

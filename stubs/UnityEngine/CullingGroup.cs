@@ -54,12 +54,9 @@ namespace UnityEngine
 
         public void SetBoundingSpheres(BoundingSphere[] array) { m_Spheres = array ?? new BoundingSphere[0]; Resize(); }
         public void SetBoundingSphereCount(int count) { m_Count = count; Resize(); }
-        public void EraseSwapBack(int index) { m_Spheres[index] = m_Spheres[m_Count - 1]; m_Count--; }
         public void SetBoundingDistances(float[] distances) { m_Distances = distances == null ? new float[0] : (float[])distances.Clone(); }
         public void SetDistanceReferencePoint(Transform transform) { m_Reference = transform; }
         public void SetDistanceReferencePoint(Vector3 point) { m_Reference = null; m_ReferencePoint = point; }
-        public bool IsVisible(int index) { return index < m_Visible.Length && m_Visible[index]; }
-        public int GetDistance(int index) { return index < m_Band.Length ? m_Band[index] : m_Distances.Length; }
 
         void Resize()
         {

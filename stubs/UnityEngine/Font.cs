@@ -15,8 +15,6 @@ namespace UnityEngine
         public int glyphWidth;
         public int glyphHeight;
         public int minX, maxX, minY, maxY;
-        public Vector2 uvBottomLeft, uvBottomRight, uvTopLeft, uvTopRight;
-        public int bearing { get { return minX; } }
         public float width { get { return advance; } }
     }
 
@@ -29,10 +27,7 @@ namespace UnityEngine
 
         public bool dynamic { get { return true; } }
         public int fontSize { get; set; } = 16;
-        public int lineHeight { get { return fontSize; } }
         public Material material { get; set; }
-
-        public bool HasCharacter(char c) { return true; }
 
         public void RequestCharactersInTexture(string characters) { RequestCharactersInTexture(characters, fontSize, FontStyle.Normal); }
         public void RequestCharactersInTexture(string characters, int size) { RequestCharactersInTexture(characters, size, FontStyle.Normal); }

@@ -1,4 +1,5 @@
-// Stand-in of UnityEngine.GameObject: components, active state, layer, messages, Find.
+// Stand-in of UnityEngine.GameObject: components, active state, layer, messages (SendMessageOptions),
+// Find; and the Scene a GameObject names.
 using System;
 using System.Collections.Generic;
 
@@ -26,7 +27,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return this; } }
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool isStatic { get; set; }
         public Scene scene { get { return default(Scene); } }
         public bool activeSelf { get { return m_ActiveSelf; } }
         [Obsolete] public bool active { get { return activeSelf; } set { SetActive(value); } }
@@ -176,12 +176,6 @@ namespace UnityEngine
                 child.gameObject.BroadcastMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
         }
 
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            for (var t = transform; t != null; t = t.parent)
-                t.gameObject.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-        }
-
         public static GameObject Find(string name)
         {
             if (name == null) return null;
@@ -200,20 +194,6 @@ namespace UnityEngine
             foreach (var go in s_All)
                 if (go.name == name && go.activeInHierarchy) return go;
             return null;
-        }
-
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (var go in s_All)
-                if (go.tag == tag && go.activeInHierarchy) return go;
-            return null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return s_All.FindAll(go => go.tag == tag && go.activeInHierarchy).ToArray();
         }
 
         internal override void DestroyNow()

@@ -23,9 +23,6 @@ namespace UnityEngine
         public static void DrawLine(Vector3 from, Vector3 to) { Drawn.Add(new Record { shape = "Line", color = color, a = from, b = to }); }
         public static void DrawRay(Vector3 from, Vector3 direction) { DrawLine(from, from + direction); }
         public static void DrawSphere(Vector3 center, float radius) { Drawn.Add(new Record { shape = "Sphere", color = color, a = center, size = radius }); }
-        public static void DrawWireSphere(Vector3 center, float radius) { Drawn.Add(new Record { shape = "WireSphere", color = color, a = center, size = radius }); }
-        public static void DrawCube(Vector3 center, Vector3 size) { Drawn.Add(new Record { shape = "Cube", color = color, a = center, b = size }); }
-        public static void DrawWireCube(Vector3 center, Vector3 size) { Drawn.Add(new Record { shape = "WireCube", color = color, a = center, b = size }); }
     }
 
     public static class Resources
@@ -43,7 +40,6 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object { return null; }
         public static Object Load(string path) { return null; }
-        public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
         public static void UnloadAsset(Object assetToUnload) { }
     }
 }

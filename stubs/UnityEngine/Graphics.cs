@@ -1,4 +1,6 @@
-// Stand-in of UnityEngine.Graphics: draws are recorded for the frame, nothing is drawn.
+// Stand-in of UnityEngine.Graphics: draws are recorded for the frame, nothing is drawn. Also
+// MaterialPropertyBlock, ScriptableObject, SystemInfo (values set by the host or a test) and the
+// rendering enums ShadowCastingMode and GraphicsDeviceType.
 using System.Collections.Generic;
 using UnityEngine.Rendering;
 
@@ -70,7 +72,6 @@ namespace UnityEngine
     {
         internal readonly PropertyTable m_Props = new PropertyTable();
 
-        public bool isEmpty { get { return !m_Props.Any; } }
         public void Clear() { m_Props.Clear(); }
         public void SetFloat(string name, float value) { m_Props.Set(name, value); }
         public void SetFloat(int id, float value) { m_Props.Set(Shader.IdToName(id), value); }
@@ -96,7 +97,6 @@ namespace UnityEngine
         public Texture GetTexture(string name) { return m_Props.Get<Texture>(name); }
         public float[] GetFloatArray(string name) { return m_Props.Get<float[]>(name); }
         public Vector4[] GetVectorArray(string name) { return m_Props.Get<Vector4[]>(name); }
-        public Matrix4x4[] GetMatrixArray(string name) { return m_Props.Get<Matrix4x4[]>(name); }
     }
 
     public class ScriptableObject : Object
@@ -114,19 +114,7 @@ namespace UnityEngine
     public static class SystemInfo
     {
         public static bool supportsInstancing { get; set; } = true;
-        public static string deviceModel { get; set; } = "StandIn";
-        public static string deviceUniqueIdentifier { get; set; } = "stand-in-device";
-        public static string graphicsDeviceName { get; set; } = "StandIn GPU";
-        public static string graphicsDeviceVersion { get; set; } = "OpenGL ES 3.0";
         public static Rendering.GraphicsDeviceType graphicsDeviceType { get; set; } = Rendering.GraphicsDeviceType.OpenGLES3;
-        public static int systemMemorySize { get; set; } = 4096;
-        public static int graphicsMemorySize { get; set; } = 1024;
-        public static int processorCount { get { return System.Environment.ProcessorCount; } }
-        public static string operatingSystem { get { return System.Environment.OSVersion.ToString(); } }
-        public static int maxTextureSize { get; set; } = 4096;
-        public static bool supportsImageEffects { get; set; } = true;
-        public static bool supportsRenderTextures { get; set; } = true;
-        public static bool supports3DTextures { get; set; } = true;
         public static int graphicsShaderLevel { get; set; } = 35;
         public static bool SupportsRenderTextureFormat(RenderTextureFormat format) { return true; }
         public static bool SupportsTextureFormat(TextureFormat format) { return true; }

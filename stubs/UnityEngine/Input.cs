@@ -24,9 +24,6 @@ namespace UnityEngine
         static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
 
         public static Vector3 mousePosition { get; set; }
-        public static int touchCount { get { return 0; } }
-        public static bool multiTouchEnabled { get; set; } = true;
-        public static bool anyKey { get { return s_Held.Count > 0; } }
 
         /// <summary>Stand-in only: presses or releases a key (or mouse button as Mouse0..2) in this frame.</summary>
         public static void SetKey(KeyCode key, bool down)
@@ -51,7 +48,6 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
         public static float GetAxis(string axisName) { float v; return s_Axes.TryGetValue(axisName, out v) ? v : 0f; }
-        public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
     }
 
     public enum TouchScreenKeyboardType { Default = 0, ASCIICapable = 1, NumbersAndPunctuation = 2, URL = 3, NumberPad = 4, PhonePad = 5, NamePhonePad = 6, EmailAddress = 7 }
@@ -66,7 +62,6 @@ namespace UnityEngine
         public TouchScreenKeyboardType type { get; private set; }
         public bool secure { get; private set; }
         public static bool visible { get { return s_Last != null && s_Last.active; } }
-        public static bool hideInput { get; set; }
 
         static TouchScreenKeyboard s_Last;
 

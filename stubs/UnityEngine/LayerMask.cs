@@ -20,11 +20,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
         public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
 
-        /// <summary>Stand-in only: names a layer, as the project's settings do.</summary>
-        public static void SetLayerName(int layer, string name) { s_Names[layer] = name; }
-
-        public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? s_Names[layer] ?? "" : ""; }
-
         public static int NameToLayer(string layerName)
         {
             for (int i = 0; i < 32; i++) if (s_Names[i] == layerName) return i;

@@ -8,8 +8,6 @@ namespace UnityEngine
     public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
     public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
     public enum LightRenderMode { Auto = 0, ForcePixel = 1, ForceVertex = 2 }
-    public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
-    public enum AmbientMode { Skybox = 0, Trilight = 1, Flat = 3, Custom = 4 }
 
     public class Light : Behaviour
     {
@@ -17,32 +15,19 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
-        public float shadowStrength { get; set; } = 1f;
         public LightShadows shadows { get; set; }
         public LightRenderMode renderMode { get; set; }
         public int cullingMask { get; set; } = -1;
-        public float bounceIntensity { get; set; } = 1f;
     }
 
     public static class RenderSettings
     {
         public static Color ambientSkyColor { get; set; } = new Color(0.212f, 0.227f, 0.259f);
-        public static Color ambientEquatorColor { get; set; } = new Color(0.114f, 0.125f, 0.133f);
-        public static Color ambientGroundColor { get; set; } = new Color(0.047f, 0.043f, 0.035f);
-        public static Color ambientLight { get { return ambientSkyColor; } set { ambientSkyColor = value; } }
         public static float ambientIntensity { get; set; } = 1f;
-        public static AmbientMode ambientMode { get; set; }
         public static bool fog { get; set; }
         public static Color fogColor { get; set; } = Color.gray;
-        public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
-        public static float fogDensity { get; set; } = 0.01f;
-        public static float fogStartDistance { get; set; }
-        public static float fogEndDistance { get; set; } = 300f;
         public static Material skybox { get; set; }
         public static Light sun { get; set; }
-        public static float reflectionIntensity { get; set; } = 1f;
-        public static Cubemap customReflection { get; set; }
     }
 
     public enum GradientMode { Blend = 0, Fixed = 1 }
@@ -76,8 +61,6 @@ namespace UnityEngine
             Array.Sort(a, (x, y) => time(x).CompareTo(time(y)));
             return a;
         }
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { this.colorKeys = colorKeys; this.alphaKeys = alphaKeys; }
 
         public Color Evaluate(float time)
         {
@@ -115,8 +98,6 @@ namespace UnityEngine
 
         public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint) { m_Normal = inNormal.normalized; m_Distance = -Vector3.Dot(m_Normal, inPoint); }
         public float GetDistanceToPoint(Vector3 point) { return Vector3.Dot(m_Normal, point) + m_Distance; }
-        public bool GetSide(Vector3 point) { return GetDistanceToPoint(point) > 0f; }
-        public Vector3 ClosestPointOnPlane(Vector3 point) { return point - m_Normal * GetDistanceToPoint(point); }
 
         public bool Raycast(Ray ray, out float enter)
         {

@@ -26,9 +26,6 @@ namespace UnityEngine
         public int renderQueue { get { return m_RenderQueue >= 0 ? m_RenderQueue : shader != null ? shader.renderQueue : 2000; } set { m_RenderQueue = value; } }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-        public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
-        public int passCount { get { return 1; } }
         public bool enableInstancing { get; set; }
 
         public string[] shaderKeywords
@@ -49,7 +46,6 @@ namespace UnityEngine
 
         public bool HasProperty(string name) { return shader != null; }
         public bool HasProperty(int id) { return shader != null; }
-        public bool SetPass(int pass) { return true; }
 
         public void SetFloat(string name, float value) { m_Props.Set(name, value); }
         public void SetFloat(int id, float value) { m_Props.Set(Shader.IdToName(id), value); }
@@ -68,12 +64,9 @@ namespace UnityEngine
         public void SetVectorArray(string name, Vector4[] values) { m_Props.Set(name, values.Clone()); }
         public void SetVectorArray(int id, Vector4[] values) { m_Props.Set(Shader.IdToName(id), values.Clone()); }
         public void SetVectorArray(string name, List<Vector4> values) { m_Props.Set(name, values.ToArray()); }
-        public void SetTextureOffset(string name, Vector2 value) { m_Props.Set(name + "_ST.offset", value); }
-        public void SetTextureScale(string name, Vector2 value) { m_Props.Set(name + "_ST.scale", value); }
 
         public float GetFloat(string name) { return m_Props.Get<float>(name); }
         public float GetFloat(int id) { return m_Props.Get<float>(Shader.IdToName(id)); }
-        public int GetInt(string name) { return (int)m_Props.Get<float>(name); }
         public Color GetColor(string name) { return m_Props.Get<Color>(name); }
         public Color GetColor(int id) { return m_Props.Get<Color>(Shader.IdToName(id)); }
         public Vector4 GetVector(string name) { return m_Props.Get<Vector4>(name); }
@@ -83,7 +76,5 @@ namespace UnityEngine
         public Texture GetTexture(int id) { return m_Props.Get<Texture>(Shader.IdToName(id)); }
         public float[] GetFloatArray(string name) { return m_Props.Get<float[]>(name); }
         public Vector4[] GetVectorArray(string name) { return m_Props.Get<Vector4[]>(name); }
-        public Vector2 GetTextureOffset(string name) { return m_Props.Get<Vector2>(name + "_ST.offset"); }
-        public Vector2 GetTextureScale(string name) { return m_Props.Has(name + "_ST.scale") ? m_Props.Get<Vector2>(name + "_ST.scale") : Vector2.one; }
     }
 }

@@ -80,12 +80,6 @@ namespace UnityEngine
             return new Vector3(v.x, v.y, v.z);
         }
 
-        public Vector3 MultiplyVector(Vector3 d)
-        {
-            var v = this * new Vector4(d.x, d.y, d.z, 0f);
-            return new Vector3(v.x, v.y, v.z);
-        }
-
         public static Matrix4x4 Translate(Vector3 v) { var m = identity; m.m03 = v.x; m.m13 = v.y; m.m23 = v.z; return m; }
         public static Matrix4x4 Scale(Vector3 v) { var m = identity; m.m00 = v.x; m.m11 = v.y; m.m22 = v.z; return m; }
 
@@ -103,17 +97,6 @@ namespace UnityEngine
 
         public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
 
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                var r = new Matrix4x4();
-                for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) r[i, j] = this[j, i];
-                return r;
-            }
-        }
-
-        public static Matrix4x4 Transpose(Matrix4x4 m) { return m.transpose; }
         public static Matrix4x4 Inverse(Matrix4x4 m) { return m.inverse; }
 
         public Matrix4x4 inverse
@@ -140,16 +123,6 @@ namespace UnityEngine
                 var m = new Matrix4x4();
                 for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) m[i, j] = (float)a[i, j + 4];
                 return m;
-            }
-        }
-
-        public float determinant
-        {
-            get
-            {
-                float d = 0f;
-                for (int c = 0; c < 4; c++) d += (c % 2 == 0 ? 1f : -1f) * this[0, c] * Minor(0, c);
-                return d;
             }
         }
 

@@ -30,22 +30,16 @@ namespace UnityEngine
 
         public int[] triangles { get { return (int[])m_SubMeshes[0].Clone(); } set { m_SubMeshes[0] = value == null ? new int[0] : (int[])value.Clone(); } }
 
-        public int[] GetTriangles(int submesh) { return (int[])m_SubMeshes[submesh].Clone(); }
-        public int[] GetIndices(int submesh) { return GetTriangles(submesh); }
         public void SetTriangles(int[] tris, int submesh) { subMeshCount = System.Math.Max(subMeshCount, submesh + 1); m_SubMeshes[submesh] = (int[])tris.Clone(); }
         public void SetTriangles(List<int> tris, int submesh) { SetTriangles(tris.ToArray(), submesh); }
         public void SetIndices(int[] indices, MeshTopology topology, int submesh) { SetTriangles(indices, submesh); }
         public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds) { SetTriangles(indices, submesh); }
         public void SetVertices(List<Vector3> inVertices) { vertices = inVertices.ToArray(); }
-        public void SetNormals(List<Vector3> inNormals) { normals = inNormals.ToArray(); }
         public void SetColors(List<Color> inColors) { colors = inColors.ToArray(); }
         public void SetColors(List<Color32> inColors) { colors32 = inColors.ToArray(); }
         public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); else if (channel == 1) uv2 = uvs.ToArray(); else uv3 = uvs.ToArray(); }
         public void SetUVs(int channel, List<Vector3> uvs) { SetUVs(channel, uvs.ConvertAll(v => (Vector2)v)); }
-        public void MarkDynamic() { }
         public void UploadMeshData(bool markNoLongerReadable) { }
-        public void RecalculateNormals() { }
-        public void RecalculateTangents() { }
 
         public void RecalculateBounds()
         {

@@ -1,4 +1,5 @@
-// Stand-in of UnityEngine.MonoBehaviour: coroutines and Invoke, run by EngineHost's frames.
+// Stand-in of UnityEngine.MonoBehaviour: coroutines (Coroutine and the yield instructions) and
+// Invoke, run by EngineHost's frames.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,8 +13,6 @@ namespace UnityEngine
         internal readonly List<InvokeEntry> m_Invokes = new List<InvokeEntry>();
 
         internal class InvokeEntry { public string method; public float time; public float repeat; }
-
-        public bool useGUILayout { get; set; }
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -87,15 +86,7 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current { get { return null; } }
-        public bool MoveNext() { return keepWaiting; }
-        public virtual void Reset() { }
-    }
 
     public sealed class Coroutine : YieldInstruction
     {

@@ -16,8 +16,6 @@ namespace UnityEngine
         public virtual string name { get { return m_Name; } set { m_Name = value ?? ""; } }
         public HideFlags hideFlags { get; set; }
 
-        public int GetInstanceID() { return m_InstanceId; }
-
         public override int GetHashCode() { return m_InstanceId; }
 
         public override bool Equals(object other)

@@ -47,17 +47,6 @@ namespace UnityEngine
         public VelocityOverLifetimeModule velocityOverLifetime { get { return new VelocityOverLifetimeModule(this); } }
 
         public bool isPlaying { get { return m_Playing && gameObject.activeInHierarchy; } }
-        public bool isStopped { get { return !isPlaying; } }
-        public bool isPaused { get { return false; } }
-        public int particleCount { get { return 0; } }
-
-        public void Play() { Play(true); }
-        public void Play(bool withChildren) { m_Playing = true; if (withChildren) foreach (var ps in GetComponentsInChildren<ParticleSystem>(true)) ps.m_Playing = true; }
-        public void Stop() { Stop(true); }
-        public void Stop(bool withChildren) { m_Playing = false; if (withChildren) foreach (var ps in GetComponentsInChildren<ParticleSystem>(true)) ps.m_Playing = false; }
-        public void Pause() { }
-        public void Clear() { }
-        public void Simulate(float t) { }
 
         internal override void OnBecameEnabled() { if (main.playOnAwake) m_Playing = true; }
 
@@ -132,7 +121,5 @@ namespace UnityEngine
         public ParticleSystemRenderMode renderMode { get; set; }
         public ParticleSystemRenderSpace alignment { get; set; }
         public float lengthScale { get; set; } = 2f;
-        public float velocityScale { get; set; }
-        public Mesh mesh { get; set; }
     }
 }

@@ -54,9 +54,6 @@ namespace UnityEngine.Playables
 
     public class PlayableBehaviour
     {
-        public virtual void OnGraphStart(Playable playable) { }
-        public virtual void OnGraphStop(Playable playable) { }
-        public virtual void OnPlayableCreate(Playable playable) { }
         public virtual void OnPlayableDestroy(Playable playable) { }
         public virtual void OnBehaviourPlay(Playable playable, FrameData info) { }
         public virtual void OnBehaviourPause(Playable playable, FrameData info) { }
@@ -68,7 +65,6 @@ namespace UnityEngine.Playables
     {
         public PlayableBehaviour behaviour;
         public double duration = double.MaxValue;
-        public double time;
     }
 
     public struct Playable
@@ -78,8 +74,6 @@ namespace UnityEngine.Playables
         public bool IsValid() { return m_Handle != null; }
         public double GetDuration() { return m_Handle == null ? 0.0 : m_Handle.duration; }
         public void SetDuration(double value) { if (m_Handle != null) m_Handle.duration = value; }
-        public double GetTime() { return m_Handle == null ? 0.0 : m_Handle.time; }
-        public void SetTime(double value) { if (m_Handle != null) m_Handle.time = value; }
     }
 
     public struct ScriptPlayable<T> where T : PlayableBehaviour, new()
@@ -135,8 +129,6 @@ namespace UnityEngine.Playables
     public class PlayableDirector : Behaviour, IExposedPropertyTable
     {
         readonly Dictionary<PropertyName, Object> m_References = new Dictionary<PropertyName, Object>();
-
-        public PlayableAsset playableAsset { get; set; }
 
         public void SetReferenceValue(PropertyName id, Object value) { m_References[id] = value; }
 
@@ -195,8 +187,6 @@ namespace UnityEngine.Timeline
             m_Tracks.Add(track);
             return track;
         }
-
-        public IEnumerable<TrackAsset> GetOutputTracks() { return m_Tracks; }
 
         public override Playable CreatePlayable(PlayableGraph graph, GameObject owner) { return Playable.Null; }
 

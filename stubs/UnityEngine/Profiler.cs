@@ -6,8 +6,6 @@ namespace UnityEngine.Profiling
         public static bool enabled { get; set; }
         public static long GetMonoUsedSizeLong() { return System.GC.GetTotalMemory(false); }
         public static uint GetMonoUsedSize() { return (uint)System.GC.GetTotalMemory(false); }
-        public static long GetMonoHeapSizeLong() { return System.GC.GetGCMemoryInfo().HeapSizeBytes; }
-        public static long GetTotalAllocatedMemoryLong() { return System.GC.GetTotalAllocatedBytes(); }
         public static void BeginSample(string name) { }
         public static void EndSample() { }
     }

@@ -35,10 +35,7 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
 
         public bool Create() { IsCreatedFlag = true; return true; }
-        public bool IsCreated() { return IsCreatedFlag; }
         public void Release() { IsCreatedFlag = false; }
-        public void DiscardContents() { }
-        public void MarkRestoreExpected() { }
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default, RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default, int antiAliasing = 1)
         {

@@ -1,4 +1,5 @@
-// Stand-in of UnityEngine.Renderer and its kinds: they hold their materials and settings.
+// Stand-in of UnityEngine.Renderer and its kinds, and MeshFilter: they hold their materials, meshes
+// and settings.
 using System;
 
 namespace UnityEngine
@@ -12,18 +13,12 @@ namespace UnityEngine
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
         public bool isVisible { get { return m_Enabled && gameObject.activeInHierarchy; } }
         public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
         public bool receiveShadows { get; set; }
-        public int lightmapIndex { get; set; } = -1;
         public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1f, 1f, 0f, 0f);
-        public int realtimeLightmapIndex { get; set; } = -1;
-        public Vector4 realtimeLightmapScaleOffset { get; set; } = new Vector4(1f, 1f, 0f, 0f);
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
         readonly MaterialPropertyBlock m_Block = new MaterialPropertyBlock();
 
-        public bool HasPropertyBlock() { return !m_Block.isEmpty; }
         public void SetPropertyBlock(MaterialPropertyBlock properties) { m_Block.Clear(); if (properties != null) m_Block.m_Props.CopyFrom(properties.m_Props); }
         public void GetPropertyBlock(MaterialPropertyBlock dest) { dest.Clear(); dest.m_Props.CopyFrom(m_Block.m_Props); }
 
@@ -67,7 +62,6 @@ namespace UnityEngine
     {
         public Mesh sharedMesh { get; set; }
         public Transform[] bones { get; set; } = new Transform[0];
-        public Transform rootBone { get; set; }
     }
 
     public class MeshFilter : Component

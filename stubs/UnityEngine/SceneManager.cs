@@ -17,8 +17,6 @@ namespace UnityEngine.SceneManagement
             s_Active = System.IO.Path.GetFileNameWithoutExtension(sceneName);
             return new AsyncOperation();
         }
-
-        public static void LoadScene(string sceneName) { LoadSceneAsync(sceneName); }
     }
 
     public struct Scene

@@ -67,7 +67,6 @@ namespace UnityEngine
         public static void SetGlobalVectorArray(string name, Vector4[] values) { s_Globals.Set(name, values.Clone()); }
         public static void SetGlobalVectorArray(int id, Vector4[] values) { s_Globals.Set(IdToName(id), values.Clone()); }
         public static void SetGlobalVectorArray(string name, List<Vector4> values) { s_Globals.Set(name, values.ToArray()); }
-        public static void SetGlobalMatrixArray(string name, Matrix4x4[] values) { s_Globals.Set(name, values.Clone()); }
         public static float GetGlobalFloat(string name) { return s_Globals.Get<float>(name); }
         public static float GetGlobalFloat(int id) { return s_Globals.Get<float>(IdToName(id)); }
         public static int GetGlobalInt(string name) { return (int)s_Globals.Get<float>(name); }
@@ -79,12 +78,9 @@ namespace UnityEngine
         public static Texture GetGlobalTexture(string name) { return s_Globals.Get<Texture>(name); }
         public static Texture GetGlobalTexture(int id) { return s_Globals.Get<Texture>(IdToName(id)); }
         public static Vector4[] GetGlobalVectorArray(string name) { return s_Globals.Get<Vector4[]>(name); }
-        public static float[] GetGlobalFloatArray(string name) { return s_Globals.Get<float[]>(name); }
 
         /// <summary>Stand-in only: whether a global has been sent.</summary>
         public static bool HasGlobal(string name) { return s_Globals.Has(name); }
-
-        public static void WarmupAllShaders() { }
 
         internal static void ResetGlobals() { s_Globals.Clear(); s_Keywords.Clear(); globalMaximumLOD = 600; }
     }

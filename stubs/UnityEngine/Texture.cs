@@ -24,9 +24,6 @@ namespace UnityEngine
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; }
         public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
-        public Vector2 texelSize { get { return new Vector2(m_Width > 0 ? 1f / m_Width : 0f, m_Height > 0 ? 1f / m_Height : 0f); } }
-        public IntPtr GetNativeTexturePtr() { return new IntPtr(GetInstanceID()); }
     }
 
     public class Texture2D : Texture
@@ -47,10 +44,7 @@ namespace UnityEngine
         protected Texture2D() : this(4, 4) { }
 
         public TextureFormat format { get; private set; }
-        public int mipmapCount { get { return 1; } }
         public bool isReadable { get; set; } = true;
-        public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4) { name = "white" }; t.SetPixels(Fill(16, Color.white)); return t; } }
-        public static Texture2D blackTexture { get { var t = new Texture2D(4, 4) { name = "black" }; t.SetPixels(Fill(16, new Color(0f, 0f, 0f, 0f))); return t; } }
 
         static Color[] Fill(int n, Color c) { var a = new Color[n]; for (int i = 0; i < n; i++) a[i] = c; return a; }
 
@@ -75,7 +69,6 @@ namespace UnityEngine
             m_Pixels[y * m_Width + x] = color;
         }
 
-        public Color GetPixelBilinear(float u, float v) { return GetPixel((int)(u * m_Width), (int)(v * m_Height)); }
         public Color[] GetPixels() { return (Color[])m_Pixels.Clone(); }
 
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
@@ -94,19 +87,7 @@ namespace UnityEngine
                 for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
         }
 
-        public Color32[] GetPixels32() { return Array.ConvertAll(m_Pixels, c => (Color32)c); }
         public void SetPixels32(Color32[] colors) { SetPixels(Array.ConvertAll(colors, c => (Color)c)); }
-
-        public byte[] GetRawTextureData()
-        {
-            var bytes = new byte[m_Pixels.Length * 4];
-            for (int i = 0; i < m_Pixels.Length; i++)
-            {
-                Color32 c = m_Pixels[i];
-                bytes[i * 4] = c.r; bytes[i * 4 + 1] = c.g; bytes[i * 4 + 2] = c.b; bytes[i * 4 + 3] = c.a;
-            }
-            return bytes;
-        }
 
         /// <summary>Reads 8-bit RGBA data (or fewer channels for the smaller formats); other formats keep their bytes unread.</summary>
         public void LoadRawTextureData(byte[] data)
@@ -123,6 +104,5 @@ namespace UnityEngine
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { if (makeNoLongerReadable) isReadable = false; }
-        public void Compress(bool highQuality) { }
     }
 }

@@ -10,20 +10,15 @@ namespace ComponentAce.Compression.Libs.zlib
     public sealed class ZStream
     {
         public const int Z_NO_FLUSH = 0;
-        public const int Z_PARTIAL_FLUSH = 1;
-        public const int Z_SYNC_FLUSH = 2;
-        public const int Z_FULL_FLUSH = 3;
         public const int Z_FINISH = 4;
         public const int Z_OK = 0;
         public const int Z_STREAM_END = 1;
-        public const int Z_NEED_DICT = 2;
         public const int Z_STREAM_ERROR = -2;
         public const int Z_DATA_ERROR = -3;
         public const int Z_BUF_ERROR = -5;
         public const int Z_NO_COMPRESSION = 0;
         public const int Z_BEST_SPEED = 1;
         public const int Z_BEST_COMPRESSION = 9;
-        public const int Z_DEFAULT_COMPRESSION = -1;
 
         public byte[] next_in;
         public int next_in_index;

@@ -78,11 +78,12 @@ namespace Game.Tests
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static void WriteLog(string path)
+        static void WriteLog(string path, LogAgent[] holder)
         {
             var agent = new LogAgent(path, "weather");
             agent.print((int)LogManagerInterface.LogLevel.LL_INFO, "rain starts");
             agent.print((int)LogManagerInterface.LogLevel.LL_ERROR, 3, "wet ground \u00e9");
+            holder[0] = agent;
         }
 
         static int OpenHandles(string path)
@@ -94,9 +95,11 @@ namespace Game.Tests
         public void LogAgentWritesLinesAndStopsWhenReleased()
         {
             var path = Path.Combine(Root, "client.log");
-            WriteLog(path);
+            var holder = new LogAgent[1];
+            WriteLog(path, holder);
             Assert.Equal(new[] { "[INFO][weather] rain starts", "[ERROR][3] wet ground \u00e9" }, File.ReadAllLines(path, Encoding.UTF8));
             Assert.Equal(1, OpenHandles(path));
+            holder[0] = null;
             GC.Collect();
             GC.WaitForPendingFinalizers();
             Assert.Equal(0, OpenHandles(path));
