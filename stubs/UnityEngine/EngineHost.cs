@@ -11,6 +11,12 @@ namespace UnityEngine
         /// <summary>The fixed time step a frame advances.</summary>
         public static float FrameStep = 1f / 30f;
 
+        /// <summary>When on, real time is the host's own clock: a frame advances it by its step and
+        /// PassRealTime by the given seconds, so timing does not hang on the machine's speed.</summary>
+        public static bool HostClock { get { return Time.HostClock; } set { Time.HostClock = value; } }
+
+        public static void PassRealTime(float seconds) { Time.PassRealTime(seconds); }
+
         /// <summary>Run for each enabled camera after LateUpdate (set by the camera stand-in).</summary>
         internal static Action RenderCameras;
 

@@ -216,18 +216,19 @@ namespace Game.Tests
         public void HudTextFollowsItsCurvesAndCallsLuaOnceAtTheEnd()
         {
             StartLua("log = {} function done() table.insert(log, 'done') end");
+            EngineHost.HostClock = true;
             var go = UILabel.Create(MakeUIRoot()).gameObject;
             var x = AnimationCurve.Linear(0f, 0f, 0.2f, 100f);
             var alpha = AnimationCurve.Linear(0f, 1f, 0.2f, 0f);
             var hud = HUDText.begin(go, 0.2f, x, null, AnimationCurve.Constant(0f, 1f, 2f), alpha, Fn("done"));
-            System.Threading.Thread.Sleep(100);
+            EngineHost.PassRealTime(0.1f);
             EngineHost.RunFrame();
             HUDText.UpdateHudText();
-            Assert.InRange(go.transform.localPosition.x, 30f, 99f);
+            Assert.Equal(100f * (0.1f + EngineHost.FrameStep) / 0.2f, go.transform.localPosition.x, 1);
             Assert.Equal(2f, go.transform.localScale.x);
             Assert.InRange(go.GetComponent<UIWidget>().alpha, 0.01f, 0.7f);
 
-            System.Threading.Thread.Sleep(250);
+            EngineHost.PassRealTime(0.25f);
             for (int i = 0; i < 3; i++) { EngineHost.RunFrame(); HUDText.UpdateHudText(); }
             Assert.Equal("done", LuaLog());
 

@@ -95,6 +95,7 @@ namespace Game.Tests
         [Fact]
         public void ScriptScrollingMovesTheClipOverTimeAndReportsIt()
         {
+            EngineHost.HostClock = true;
             var view = MakeList(20);
             Frame();
             view.justFrameCount = 0;
@@ -103,7 +104,7 @@ namespace Game.Tests
             Frame();
             Assert.StartsWith("scroll", LuaLog());
             Assert.DoesNotContain("stop", LuaLog());
-            System.Threading.Thread.Sleep(250);
+            EngineHost.PassRealTime(0.25f);
             Frame();
             Assert.EndsWith("stop", LuaLog());
             Assert.Equal(1, view.GetFirstCellIndex());
@@ -119,7 +120,7 @@ namespace Game.Tests
             Frame();
             Assert.Equal(17, view.GetFirstCellIndex());
             view.ScrollPrevious();
-            System.Threading.Thread.Sleep(250);
+            EngineHost.PassRealTime(0.25f);
             Frame();
             Assert.Equal(16, view.GetFirstCellIndex());
             view.MoveToMin(true);
@@ -130,6 +131,7 @@ namespace Game.Tests
         [Fact]
         public void DraggingACellMovesTheClipAndReleaseFlingsAndDocks()
         {
+            EngineHost.HostClock = true;
             var view = MakeList(20);
             Frame();
             view.justFrameCount = 0;
@@ -150,7 +152,7 @@ namespace Game.Tests
             cell.SendMessage("OnDragEnd");
             cell.SendMessage("OnPress", false);
             Assert.EndsWith("release", LuaLog());
-            System.Threading.Thread.Sleep(450);
+            EngineHost.PassRealTime(0.45f);
             Frame();
             Frame();
             Assert.EndsWith("stop", LuaLog());
