@@ -29,8 +29,6 @@ public class UICamera : MonoBehaviour
     /// <summary>The fork's screen rectangle (x min, y min, x max, y max) this camera takes touches in.</summary>
     public Vector4 raycastRect = Vector4.zero;
 
-    Camera mCam;
-
     public static void Notify(GameObject go, string funcName, object obj)
     {
         if (go != null && go.activeInHierarchy) go.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);

@@ -13,7 +13,6 @@ public class UIBasicSprite : UIWidget
     [SerializeField] protected Type mType = Type.Simple;
     [SerializeField] protected FillDirection mFillDirection = FillDirection.Radial360;
     [SerializeField] protected float mFillAmount = 1f;
-    [SerializeField] protected bool mInvert = false;
     [SerializeField] protected Flip mFlip = Flip.Nothing;
 
     public virtual Type type { get { return mType; } set { if (mType != value) { mType = value; MarkAsChanged(); } } }

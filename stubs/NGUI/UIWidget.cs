@@ -10,7 +10,6 @@ public class UIWidgetContainer : MonoBehaviour
 
 public class UIRect : MonoBehaviour
 {
-    protected GameObject mGo;
     protected Transform mTrans;
     protected bool mStarted = false;
 
@@ -20,7 +19,6 @@ public class UIRect : MonoBehaviour
 
     protected virtual void Awake()
     {
-        mGo = gameObject;
         mTrans = transform;
     }
 

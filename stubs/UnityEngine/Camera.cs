@@ -127,9 +127,7 @@ namespace UnityEngine
             return m_Buffers.TryGetValue(evt, out list) ? list.ToArray() : new Rendering.CommandBuffer[0];
         }
 
-        public Shader replacementShader { get; private set; }
-        public string replacementTag { get; private set; }
-        public void SetReplacementShader(Shader shader, string replacementTag) { replacementShader = shader; this.replacementTag = replacementTag; }
+        public void SetReplacementShader(Shader shader, string replacementTag) { }
 
         public Matrix4x4 worldToCameraMatrix
         {

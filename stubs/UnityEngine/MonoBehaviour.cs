@@ -87,7 +87,6 @@ namespace UnityEngine
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-
     public sealed class Coroutine : YieldInstruction
     {
         readonly MonoBehaviour m_Owner;
