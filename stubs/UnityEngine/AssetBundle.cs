@@ -162,8 +162,9 @@ namespace UnityEngine
                 if (content != null && File.Exists(content))
                     foreach (var line in File.ReadAllLines(content))
                     {
-                        if (line.Trim().Length == 0) continue;
-                        var c = go.AddComponent(Type.GetType("UnityEngine." + line.Trim(), true));
+                        var componentName = line.Trim();
+                        if (componentName.Length == 0) continue;
+                        var c = go.AddComponent(Type.GetType("UnityEngine." + componentName, true));
                         if (c is MeshFilter) ((MeshFilter)c).sharedMesh = new Mesh { name = name };
                         if (c is Renderer) ((Renderer)c).sharedMaterial = new Material((Shader)null) { name = name };
                     }

@@ -52,8 +52,11 @@ namespace ComponentAce.Compression.Libs.zlib
                 TakeInput();
                 if (flush != Z_FINISH) return Z_OK;
                 m_Pending = Pack(m_Level);
-                var stored = Pack(CompressionLevel.NoCompression);
-                if (stored.Length < m_Pending.Length) m_Pending = stored;
+                if (m_Pending.Length > m_Input.Length)
+                {
+                    var stored = Pack(CompressionLevel.NoCompression);
+                    if (stored.Length < m_Pending.Length) m_Pending = stored;
+                }
                 m_PendingPos = 0;
             }
             return GiveOutput();
@@ -97,12 +100,13 @@ namespace ComponentAce.Compression.Libs.zlib
                     return Z_DATA_ERROR;
                 }
                 var input = m_Input.ToArray();
-                if (input.Length < 6 || System.Buffers.Binary.BinaryPrimitives.ReadUInt32BigEndian(input.AsSpan(input.Length - 4)) != Adler32(plain.ToArray()))
+                var output = plain.ToArray();
+                if (input.Length < 6 || System.Buffers.Binary.BinaryPrimitives.ReadUInt32BigEndian(input.AsSpan(input.Length - 4)) != Adler32(output))
                 {
                     msg = "incomplete or corrupt stream";
                     return Z_DATA_ERROR;
                 }
-                m_Pending = plain.ToArray();
+                m_Pending = output;
                 m_PendingPos = 0;
             }
             return GiveOutput();
