@@ -38,8 +38,9 @@ public class CommandLineTool
 			proc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 			proc.StartInfo.CreateNoWindow = false;
 			proc.Start();
+			var errorRead = proc.StandardError.ReadToEndAsync();
 			string output = proc.StandardOutput.ReadToEnd();
-			string error = proc.StandardError.ReadToEnd();
+			string error = errorRead.Result;
 			proc.WaitForExit();
 			proc.Dispose();
 			return new CommandResult(output, error);
@@ -66,8 +67,9 @@ public class CommandLineTool
 			proc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 			proc.StartInfo.CreateNoWindow = false;
 			proc.Start();
+			var errorRead = proc.StandardError.ReadToEndAsync();
 			string output = proc.StandardOutput.ReadToEnd();
-			string error = proc.StandardError.ReadToEnd();
+			string error = errorRead.Result;
 			proc.WaitForExit();
 			return new CommandResult(output, error);
 		}

@@ -111,6 +111,7 @@ public class DyBoneCapsuleCollision : DyBoneCollisionBase
 
     public override void Reset()
     {
+        RefTransform = transform;
         float scaleRadius = Mathf.Abs(RefTransform.lossyScale.x) * base.Radius;
         mHeadRadius = scaleRadius * _HeadRadiusScale;
         mTailRadius = scaleRadius * _TailRadiusScale;
@@ -177,9 +178,11 @@ public class DyBoneCapsuleCollision : DyBoneCollisionBase
         Vector3 lineDir   = mCapsuleLine;
         Vector3 localP  = p - mPointA;
         float d         = Vector3.Dot( localP, lineDir );
+        bool hit        = false;
         if ( d <= 0.0f )
         {// 小球靠近端点PointA
             float lenSq = localP.sqrMagnitude;
+            hit = lenSq < sqrR;
             if ( lenSq > 0.0f && lenSq < sqrR )
             {
                 float len = Mathf.Sqrt( lenSq );
@@ -193,6 +196,7 @@ public class DyBoneCapsuleCollision : DyBoneCollisionBase
             {// 小球靠近端点PointB
                 localP = p - mPointB;
                 lenSq = localP.sqrMagnitude;
+                hit = lenSq < sqrR;
                 if ( lenSq > 0.0f && lenSq < sqrR )
                 {
                     float len = Mathf.Sqrt( lenSq );
@@ -206,6 +210,7 @@ public class DyBoneCapsuleCollision : DyBoneCollisionBase
                     d /= lenSq;
                     localP -= lineDir * d;
                     lenSq = localP.sqrMagnitude;
+                    hit = lenSq < sqrR;
                     if ( lenSq > 0.0f && lenSq < sqrR )
                     {
                         float len = Mathf.Sqrt( lenSq );
@@ -214,7 +219,7 @@ public class DyBoneCapsuleCollision : DyBoneCollisionBase
                 }
             }
         }
-        return true;
+        return hit;
     }
 
     public override bool ColliderByFace( Vector3 v1, Vector3 v2, Vector3 v3, ref Vector3 pushOutDist )
@@ -237,7 +242,7 @@ public class DyBoneCapsuleCollision : DyBoneCollisionBase
 
         nearestT1       = mPointA + mCapsuleLine * uLine;
         nearestT2       = v1 + (rV12 * uT + rV13 * vT);
-        float yBlend    = (nearestT1 - mPointA).sqrMagnitude * mInvCapsuleLineSq;
+        float yBlend    = uLine;
         mInflatedRadius = HeadRadius + mOffsetRadius * yBlend;
         mInflatedRadius *= 1.05f;
         if ( dist > mInflatedRadius * mInflatedRadius )
@@ -276,7 +281,7 @@ public class DyBoneCapsuleCollision : DyBoneCollisionBase
             triNormal = n;
             return true;
         }
-        float yBlend    = (nearestT1 - mPointA).sqrMagnitude * mInvCapsuleLineSq;
+        float yBlend    = uLine;
         mInflatedRadius = HeadRadius + mOffsetRadius * yBlend;
         mInflatedRadius *= 1.05f;
         if ( dist > mInflatedRadius * mInflatedRadius )

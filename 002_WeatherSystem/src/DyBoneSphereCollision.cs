@@ -89,7 +89,7 @@ public class DyBoneSphereCollision : DyBoneCollisionBase
             // 0.5 at distance 1 puts p at 1.5.
             p = mPosition + dif * (r1 / dd);
         }
-        return true;
+        return d < rr1;
     }
 
     public override bool ColliderByFace(Vector3 v1, Vector3 v2, Vector3 v3, ref Vector3 hitPoint, ref Vector3 linePoint, ref float minDist, ref Vector3 triNormal)

@@ -208,6 +208,7 @@ public class DynamicBoneController : MonoBehaviour
             C.mBoneIdxC = idx2;
 
             int collisionFaceIdx = CollisionFaceList.Count;
+            C.mIdx = collisionFaceIdx;
 
             if (pA.m_ParentIndex > -1)
             {

@@ -1179,6 +1179,7 @@ public class ShaderGlobalCtrl : MonoBehaviour
         Shader.SetGlobalColor("_O1SceneHighLightColor", sceneHighLightColor);
         Shader.SetGlobalColor("_O1SceneShadowColor", SceneShadowColor);
         Shader.SetGlobalColor("_O1SceneAmbientColor", gSceneAmbientColor);
+        Shader.SetGlobalColor("_SceneShadowColor", gShadowColor);
     }
 
     public float[] GetLayerCullDistanceByLevel(int level)

@@ -121,6 +121,7 @@ public class SkyCtrl:MonoBehaviour
 	        num = setting.directLightMoonIntensity.Evaluate(tCtrl.GameTime.lunarTime);
             DirectLight.rotation = tCtrl.Moon.transform.rotation;
 		}
+        MainLight.intensity = num;
         // SunLight always follows the sun, even at night, so SunDir and the values built from it
         // (uMuS, DayTime) track the real sun position.
         SunLight.transform.rotation = tCtrl.Sun.transform.rotation;
@@ -395,7 +396,7 @@ public class SkyCtrl:MonoBehaviour
 			// Without a DirectLight this is 0, which zeroes the corona in Rotation mode.
 			float _moonState = (DirectLight != null) ? DirectLight.transform.forward.y : 0.0f;//月亮上菜于地平线为负,下菜于地平线为正
 			if (setting.NightSky == SkySetting.NightModes.Rotation)
-				_finalCoronaValue = NightTime * _moonState;
+				_finalCoronaValue = NightTime * -_moonState;
 			else
 				_finalCoronaValue = NightTime;
 

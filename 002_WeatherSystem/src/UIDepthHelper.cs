@@ -4,7 +4,9 @@ using System.Collections.Generic;
 [ExecuteInEditMode]
 public class UIDepthHelper : UIWidget
 {
-	private bool isShareMaterial;
+	private static bool sBeginShare;
+	private bool isShareMaterial = sBeginShare;
+	private HashSet<Material> mCopies = new HashSet<Material>();
 	private List<Renderer> renderList = new List<Renderer>();
 	private bool mBDirty = true;                // 是否需要更新设置
 	public bool isRefreshDrawCall = true;       // 是否可以成立drawcall
@@ -61,7 +63,9 @@ public class UIDepthHelper : UIWidget
 					Material mat = renders[cc].sharedMaterials[mm];
 					if (mat != null && !shareMatToMat.ContainsKey(mat))
 					{
-						shareMatToMat.Add(mat, new Material(mat));
+						Material copy = mCopies.Contains(mat) ? mat : new Material(mat);
+						mCopies.Add(copy);
+						shareMatToMat.Add(mat, copy);
 					}
 				}
 			}
@@ -120,6 +124,10 @@ public class UIDepthHelper : UIWidget
                         Material mat = renderList[mm].sharedMaterial;
                         if (isShareMaterial)
                         {
+                            if (mat == null)
+                            {
+                                continue;
+                            }
                             if (!theSameMatMap.ContainsKey(mat))
                             {
                                 renderList[mm].sharedMaterial.renderQueue = renderQueueIndex;
@@ -190,7 +198,9 @@ public class UIDepthHelper : UIWidget
 		depthHelper = obj.GetComponent<UIDepthHelper>();
 		if (depthHelper == null)
 		{
+			sBeginShare = isShareMaterial;
 			depthHelper = obj.AddComponent<UIDepthHelper>();
+			sBeginShare = false;
 		}
 		if (depthHelper != null)
 		{

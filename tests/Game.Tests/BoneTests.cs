@@ -141,6 +141,9 @@ namespace Game.Tests
             Assert.True(Tip(a).position.x < -0.05f);
             Assert.True(Tip(b).position.x < 9.95f);
             AssertNear(1f, (Tip(b).position - b.position).magnitude);
+            var far = new Vector3(5, 5, 5);
+            Assert.False(sphere.ColliderByPoint(ref far, 0.1f));
+            Assert.False(capsule.ColliderByPoint(ref far, 0.1f));
         }
 
         [Fact]

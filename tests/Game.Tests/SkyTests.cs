@@ -97,6 +97,7 @@ namespace Game.Tests
             AssertNear(1f, time.GameTime.lunarTime);
             AssertNear(0f, RenderSettings.ambientSkyColor.r);
             Assert.Equal(Color.red, light.color);
+            AssertNear(0.2f, light.intensity);
             Assert.True(light.transform.rotation == time.Moon.transform.rotation);
             Assert.True(time.Moon.transform.forward.y < -0.99f);
 
@@ -126,6 +127,9 @@ namespace Game.Tests
             EngineHost.RunFrame();
             Assert.True(sky.NightTime > 0.5f);
             Assert.True(mat.GetVector("_NightHorizonColor").x > 0.2f);
+            sky.setting.NightSky = SkySetting.NightModes.Rotation;
+            EngineHost.RunFrame();
+            Assert.True(mat.GetVector("_MoonInnerCorona").x > 0.5f);
         }
 
         [Fact]
@@ -206,6 +210,7 @@ namespace Game.Tests
             Assert.True(Shader.HasGlobal("_O1SceneRampThreshold"));
             Assert.True(Shader.HasGlobal("_O1SceneRampSmooth"));
             Assert.False(Shader.HasGlobal("_SceneRampThreshold"));
+            Assert.True(Shader.HasGlobal("_SceneShadowColor"));
             Assert.True(Shader.HasGlobal("unity_SHAr"));
 
             ctrl.SceneRampThreshold = 0.4f;

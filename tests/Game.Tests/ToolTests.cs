@@ -113,6 +113,10 @@ namespace Game.Tests
             var failing = CommandLineTool.Command("sh", "-c \"echo oops 1>&2\"");
             Assert.Equal("", failing.Output);
             Assert.Equal("oops\n", failing.Error);
+            var loud = System.Threading.Tasks.Task.Run(() => CommandLineTool.Command("sh -c \"head -c 140000 /dev/zero 1>&2; echo done\""));
+            Assert.True(loud.Wait(20000));
+            Assert.Equal("done\n", loud.Result.Output);
+            Assert.Equal(140000, loud.Result.Error.Length);
             Assert.False(string.IsNullOrEmpty(CommandLineTool.Command("no-such-program-here now").Error));
 
             var first = Environment.GetCommandLineArgs()[0];

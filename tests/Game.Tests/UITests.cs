@@ -245,10 +245,14 @@ namespace Game.Tests
             var renderers = cloned.GetComponentsInChildren<Renderer>();
             Assert.NotSame(shared, renderers[0].sharedMaterial);
 
+            var copy = renderers[0].sharedMaterial;
+            helper.enabled = false;
+            helper.enabled = true;
+            Assert.Same(copy, renderers[0].sharedMaterial);
+
             var sharing = Effect("sharing");
-            sharing.SetActive(false);
             UIDepthHelper.Begin(sharing, true);
-            sharing.SetActive(true);
+            Assert.Same(shared, sharing.GetComponentInChildren<Renderer>().sharedMaterial);
             EngineHost.RunFrame();
 
             Assert.False(helper.drawCall.RendererEnable());
