@@ -255,7 +255,8 @@ public class EnvironCtrl : MonoBehaviour
     {
         get
         {
-            s_BorderQUAD = new Mesh { name = "border QUAD" };
+            if (s_BorderQUAD == null)
+                s_BorderQUAD = new Mesh { name = "border QUAD" };
 
             var width = myCam.pixelWidth;
             var height = myCam.pixelHeight;

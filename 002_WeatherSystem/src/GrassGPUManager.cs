@@ -205,6 +205,8 @@ public class GrassGPUManager : MonoBehaviour
         {
             if (supportInstancing)
                 RenderGrass(mGrassGroupDic[i]);
+            else
+                RenderGrassDefault(mGrassGroupDic[i]);
         }
     }
     //实际绘制数据

@@ -22,6 +22,6 @@ public class InfoPair
 		{
 			return -1;
 		}
-		return 1;
+		return x.time < y.time ? 1 : 0;
 	}
 }

@@ -14,6 +14,6 @@ public class PanelMarker
 		{
 			return -1;
 		}
-		return 1;
+		return x.startTime < y.startTime ? 1 : 0;
 	}
 }

@@ -14,6 +14,6 @@ public class ResLoadMark
 		{
 			return -1;
 		}
-		return 1;
+		return x.endTime - x.startTime < y.endTime - y.startTime ? 1 : 0;
 	}
 }

@@ -696,6 +696,16 @@ public class UIDynamicAtlas : MonoBehaviour
 			}
 			SetMaterialAndShader(uiTexture, ref resetDC);
 			uiTexture.useDynamicAtlas = false;
+			string atlasName = null;
+			AtlasTemplate atlasTemplate = null;
+			if (uiTextureAtlasMap.TryGetValue(uiTexture, out atlasName))
+			{
+				if (atlasTextureMap.TryGetValue(atlasName, out atlasTemplate) && atlasTemplate != null)
+				{
+					atlasTemplate.ReduceUITextureRef(uiTexture, CacheTime <= 0f);
+				}
+				uiTextureAtlasMap.Remove(uiTexture);
+			}
 			if (!uiTextureIconMap.ContainsKey(uiTexture))
 			{
 				uiTextureIconMap.Add(uiTexture, text);

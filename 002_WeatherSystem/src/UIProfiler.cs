@@ -116,7 +116,7 @@ public class UIProfiler
 			{
 				return -1;
 			}
-			return 1;
+			return x.cpuUsed < y.cpuUsed ? 1 : 0;
 		}
 	}
 
@@ -124,7 +124,7 @@ public class UIProfiler
 	public static List<Stopwatch> unusedStopwatch = new List<Stopwatch>();
 
 	[DoNotToLua]
-	public static Dictionary<string, ProfilerInfo> profilerInfo;
+	public static Dictionary<string, ProfilerInfo> profilerInfo = new Dictionary<string, ProfilerInfo>();
 
 	[DoNotToLua]
 	public static ProfilerInfo current = null;

@@ -131,7 +131,7 @@ public class WindowMarker
 		{
 			return -1;
 		}
-		return 1;
+		return x.width < y.width ? 1 : 0;
 	}
 
 	public static WindowRankInfo[] GetWindowRankList()

@@ -186,16 +186,16 @@ namespace Game.Tests
         {
             var folder = Path.Combine(Application.streamingAssetsPath, "ui", "icon", "items");
             Directory.CreateDirectory(folder);
-            var names = Enumerable.Range(1, 9).Select(i => "icon_" + i).ToList();
+            var names = Enumerable.Range(1, 10).Select(i => "icon_" + i).ToList();
             File.WriteAllText(folder + ".unity3d", string.Join("\n", names.Select(n => n + ".bytes")));
-            for (int i = 0; i < 9; i++) File.WriteAllBytes(Path.Combine(folder, names[i] + ".bytes"), Webp(8, 8, (byte)(i * 20), 100, 50));
+            for (int i = 0; i < 10; i++) File.WriteAllBytes(Path.Combine(folder, names[i] + ".bytes"), Webp(8, 8, (byte)(i * 20), 100, 50));
 
             var atlas = new GameObject("icons").AddComponent<UIDynamicAtlas>();
             bool packed = false;
             atlas.CompleteCallback = (n, ok, a, err) => packed = ok;
             atlas.AddAssetBundle("items", ResCommon.instance.getbundleInStreamingAsset("ui/icon/items.unity3d"));
             var root = MakeUIRoot();
-            var textures = names.Select(n => { var t = UITexture.Create(root); Assert.True(atlas.GetTexture("items", n, t)); return t; }).ToList();
+            var textures = names.Take(9).Select(n => { var t = UITexture.Create(root); Assert.True(atlas.GetTexture("items", n, t)); return t; }).ToList();
             Assert.Equal(8, textures[0].mainTexture.width);
             Assert.True(((Texture2D)textures[0].mainTexture).GetPixel(3, 3) == (Color)new Color32(0, 100, 50, 255));
 
@@ -206,6 +206,11 @@ namespace Game.Tests
             Rect outer = new Rect(), inner = new Rect();
             Assert.True(atlas.GetouterAndInner(textures[1], ref outer, ref inner));
             Assert.Equal(new Rect(9f, 0f, 8f, 8f), outer);
+            var packedTexture = textures[0].mainTexture;
+            Assert.True(atlas.GetTexture("items", "icon_10", textures[0]));
+            Assert.NotSame(packedTexture, textures[0].mainTexture);
+            Assert.True(atlas.GetTexture("items", "icon_1", textures[0]));
+            Assert.Same(packedTexture, textures[0].mainTexture);
 
             atlas.Release(true);
             Assert.False(atlas.GetouterAndInner(textures[1], ref outer, ref inner));

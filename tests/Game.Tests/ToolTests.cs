@@ -134,6 +134,7 @@ namespace Game.Tests
             };
             pairs.Sort(InfoPair.Comparison);
             Assert.Equal("cba", string.Concat(pairs.Select(p => p.name)));
+            Assert.Equal(0, InfoPair.Comparison(pairs[0], pairs[0]));
 
             Assert.Equal("Assets/_Resource/model/", CommonConfig.ModelResDirWithAssets);
             Assert.Equal("_Resource/model/auxTexture/commonTexture", CommonConfig.ModelCommonTextureDir);
