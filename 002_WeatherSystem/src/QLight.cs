@@ -153,6 +153,10 @@ public class QLightManager : MonoBehaviour
                     mInstance = go.AddComponent<QLightManager>();
                     mInstance.Init();
                 }
+                else
+                {
+                    mInstance.Init();
+                }
             }
             return mInstance;
         }
@@ -202,7 +206,9 @@ public class QLightManager : MonoBehaviour
         pointLightColors = new Vector4[4];
         pointLightDirs   = new Vector4[4];
 
-        var qLights = transform.GetComponentsInChildren<QLight>();
+        var qLights = new List<QLight>(transform.GetComponentsInChildren<QLight>());
+        qLights.AddRange(lights);
+        qLights.AddRange(pointLights);
 
         lights.Clear();
         pointLights.Clear();
@@ -260,7 +266,7 @@ public class QLightManager : MonoBehaviour
     public void SetLightNumber()
     {
         Shader.SetGlobalInt("QLightNum", lights.Count > MaxDirectLight ? MaxDirectLight : lights.Count);
-        Shader.SetGlobalInt("QPointLightNum", pointLights.Count > MaxDirectLight ? MaxDirectLight : pointLights.Count);
+        Shader.SetGlobalInt("QPointLightNum", pointLights.Count > MaxPointLight ? MaxPointLight : pointLights.Count);
     }
 
     public void SetLightColor()

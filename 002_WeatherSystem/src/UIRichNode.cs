@@ -62,6 +62,11 @@ public class UIRichNode
     protected Color GetColorFromString(string s)
     {
         Color ret = new Color(0f, 0f, 0f, 1f);
+        if (!CheckColorString(s))
+        {
+            QLog.LogError("[KeyPath] Richlabel parse color error, richlabel : {0}, text : {1}", UIRichlabel.currentRichLabel.PrintTransformPath(true), UIRichlabel.currentRichLabel.text);
+            return ret;
+        }
 
         mStringBuilder.Length = 0;
         mStringBuilder.Append(s, 1, s.Length - 1);      //截去最开始的'#'符号

@@ -48,6 +48,10 @@ namespace Game.Tests
             Assert.Equal(-150f + 10f, labels[0].transform.localPosition.x);
             Assert.Equal(50f - 10f, labels[0].transform.localPosition.y);
             Assert.Equal(-150f + 20f + 9f, labels[1].transform.localPosition.x);
+
+            var bad = Labels(MakeLabel("<font color='#zz0000'>Q</font>"));
+            Assert.Equal("Q", bad.Single().text);
+            Assert.Equal(Color.black, bad[0].color);
         }
 
         [Fact]

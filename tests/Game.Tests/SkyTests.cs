@@ -273,6 +273,9 @@ namespace Game.Tests
         [Fact]
         public void QLightsDriveTheLightManagerWithinTheLevelLimits()
         {
+            var placed = new GameObject("placed").AddComponent<QLightManager>();
+            Assert.Same(placed, QLightManager.Instance);
+            Assert.NotNull(placed.lightColors);
             QLight Make(QLight.QLightType type, Color color)
             {
                 var go = new GameObject("qlight");
@@ -302,6 +305,11 @@ namespace Game.Tests
             b.gameObject.SetActive(false);
             QLightManager.SetLevel(2);
             Assert.Equal(1, Shader.GetGlobalInt("QLightNum"));
+
+            new GameObject("loose").AddComponent<QLight>();
+            p.LightType = QLight.QLightType.Directional;
+            Assert.Equal(3, Shader.GetGlobalInt("QLightNum"));
+            Assert.Equal(0, Shader.GetGlobalInt("QPointLightNum"));
         }
 
         [Fact]
