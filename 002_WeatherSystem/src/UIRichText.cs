@@ -519,6 +519,7 @@ public class UIRichText : UIRichNode
                 {
                     cur = text[i];
                     thisStep = NGUIText.GetGlyphWidth(cur, prev);
+                    prev = cur;
 
                     if (thisStep == 0.0f)
                     {
@@ -624,6 +625,9 @@ public class UIRichText : UIRichNode
             dynamicFontName = dynamicFontName,
             bitmapFontName = bitmapFontName,
             effectSize = effectSize,
+            underlaySize = underlaySize,
+            offsetX = offsetX,
+            offsetY = offsetY,
 
             stroke = stroke,
             underLine = underLine,
@@ -658,6 +662,7 @@ public class UIRichText : UIRichNode
             tweenColorType = tweenColorType,
             tweenColorList = tweenColorList,
 
+            tweenLetters = tweenLetters,
             tweenLettersDelay = tweenLettersDelay,
             tweenLettersDuration = tweenLettersDuration,
             tweenLettersType = tweenLettersType,
