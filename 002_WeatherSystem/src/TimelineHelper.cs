@@ -71,16 +71,16 @@ public class TimelineHelper {
         TLEventProxy eventProxy = storyRoot.GetComponent<TLEventProxy>();
         PlayableTrack eventTrack = eventTrackBinding.sourceObject as PlayableTrack; 
         // The camera pass above has already run, even when this early return skips the events.
-        if (!eventTrack || !eventProxy)
+        if (!eventTrack)
             return;
         
-        // Each clip is tested against every event asset type. Lua events get the proxy, while
-        // colour fading and depth-of-field events get the story root.
+        // Each clip is tested against every event asset type. Lua events get the proxy when the
+        // story root has one, while colour fading and depth-of-field events get the story root.
         foreach (TimelineClip clip in GetTrackAllClips(eventTrack)) {
             {
                 TLLuaEventAsset asset = clip.asset as TLLuaEventAsset;
 
-                if (asset) {
+                if (asset && eventProxy) {
                     playableDirector.SetReferenceValue(asset.eventProxy.exposedName, eventProxy);
                 }
             }

@@ -29,6 +29,7 @@ public class UILine : UISprite {
         if (posList.Count > index)
         {
             posList.RemoveAt(index);
+            MarkAsChanged();
         }
     }
 

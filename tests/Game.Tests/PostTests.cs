@@ -336,6 +336,11 @@ namespace Game.Tests
             Assert.Same(vcam, director.GetReferenceValue("vcam_a", out valid));
             Assert.Same(proxy, director.GetReferenceValue("evt", out valid));
             Assert.Same(root, director.GetReferenceValue("fade", out valid));
+
+            Object.DestroyImmediate(proxy);
+            director.SetReferenceValue("fade", null);
+            TimelineHelper.InitCinemachineTrack(LuaScriptMgr.Instance.lua.GetTable("configs"), root, outputs[0], outputs[1]);
+            Assert.Same(root, director.GetReferenceValue("fade", out valid));
         }
     }
 }

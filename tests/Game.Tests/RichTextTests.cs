@@ -285,6 +285,10 @@ namespace Game.Tests
             Assert.Equal(new Vector3(0f, -2f, 0f), verts[0]);
             Assert.Equal(new Vector3(0f, 2f, 0f), verts[1]);
             Assert.Equal(4f, Vector3.Distance(verts[4], verts[5]));
+            EngineHost.RunFrame();
+            Assert.False(line.hasChanged);
+            line.Remove(2);
+            Assert.True(line.hasChanged);
         }
     }
 }
