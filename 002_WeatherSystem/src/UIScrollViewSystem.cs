@@ -1015,12 +1015,12 @@ public class UIScrollViewSystem : MonoBehaviour
         {
             moveDistance = cell.position.x - cell.width / 2 + mClipWidget.width / 2 - mClipTrans.localPosition.x;
             float localx = moveDistance + mClipTrans.localPosition.x;
-            if (localx < firstCell.position.x - cell.width / 2 + mClipWidget.width / 2)
+            if (localx < firstCell.position.x - firstCell.width / 2 + mClipWidget.width / 2)
             {
                 MoveToMin(force);
                 return;
             }
-            if (localx > lastCell.position.x + cell.width / 2 - mClipWidget.width / 2)
+            if (localx > lastCell.position.x + lastCell.width / 2 - mClipWidget.width / 2)
             {
                 MoveToMax(force);
                 return;
@@ -1030,12 +1030,12 @@ public class UIScrollViewSystem : MonoBehaviour
         {
             moveDistance = cell.position.y + cell.height / 2 - mClipWidget.height / 2 - mClipTrans.localPosition.y;
             float localy = moveDistance + mClipTrans.localPosition.y;
-            if (localy > firstCell.position.y + cell.height / 2 - mClipWidget.height / 2)
+            if (localy > firstCell.position.y + firstCell.height / 2 - mClipWidget.height / 2)
             {
                 MoveToMin(force);
                 return;
             }
-            if (localy < lastCell.position.y - cell.height / 2 + mClipWidget.height / 2)
+            if (localy < lastCell.position.y - lastCell.height / 2 + mClipWidget.height / 2)
             {
                 MoveToMax(force);
                 return;

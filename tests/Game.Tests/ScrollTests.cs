@@ -191,6 +191,14 @@ namespace Game.Tests
             view.UpdateAll();
             Frame();
             Assert.Contains("u0:0,u1:1,u2:2", LuaLog());
+
+            view.ResetCellNum(5);
+            view.SetCellHeight(3, 50);
+            view.SetCellHeight(4, 300);
+            Frame();
+            view.MoveTo(3, true);
+            Frame();
+            Assert.Equal(3, view.GetFirstCellIndex());
         }
 
         [Fact]
