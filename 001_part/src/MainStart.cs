@@ -152,6 +152,7 @@ public class MainStart : MonoBehaviour
         if (out_len == -1)
         {
             Debug.LogError("Inflate dll error");
+            return null;
         }
 
         return out_buffer;

@@ -53,7 +53,7 @@ public class DataDeflate
       for (; ; )
       {
          stream.next_out = uncompr;
-         stream.avail_out = uncomprLen;
+         stream.avail_out = uncomprLen - (int)stream.total_out;
          err = stream.inflate(ZStream.Z_NO_FLUSH);
          if (err == ZStream.Z_STREAM_END)
          {
@@ -69,6 +69,6 @@ public class DataDeflate
       {
          return -1;
       }
-      return uncomprLen;
+      return (int)stream.total_out;
    }
 }

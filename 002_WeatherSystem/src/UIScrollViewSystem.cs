@@ -99,6 +99,7 @@ public class UIScrollViewSystem : MonoBehaviour
     private int scrollIndex = 0;
 
     static List<int> freeIndex = new List<int>();
+    static int issuedIndexCount = 0;
     #endregion
 
 #region 页面相关
@@ -462,8 +463,9 @@ public class UIScrollViewSystem : MonoBehaviour
         {
             for (int i = 0; i < 30; ++i)
             {
-                freeIndex.Add(i);
+                freeIndex.Add(issuedIndexCount + i);
             }
+            issuedIndexCount += 30;
         }
         scrollIndex = freeIndex[freeIndex.Count - 1];
         freeIndex.RemoveAt(freeIndex.Count - 1);
