@@ -337,6 +337,10 @@ public class HUDText : MonoBehaviour
 		if(widget != null && alphaCurveList != null)
 		{
 			alpha = alphaCurveList.Evaluate(passTime);
+			if (needLerp && ( m_PrevAlphaCurveList != null))
+			{
+				alpha = Mathf.Lerp(m_PrevAlphaCurveList.Evaluate(lastAnimationPassTime), alpha, t);
+			}
 			widget.alpha = Mathf.Max(0f, alpha);
 		}
 

@@ -40,8 +40,8 @@ public class JsonHelper
 
     public static T ToObjectByPath<T>(string path)
     {
-        var reader = new StreamReader(path);
-        return ToObject<T>(reader);
+        using (var reader = new StreamReader(path))
+            return ToObject<T>(reader);
     }
 
     public static T ToObject<T>(TextReader reader)

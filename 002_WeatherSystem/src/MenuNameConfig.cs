@@ -43,11 +43,7 @@ public class MenuNameConfig
     public const string TerrainPainter = "GameEditor/场景/地皮绘制器";
 
     public const string QuicklyChangeShader = "GameEditor/场景/QuicklyChangeShader &q";
-    /// <summary>
-    /// Its label text is the same as QuicklyChangeShader's; only the Alt+G shortcut makes the path
-    /// differ from the Alt+Q one above.
-    /// </summary>
-    public const string QuicklyAddPointLight = "GameEditor/场景/QuicklyChangeShader &g";
+    public const string QuicklyAddPointLight = "GameEditor/场景/QuicklyAddPointLight &g";
 
     public const string QuickSelectGlobalShaderGUI = "GameEditor/场景/快速选中ShaderGlobalControl &r";
     public const string Rotation90 = "GameEditor/场景/快速旋转90度 &e";

@@ -482,6 +482,7 @@ public class ProjectionShadowMap : MonoBehaviour
             if (data.Key == null)
             {
                 obj2Render.Remove(data.Key);
+                forceChange = true;
                 return;
             }
             //only calculated roll and the "hero-nearby",otherwise no render

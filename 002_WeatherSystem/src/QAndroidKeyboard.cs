@@ -89,11 +89,11 @@ public class QAndroidKeyboard
                 return mKeyboard.active;
             }
         }
-        // Only closing is supported, and only when the type is 0. Setting true, or any value while
-        // the native dialog is in use, does nothing.
+        // Only closing is supported, and only for Unity's keyboard. Setting true, or any value
+        // while the native dialog is in use, does nothing.
         set
         {
-            if (mkeyboardtype == 0)
+            if (mkeyboardtype != 1)
             {
                 if (mKeyboard != null && !value)
                 {

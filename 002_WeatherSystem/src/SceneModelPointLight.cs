@@ -159,7 +159,7 @@ public class SceneModelPointLight : MonoBehaviour
 
         // Storing the angles, color and intensity back into the transform and fields lets a later
         // AllReset rebuild this main light instead of the earlier values.
-        this.transform.localEulerAngles = eulerAngles;
+        this.transform.eulerAngles = eulerAngles;
         this.lastLocalEulerAngles = this.transform.localEulerAngles;
 
         this.color = mainColor;

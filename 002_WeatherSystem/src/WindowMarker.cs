@@ -192,6 +192,7 @@ public class WindowMarker
 		}
 		for (int num = list4.Count - 1; num >= 0; num--)
 		{
+			WindowMarker.sortedMarkerList.Add(list[list4[num]]);
 			list.RemoveAt(list4[num]);
 		}
 		string path = $"{Application.persistentDataPath}/ProfilerReporter.json";

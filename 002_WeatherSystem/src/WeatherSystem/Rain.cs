@@ -169,7 +169,8 @@ namespace WeatherSystem
                 {
                     prevPos = rainCam.transform.position;
                     yield return new WaitForEndOfFrame();
-                    curVelocity = (prevPos - rainCam.transform.position) / Time.deltaTime;
+                    if (Time.deltaTime > 0f)
+                        curVelocity = (prevPos - rainCam.transform.position) / Time.deltaTime;
                 }
                 else
                 {
@@ -442,7 +443,7 @@ namespace WeatherSystem
         }
         public void OnDisable()
         {
-            if (quality == Quality.High)
+            if (null != zwriteObjects)
             {
                 PostSwitchLayer(rainCollisionCam);
                 Camera.onPreCull -= PreSwitchLayer;

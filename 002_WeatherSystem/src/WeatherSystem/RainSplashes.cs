@@ -154,7 +154,7 @@ namespace WeatherSystem
 				{
 					var splash = kv.Value;
 					var main = splash.main;
-					main.startDelay = (int)Random.Range(0, 1) * DELAY_RANGE;
+					main.startDelay = Random.Range(0f, 1f) * DELAY_RANGE;
 					main.startLifetime = lifeTime;
 					main.startSizeX = main.startSizeY = main.startSizeZ = splashSize;
 					if (!splash.isPlaying)
@@ -213,7 +213,7 @@ namespace WeatherSystem
 		protected override void OnQualityChanged(Quality q)
 		{
 			Material tmpMat = splashMat;
-			if (tmpMat && tmpMat.shader && !tmpMat.shader.isSupported) _quality = Quality.Low;
+			if (tmpMat && tmpMat.shader && !tmpMat.shader.isSupported) _quality = q = Quality.Low;
 
 			switch (q)
 			{

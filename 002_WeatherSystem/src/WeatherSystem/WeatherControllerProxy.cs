@@ -691,6 +691,7 @@ namespace WeatherSystem
 
 		public void BeginFlashTest()
 		{
+			if (this.lightningConfig == null) return;
 			if (this.flashTweenData != null)
 			{
 				this.lightningConfig.flashTweenData = new FlashTweenData[this.flashTweenData.Length];
@@ -705,7 +706,7 @@ namespace WeatherSystem
 				sb.Append("require(\"scene.weather_ctrl\");WeatherCtrl.GetInstance():BeginFlash({ ");
 				foreach (var d in this.lightningConfig.flashTweenData)
 				{
-					sb.AppendFormat("{{ from={0},to={1},duration={2},tweentype=TweenType.{3} }},", d.from, d.to, d.duration, d.type.ToString());
+					sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "{{ from={0},to={1},duration={2},tweentype=TweenType.{3} }},", d.from, d.to, d.duration, d.type.ToString());
 				}
 				sb.Append(" })");
 				LuaScriptMgr.Instance.DoString(sb.ToString());
@@ -748,10 +749,10 @@ namespace WeatherSystem
 				if (isMainStartRunning)
 				{
 					var sb = new StringBuilder(this.lightningConfig.strikeTweenData.Length * 40);
-					sb.AppendFormat("require(\"scene.weather_ctrl\");WeatherCtrl.GetInstance():BeginStrike(Vector2.New({0},{1}),{{ ", this.lightningConfig.center.x, this.lightningConfig.center.y);
+					sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "require(\"scene.weather_ctrl\");WeatherCtrl.GetInstance():BeginStrike(Vector2.New({0},{1}),{{ ", this.lightningConfig.center.x, this.lightningConfig.center.y);
 					foreach (var d in this.lightningConfig.strikeTweenData)
 					{
-						sb.AppendFormat("{{ from={0},to={1},duration={2},tweentype=TweenType.{3},delay={4} }},", d.from, d.to, d.duration, d.type.ToString(), d.delay);
+						sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "{{ from={0},to={1},duration={2},tweentype=TweenType.{3},delay={4} }},", d.from, d.to, d.duration, d.type.ToString(), d.delay);
 					}
 					sb.AppendFormat(" }},{0})", (int)this.quality);
 					Debug.Log("Strike Test: " + sb.ToString());
