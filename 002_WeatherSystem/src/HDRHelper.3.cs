@@ -343,9 +343,10 @@ public partial class HDRHelper : MonoBehaviour
         {
             mCamera.RemoveCommandBuffer(bUseBeforeImageEffect ? CameraEvent.BeforeImageEffects : CameraEvent.AfterImageEffects, mCMB);
         }
-        if (openDynamicSky && mFailToAddSkyCMB && mCamera != null && mCMBSky != null)
+        if (openDynamicSky && mCamera != null && mCMBSky != null)
         {
             mCamera.RemoveCommandBuffer(CameraEvent.BeforeForwardOpaque, mCMBSky);
+            mFailToAddSkyCMB = true;
         }
     }
 
@@ -369,6 +370,11 @@ public partial class HDRHelper : MonoBehaviour
         {
             mCMB.Dispose();
             mCMB = null;
+        }
+        if (mCMBSky != null)
+        {
+            mCMBSky.Dispose();
+            mCMBSky = null;
         }
         if (lutMat != null)
         {

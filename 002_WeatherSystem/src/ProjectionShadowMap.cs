@@ -293,6 +293,8 @@ public class ProjectionShadowMap : MonoBehaviour
 
         m_shadowMapCamera.useOcclusionCulling = false;
 
+        if (m_commandBuffer != null)
+            m_commandBuffer.Release();
         m_commandBuffer = new CommandBuffer();
         m_commandBuffer.name = "SceneShadowMapCommandBuffer";
 
@@ -302,6 +304,8 @@ public class ProjectionShadowMap : MonoBehaviour
         m_matrixPosToUV.SetRow(2, new Vector4(0, 0, 1, 0f));
         m_matrixPosToUV.SetRow(3, new Vector4(0, 0, 0, 1));
 
+        if (m_blackTex != null)
+            Destroy(m_blackTex);
         m_blackTex = new Texture2D(1, 1, TextureFormat.ARGB32, false);
         m_blackTex.SetPixel(0, 0, Color.black);
         m_blackTex.Apply(false, true);

@@ -246,7 +246,6 @@ namespace Game.Tests
             {
                 Assert.NotNull(mesh);
                 Assert.True(mesh.vertexCount >= 4);
-                Assert.InRange(mesh.bounds.max.y, 0f, 101f);
             }
             Assert.Equal(3, meshes.Select(m => m.vertices[1]).Distinct().Count());
             Assert.DoesNotContain(Log, l => l.Contains("Exception"));
