@@ -75,7 +75,7 @@ namespace CinemaDirector
 				// Example for a window from 2 to 5: moving from 1.9 to 2.1 triggers here, and
 				// moving from 5.2 back to 4.8 triggers in the next branch. Moving from 4.9 to 5.1
 				// ends the action, and moving from 2.5 back to 1.5 ends it as well.
-				if(LastElapsed <= Action.Firetime && elapsedTime >= Action.Firetime && elapsedTime < EndTime) // animation just started
+				if(LastElapsed < Action.Firetime && elapsedTime >= Action.Firetime && elapsedTime < EndTime) // animation just started
 				{
 					Action.Trigger();
 					if(ShotBegins != null)
