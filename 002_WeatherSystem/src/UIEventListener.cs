@@ -248,6 +248,7 @@ public class UIEventListener : MonoBehaviour {
         if (on_tooltip != null) { on_tooltip.Dispose(); on_tooltip = null; }
         if (on_longPress != null) { on_longPress.Dispose(); on_longPress = null; }
         if (on_pressure != null) { on_pressure.Dispose(); on_pressure = null; }
+        if (on_hideDebug != null) { on_hideDebug.Dispose(); on_hideDebug = null; }
 
         if (onSubmit != null) onSubmit = null;
         if (onClick != null) onClick = null;
