@@ -24,7 +24,6 @@ public class DyBoneCapsuleCollision : DyBoneCollisionBase
     private Vector3         mPointB;
     private Vector3         mLineDir;
     private Vector3         mCapsuleLine;
-    private float           mInvCapsuleLineSq;
     private float           mInflatedRadius;
     private float           mOffsetRadius;
 
@@ -118,7 +117,6 @@ public class DyBoneCapsuleCollision : DyBoneCollisionBase
         mLocalRotation = Quaternion.Euler(_Rotation);
         mOffsetRadius   = mTailRadius - mHeadRadius;
         RefreshBounds();
-        mInvCapsuleLineSq = 1.0f / mCapsuleLine.sqrMagnitude;
     }
 
     public override void RefreshBounds()
@@ -183,7 +181,7 @@ public class DyBoneCapsuleCollision : DyBoneCollisionBase
         {// 小球靠近端点PointA
             float lenSq = localP.sqrMagnitude;
             hit = lenSq < sqrR;
-            if ( lenSq > 0.0f && lenSq < sqrR )
+            if ( lenSq > 0.0f && hit )
             {
                 float len = Mathf.Sqrt( lenSq );
                 p = mPointA + localP * ( totalR / len );
@@ -197,7 +195,7 @@ public class DyBoneCapsuleCollision : DyBoneCollisionBase
                 localP = p - mPointB;
                 lenSq = localP.sqrMagnitude;
                 hit = lenSq < sqrR;
-                if ( lenSq > 0.0f && lenSq < sqrR )
+                if ( lenSq > 0.0f && hit )
                 {
                     float len = Mathf.Sqrt( lenSq );
                     p = mPointB + localP * ( totalR / len );
@@ -211,7 +209,7 @@ public class DyBoneCapsuleCollision : DyBoneCollisionBase
                     localP -= lineDir * d;
                     lenSq = localP.sqrMagnitude;
                     hit = lenSq < sqrR;
-                    if ( lenSq > 0.0f && lenSq < sqrR )
+                    if ( lenSq > 0.0f && hit )
                     {
                         float len = Mathf.Sqrt( lenSq );
                         p = p + localP * ( ( totalR - len ) / len );

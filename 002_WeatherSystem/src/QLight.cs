@@ -151,12 +151,8 @@ public class QLightManager : MonoBehaviour
                 {
                     var go = new GameObject("LightManager");
                     mInstance = go.AddComponent<QLightManager>();
-                    mInstance.Init();
                 }
-                else
-                {
-                    mInstance.Init();
-                }
+                mInstance.Init();
             }
             return mInstance;
         }

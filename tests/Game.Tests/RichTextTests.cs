@@ -177,11 +177,12 @@ namespace Game.Tests
             Assert.Equal(64, dynamic.width);
             Assert.Equal(48, bitmap.width);
 
-            var shadowed = UIRichlabel.Create(root, "<font bitmap='sdf_main'><shadow offsetx='3' size='2'>Hi 你</shadow></font>", 300, 40);
+            var shadowedRich = UIRichlabel.Create(root, "<font bitmap='sdf_main'><shadow offsetx='3' size='2'>Hi 你</shadow></font>", 300, 40);
             EngineHost.RunFrame();
-            Assert.Equal(2, Labels(shadowed).Length);
-            Assert.All(Labels(shadowed), l => Assert.Equal(3f, l.mEffectDistance.x));
-            Assert.All(Labels(shadowed), l => Assert.Equal(2f, l.effectUnderlayDilate));
+            var shadowed = Labels(shadowedRich);
+            Assert.Equal(2, shadowed.Length);
+            Assert.All(shadowed, l => Assert.Equal(3f, l.mEffectDistance.x));
+            Assert.All(shadowed, l => Assert.Equal(2f, l.effectUnderlayDilate));
         }
 
         static byte[] Webp(int w, int h, byte r, byte g, byte b)

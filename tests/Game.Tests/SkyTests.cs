@@ -160,11 +160,12 @@ namespace Game.Tests
             var afternoon = shafts.GetVector("_SunPosition");
             Assert.True(afternoon.z > 0f && afternoon.y > 1f, afternoon.ToString());
             Assert.NotEqual(Vector4.zero, ((Material)uber.args[2]).GetVector("_SunColor"));
-            var border = effects.Find("DrawMesh").First(d => ((Mesh)d.args[0]).name == "border QUAD").args[0];
+            object Border() { return effects.Find("DrawMesh").First(d => ((Mesh)d.args[0]).name == "border QUAD").args[0]; }
+            var border = Border();
             time.Timeline = 9f;
             EngineHost.RunFrame();
             Assert.True(shafts.GetVector("_SunPosition").z < 0f);
-            Assert.Same(border, effects.Find("DrawMesh").First(d => ((Mesh)d.args[0]).name == "border QUAD").args[0]);
+            Assert.Same(border, Border());
             Assert.Equal(Vector4.zero, ((Material)uber.args[2]).GetVector("_SunColor"));
 
             environ.openBloom = false;
