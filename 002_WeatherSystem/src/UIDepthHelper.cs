@@ -6,7 +6,7 @@ public class UIDepthHelper : UIWidget
 {
 	private static bool sBeginShare;
 	private bool isShareMaterial = sBeginShare;
-	private HashSet<Material> mCopies = new HashSet<Material>();
+	private Dictionary<Material, Material> mCopies = new Dictionary<Material, Material>();
 	private List<Renderer> renderList = new List<Renderer>();
 	private bool mBDirty = true;                // 是否需要更新设置
 	public bool isRefreshDrawCall = true;       // 是否可以成立drawcall
@@ -63,8 +63,12 @@ public class UIDepthHelper : UIWidget
 					Material mat = renders[cc].sharedMaterials[mm];
 					if (mat != null && !shareMatToMat.ContainsKey(mat))
 					{
-						Material copy = mCopies.Contains(mat) ? mat : new Material(mat);
-						mCopies.Add(copy);
+						Material copy = mat;
+						if (!mCopies.ContainsKey(mat))
+						{
+							copy = new Material(mat);
+							mCopies.Add(copy, mat);
+						}
 						shareMatToMat.Add(mat, copy);
 					}
 				}
@@ -177,6 +181,33 @@ public class UIDepthHelper : UIWidget
             oldPos = pos;
         }
     }
+
+	protected override void OnDestroy()
+	{
+		base.OnDestroy();
+		for (int cc = 0; cc < renderList.Count; ++cc)
+		{
+			if (renderList[cc] == null)
+			{
+				continue;
+			}
+			Material[] materials = renderList[cc].sharedMaterials;
+			for (int mm = 0; mm < materials.Length; ++mm)
+			{
+				Material original;
+				if (materials[mm] != null && mCopies.TryGetValue(materials[mm], out original))
+				{
+					materials[mm] = original;
+				}
+			}
+			renderList[cc].sharedMaterials = materials;
+		}
+		foreach (Material copy in mCopies.Keys)
+		{
+			Destroy(copy);
+		}
+		mCopies.Clear();
+	}
 
 	public void SetEnable(bool isEnable)
 	{

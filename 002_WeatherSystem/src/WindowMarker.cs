@@ -190,15 +190,17 @@ public class WindowMarker
 				list4.Add(i);
 			}
 		}
+		List<WindowMarker> list5 = new List<WindowMarker>();
 		for (int num = list4.Count - 1; num >= 0; num--)
 		{
-			WindowMarker.sortedMarkerList.Add(list[list4[num]]);
+			list5.Add(list[list4[num]]);
 			list.RemoveAt(list4[num]);
 		}
 		string path = $"{Application.persistentDataPath}/ProfilerReporter.json";
 		string contents = JsonHelper.ToJson(list);
 		File.WriteAllText(path, contents);
 		WindowMarker.sortedMarkerList.AddRange(list);
+		WindowMarker.sortedMarkerList.AddRange(list5);
 		Dictionary<string, WindowMarker>.Enumerator enumerator3 = dictionary.GetEnumerator();
 		while (enumerator3.MoveNext())
 		{

@@ -128,13 +128,15 @@ namespace Game.Tests
             Assert.Equal(3, rank.Length);
             Assert.Contains(rank, r => r.layoutName == "bag" && r.scriptCount == 2);
 
+            WindowMarker.Mark("rank", WindowOpenStat.OPEN_WINDOW_BEGIN);
             WindowMarker.AnalysisData();
             var path = Path.Combine(Application.persistentDataPath, "ProfilerReporter.json");
             var report = (LitJson.JsonData)JsonHelper.ToObject(File.ReadAllText(path));
             Assert.Equal(3, report.Count);
             Assert.Contains(Enumerable.Range(0, 3), i => (string)report[i]["layoutName"] == "shop");
             Assert.Equal(12, (int)report[0]["drawcallCount"]);
-            Assert.Equal(3, WindowMarker.sortedMarkerList.Count);
+            Assert.Equal(4, WindowMarker.sortedMarkerList.Count);
+            Assert.Single(WindowMarker.unFinishMarker);
         }
 
         [Fact]

@@ -267,6 +267,11 @@ namespace Game.Tests
             Assert.Equal(helper.drawCall.renderQueue, renderers[0].sharedMaterial.renderQueue);
             Assert.True(renderers[0].sharedMaterial.renderQueue > shared.renderQueue);
 
+            UIDepthHelper.End(cloned);
+            EngineHost.RunFrame();
+            Assert.Same(shared, renderers[0].sharedMaterial);
+            Assert.True(copy == null);
+
             var scene = new GameObject("scene");
             scene.SetActive(false);
             new GameObject("tree").AddComponent<MeshRenderer>().transform.parent = scene.transform;
