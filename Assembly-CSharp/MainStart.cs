@@ -30,7 +30,7 @@ public class MainStart : MonoBehaviour
                 var path = GetWritablePath("dll_status.txt");
                 if (File.Exists(path))
                 {
-                    _dllStatus = JsonMapper.ToObject<DllStatus>(File.ReadAllText(GetWritablePath("dll_status.txt")));
+                    _dllStatus = JsonMapper.ToObject<DllStatus>(File.ReadAllText(path));
                 }
                 else
                 {
@@ -90,9 +90,9 @@ public class MainStart : MonoBehaviour
 
     public static byte[] readBytesFromAssets(string path)
     {
-        var AndroidFacade = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-        AndroidJavaObject obj = AndroidFacade.GetStatic<AndroidJavaObject>("currentActivity");
-        return obj.Call<byte[]>("readBytesFromAssets", path);
+        var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+        AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+        return activity.Call<byte[]>("readBytesFromAssets", path);
     }
 
     public void StartLogic()
@@ -125,7 +125,6 @@ public class MainStart : MonoBehaviour
     private byte[] loadBuffer(string dll_name = "", bool fromOrigin = false)
     {
         // -------读取最新的dll----------
-        var buffer_url = GetWritablePath(@"misc/android/" + dll_name);
         var buffer_new_url = GetWritablePath(@"misc/android/" + dll_name + ".new");
         byte[] buffer;
         if (!fromOrigin && (dllStatus.Replace && !dllStatus.Update || !dllStatus.Replace && dllStatus.Update))
@@ -163,7 +162,6 @@ public class MainStart : MonoBehaviour
         var buffer_path = @"misc/android/" + dll_name;
 
         // 读取初始的dll
-        byte[] buffer = readBytesFromAssets(buffer_path);
-        return buffer;
+        return readBytesFromAssets(buffer_path);
     }
 }
