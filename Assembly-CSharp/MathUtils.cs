@@ -8,404 +8,404 @@ public class MathUtils
 
     public static Vector3 GetClosestPoint2Triangle(Vector3 p, Vector3 a, Vector3 b, Vector3 c, ref FeatureCode code, ref float s, ref float t)
     {
-        Vector3 lhs = b - a;
-        Vector3 rhs = c - a;
-        Vector3 lhs2 = p - a;
-        float num = Vector3.Dot(lhs, lhs2);
-        float num2 = Vector3.Dot(rhs, lhs2);
-        if (num <= 0f && num2 <= 0f)
+        Vector3 ab = b - a;
+        Vector3 ac = c - a;
+        Vector3 ap = p - a;
+        float d1 = Vector3.Dot(ab, ap);
+        float d2 = Vector3.Dot(ac, ap);
+        if (d1 <= 0f && d2 <= 0f)
         {
             s = 0f;
             t = 0f;
             code = FeatureCode.FC_VERTEX0;
             return a;
         }
-        Vector3 rhs2 = p - b;
-        float num3 = Vector3.Dot(lhs, rhs2);
-        float num4 = Vector3.Dot(rhs, rhs2);
-        if (num3 >= 0f && num4 <= num3)
+        Vector3 bp = p - b;
+        float d3 = Vector3.Dot(ab, bp);
+        float d4 = Vector3.Dot(ac, bp);
+        if (d3 >= 0f && d4 <= d3)
         {
             s = 1f;
             t = 0f;
             code = FeatureCode.FC_VERTEX1;
             return b;
         }
-        float num5 = num * num4 - num3 * num2;
-        if (num5 <= 0f && num >= 0f && num3 <= 0f)
+        float vc = d1 * d4 - d3 * d2;
+        if (vc <= 0f && d1 >= 0f && d3 <= 0f)
         {
-            float num6 = num / (num - num3);
-            s = num6;
+            float t01 = d1 / (d1 - d3);
+            s = t01;
             t = 0f;
             code = FeatureCode.FC_EDGE01;
-            return a + num6 * lhs;
+            return a + t01 * ab;
         }
-        Vector3 rhs3 = p - c;
-        float num7 = Vector3.Dot(lhs, rhs3);
-        float num8 = Vector3.Dot(rhs, rhs3);
-        if (num8 >= 0f && num7 <= num8)
+        Vector3 cp = p - c;
+        float d5 = Vector3.Dot(ab, cp);
+        float d6 = Vector3.Dot(ac, cp);
+        if (d6 >= 0f && d5 <= d6)
         {
             s = 0f;
             t = 1f;
             code = FeatureCode.FC_VERTEX2;
             return c;
         }
-        float num9 = num7 * num2 - num * num8;
-        if (num9 <= 0f && num2 >= 0f && num8 <= 0f)
+        float vb = d5 * d2 - d1 * d6;
+        if (vb <= 0f && d2 >= 0f && d6 <= 0f)
         {
-            float num10 = num2 / (num2 - num8);
+            float t20 = d2 / (d2 - d6);
             s = 0f;
-            t = num10;
+            t = t20;
             code = FeatureCode.FC_EDGE20;
-            return a + num10 * rhs;
+            return a + t20 * ac;
         }
-        float num11 = num3 * num8 - num7 * num4;
-        if (num11 <= 0f && num4 - num3 >= 0f && num7 - num8 >= 0f)
+        float va = d3 * d6 - d5 * d4;
+        if (va <= 0f && d4 - d3 >= 0f && d5 - d6 >= 0f)
         {
-            float num12 = (num4 - num3) / (num4 - num3 + num7 - num8);
-            s = 1f - num12;
-            t = num12;
+            float t12 = (d4 - d3) / (d4 - d3 + d5 - d6);
+            s = 1f - t12;
+            t = t12;
             code = FeatureCode.FC_EDGE12;
-            return b + num12 * (c - b);
+            return b + t12 * (c - b);
         }
-        float num13 = 1f / (num11 + num9 + num5);
-        float num14 = num9 * num13;
-        float num15 = num5 * num13;
-        s = num14;
-        t = num15;
+        float denom = 1f / (va + vb + vc);
+        float v = vb * denom;
+        float w = vc * denom;
+        s = v;
+        t = w;
         code = FeatureCode.FC_FACE;
-        return a + lhs * num14 + rhs * num15;
+        return a + ab * v + ac * w;
     }
 
     public static bool IsInTriangle(Vector3 p, Vector3 a, Vector3 b, Vector3 c)
     {
-        Vector3 rhs = p - a;
-        Vector3 rhs2 = p - b;
-        Vector3 rhs3 = p - c;
-        Vector3 lhs = Vector3.Cross(rhs, rhs2);
-        Vector3 lhs2 = Vector3.Cross(rhs2, rhs3);
-        Vector3 lhs3 = Vector3.Cross(rhs3, rhs);
-        return (lhs.z >= 0f && lhs2.z >= 0f && lhs3.z >= 0f) || (lhs.z <= 0f && lhs2.z <= 0f && lhs3.z <= 0f);
+        Vector3 pa = p - a;
+        Vector3 pb = p - b;
+        Vector3 pc = p - c;
+        Vector3 crossAB = Vector3.Cross(pa, pb);
+        Vector3 crossBC = Vector3.Cross(pb, pc);
+        Vector3 crossCA = Vector3.Cross(pc, pa);
+        return (crossAB.z >= 0f && crossBC.z >= 0f && crossCA.z >= 0f) || (crossAB.z <= 0f && crossBC.z <= 0f && crossCA.z <= 0f);
     }
 
     public static float GetClosestPoint2TriangleSquared(Vector3 p, Vector3 triangleOrigin, Vector3 triangleEdge0, Vector3 triangleEdge1, ref FeatureCode code, ref float s, ref float t)
     {
         Vector3 b = triangleEdge0 + triangleOrigin;
-        Vector3 b2 = triangleEdge1 + triangleOrigin;
-        Vector3 closestPoint2Triangle = GetClosestPoint2Triangle(p, triangleOrigin, b, b2, ref code, ref s, ref t);
-        return (closestPoint2Triangle - p).sqrMagnitude;
+        Vector3 c = triangleEdge1 + triangleOrigin;
+        Vector3 closestPoint = GetClosestPoint2Triangle(p, triangleOrigin, b, c, ref code, ref s, ref t);
+        return (closestPoint - p).sqrMagnitude;
     }
 
     public static float GetDistanceOfSegment2SegmentSquared2(Vector3 origin0, Vector3 dir0, float extent0, Vector3 origin1, Vector3 dir1, float extent1, ref float u, ref float v)
     {
-        Vector3 lhs = origin0 - origin1;
-        float num = -Vector3.Dot(dir0, dir1);
-        float num2 = Vector3.Dot(lhs, dir0);
-        float num3 = -Vector3.Dot(lhs, dir1);
-        float sqrMagnitude = lhs.sqrMagnitude;
-        float num4 = Mathf.Abs(1f - num * num);
-        float num5;
-        float num6;
-        float num7;
-        if (num4 >= ZERO_TOLERANCE)
+        Vector3 diff = origin0 - origin1;
+        float a01 = -Vector3.Dot(dir0, dir1);
+        float b0 = Vector3.Dot(diff, dir0);
+        float b1 = -Vector3.Dot(diff, dir1);
+        float c = diff.sqrMagnitude;
+        float det = Mathf.Abs(1f - a01 * a01);
+        float s0;
+        float s1;
+        float sqrDist;
+        if (det >= ZERO_TOLERANCE)
         {
-            num5 = num * num3 - num2;
-            num6 = num * num2 - num3;
-            float num8 = extent0 * num4;
-            float num9 = extent1 * num4;
-            if (num5 >= -num8)
+            s0 = a01 * b1 - b0;
+            s1 = a01 * b0 - b1;
+            float extDet0 = extent0 * det;
+            float extDet1 = extent1 * det;
+            if (s0 >= -extDet0)
             {
-                if (num5 <= num8)
+                if (s0 <= extDet0)
                 {
-                    if (num6 >= -num9)
+                    if (s1 >= -extDet1)
                     {
-                        if (num6 <= num9)
+                        if (s1 <= extDet1)
                         {
-                            float num10 = 1f / num4;
-                            num5 *= num10;
-                            num6 *= num10;
-                            num7 = num5 * (num5 + num * num6 + 2f * num2) + num6 * (num * num5 + num6 + 2f * num3) + sqrMagnitude;
+                            float invDet = 1f / det;
+                            s0 *= invDet;
+                            s1 *= invDet;
+                            sqrDist = s0 * (s0 + a01 * s1 + 2f * b0) + s1 * (a01 * s0 + s1 + 2f * b1) + c;
                         }
                         else
                         {
-                            num6 = extent1;
-                            float num11 = -(num * num6 + num2);
-                            if (num11 < -extent0)
+                            s1 = extent1;
+                            float tmpS0 = -(a01 * s1 + b0);
+                            if (tmpS0 < -extent0)
                             {
-                                num5 = -extent0;
-                                num7 = num5 * (num5 - 2f * num11) + num6 * (num6 + 2f * num3) + sqrMagnitude;
+                                s0 = -extent0;
+                                sqrDist = s0 * (s0 - 2f * tmpS0) + s1 * (s1 + 2f * b1) + c;
                             }
-                            else if (num11 <= extent0)
+                            else if (tmpS0 <= extent0)
                             {
-                                num5 = num11;
-                                num7 = -num5 * num5 + num6 * (num6 + 2f * num3) + sqrMagnitude;
+                                s0 = tmpS0;
+                                sqrDist = -s0 * s0 + s1 * (s1 + 2f * b1) + c;
                             }
                             else
                             {
-                                num5 = extent0;
-                                num7 = num5 * (num5 - 2f * num11) + num6 * (num6 + 2f * num3) + sqrMagnitude;
+                                s0 = extent0;
+                                sqrDist = s0 * (s0 - 2f * tmpS0) + s1 * (s1 + 2f * b1) + c;
                             }
                         }
                     }
                     else
                     {
-                        num6 = -extent1;
-                        float num11 = -(num * num6 + num2);
-                        if (num11 < -extent0)
+                        s1 = -extent1;
+                        float tmpS0 = -(a01 * s1 + b0);
+                        if (tmpS0 < -extent0)
                         {
-                            num5 = -extent0;
-                            num7 = num5 * (num5 - 2f * num11) + num6 * (num6 + 2f * num3) + sqrMagnitude;
+                            s0 = -extent0;
+                            sqrDist = s0 * (s0 - 2f * tmpS0) + s1 * (s1 + 2f * b1) + c;
                         }
-                        else if (num11 <= extent0)
+                        else if (tmpS0 <= extent0)
                         {
-                            num5 = num11;
-                            num7 = -num5 * num5 + num6 * (num6 + 2f * num3) + sqrMagnitude;
+                            s0 = tmpS0;
+                            sqrDist = -s0 * s0 + s1 * (s1 + 2f * b1) + c;
                         }
                         else
                         {
-                            num5 = extent0;
-                            num7 = num5 * (num5 - 2f * num11) + num6 * (num6 + 2f * num3) + sqrMagnitude;
+                            s0 = extent0;
+                            sqrDist = s0 * (s0 - 2f * tmpS0) + s1 * (s1 + 2f * b1) + c;
                         }
                     }
                 }
-                else if (num6 >= -num9)
+                else if (s1 >= -extDet1)
                 {
-                    if (num6 <= num9)
+                    if (s1 <= extDet1)
                     {
-                        num5 = extent0;
-                        float num12 = -(num * num5 + num3);
-                        if (num12 < -extent1)
+                        s0 = extent0;
+                        float tmpS1 = -(a01 * s0 + b1);
+                        if (tmpS1 < -extent1)
                         {
-                            num6 = -extent1;
-                            num7 = num6 * (num6 - 2f * num12) + num5 * (num5 + 2f * num2) + sqrMagnitude;
+                            s1 = -extent1;
+                            sqrDist = s1 * (s1 - 2f * tmpS1) + s0 * (s0 + 2f * b0) + c;
                         }
-                        else if (num12 <= extent1)
+                        else if (tmpS1 <= extent1)
                         {
-                            num6 = num12;
-                            num7 = -num6 * num6 + num5 * (num5 + 2f * num2) + sqrMagnitude;
+                            s1 = tmpS1;
+                            sqrDist = -s1 * s1 + s0 * (s0 + 2f * b0) + c;
                         }
                         else
                         {
-                            num6 = extent1;
-                            num7 = num6 * (num6 - 2f * num12) + num5 * (num5 + 2f * num2) + sqrMagnitude;
+                            s1 = extent1;
+                            sqrDist = s1 * (s1 - 2f * tmpS1) + s0 * (s0 + 2f * b0) + c;
                         }
                     }
                     else
                     {
-                        num6 = extent1;
-                        float num11 = -(num * num6 + num2);
-                        if (num11 < -extent0)
+                        s1 = extent1;
+                        float tmpS0 = -(a01 * s1 + b0);
+                        if (tmpS0 < -extent0)
                         {
-                            num5 = -extent0;
-                            num7 = num5 * (num5 - 2f * num11) + num6 * (num6 + 2f * num3) + sqrMagnitude;
+                            s0 = -extent0;
+                            sqrDist = s0 * (s0 - 2f * tmpS0) + s1 * (s1 + 2f * b1) + c;
                         }
-                        else if (num11 <= extent0)
+                        else if (tmpS0 <= extent0)
                         {
-                            num5 = num11;
-                            num7 = -num5 * num5 + num6 * (num6 + 2f * num3) + sqrMagnitude;
+                            s0 = tmpS0;
+                            sqrDist = -s0 * s0 + s1 * (s1 + 2f * b1) + c;
                         }
                         else
                         {
-                            num5 = extent0;
-                            float num12 = -(num * num5 + num3);
-                            if (num12 < -extent1)
+                            s0 = extent0;
+                            float tmpS1 = -(a01 * s0 + b1);
+                            if (tmpS1 < -extent1)
                             {
-                                num6 = -extent1;
-                                num7 = num6 * (num6 - 2f * num12) + num5 * (num5 + 2f * num2) + sqrMagnitude;
+                                s1 = -extent1;
+                                sqrDist = s1 * (s1 - 2f * tmpS1) + s0 * (s0 + 2f * b0) + c;
                             }
-                            else if (num12 <= extent1)
+                            else if (tmpS1 <= extent1)
                             {
-                                num6 = num12;
-                                num7 = -num6 * num6 + num5 * (num5 + 2f * num2) + sqrMagnitude;
+                                s1 = tmpS1;
+                                sqrDist = -s1 * s1 + s0 * (s0 + 2f * b0) + c;
                             }
                             else
                             {
-                                num6 = extent1;
-                                num7 = num6 * (num6 - 2f * num12) + num5 * (num5 + 2f * num2) + sqrMagnitude;
+                                s1 = extent1;
+                                sqrDist = s1 * (s1 - 2f * tmpS1) + s0 * (s0 + 2f * b0) + c;
                             }
                         }
                     }
                 }
                 else
                 {
-                    num6 = -extent1;
-                    float num11 = -(num * num6 + num2);
-                    if (num11 < -extent0)
+                    s1 = -extent1;
+                    float tmpS0 = -(a01 * s1 + b0);
+                    if (tmpS0 < -extent0)
                     {
-                        num5 = -extent0;
-                        num7 = num5 * (num5 - 2f * num11) + num6 * (num6 + 2f * num3) + sqrMagnitude;
+                        s0 = -extent0;
+                        sqrDist = s0 * (s0 - 2f * tmpS0) + s1 * (s1 + 2f * b1) + c;
                     }
-                    else if (num11 <= extent0)
+                    else if (tmpS0 <= extent0)
                     {
-                        num5 = num11;
-                        num7 = -num5 * num5 + num6 * (num6 + 2f * num3) + sqrMagnitude;
+                        s0 = tmpS0;
+                        sqrDist = -s0 * s0 + s1 * (s1 + 2f * b1) + c;
                     }
                     else
                     {
-                        num5 = extent0;
-                        float num12 = -(num * num5 + num3);
-                        if (num12 > extent1)
+                        s0 = extent0;
+                        float tmpS1 = -(a01 * s0 + b1);
+                        if (tmpS1 > extent1)
                         {
-                            num6 = extent1;
-                            num7 = num6 * (num6 - 2f * num12) + num5 * (num5 + 2f * num2) + sqrMagnitude;
+                            s1 = extent1;
+                            sqrDist = s1 * (s1 - 2f * tmpS1) + s0 * (s0 + 2f * b0) + c;
                         }
-                        else if (num12 >= -extent1)
+                        else if (tmpS1 >= -extent1)
                         {
-                            num6 = num12;
-                            num7 = -num6 * num6 + num5 * (num5 + 2f * num2) + sqrMagnitude;
+                            s1 = tmpS1;
+                            sqrDist = -s1 * s1 + s0 * (s0 + 2f * b0) + c;
                         }
                         else
                         {
-                            num6 = -extent1;
-                            num7 = num6 * (num6 - 2f * num12) + num5 * (num5 + 2f * num2) + sqrMagnitude;
+                            s1 = -extent1;
+                            sqrDist = s1 * (s1 - 2f * tmpS1) + s0 * (s0 + 2f * b0) + c;
                         }
                     }
                 }
             }
-            else if (num6 >= -num9)
+            else if (s1 >= -extDet1)
             {
-                if (num6 <= num9)
+                if (s1 <= extDet1)
                 {
-                    num5 = -extent0;
-                    float num12 = -(num * num5 + num3);
-                    if (num12 < -extent1)
+                    s0 = -extent0;
+                    float tmpS1 = -(a01 * s0 + b1);
+                    if (tmpS1 < -extent1)
                     {
-                        num6 = -extent1;
-                        num7 = num6 * (num6 - 2f * num12) + num5 * (num5 + 2f * num2) + sqrMagnitude;
+                        s1 = -extent1;
+                        sqrDist = s1 * (s1 - 2f * tmpS1) + s0 * (s0 + 2f * b0) + c;
                     }
-                    else if (num12 <= extent1)
+                    else if (tmpS1 <= extent1)
                     {
-                        num6 = num12;
-                        num7 = -num6 * num6 + num5 * (num5 + 2f * num2) + sqrMagnitude;
+                        s1 = tmpS1;
+                        sqrDist = -s1 * s1 + s0 * (s0 + 2f * b0) + c;
                     }
                     else
                     {
-                        num6 = extent1;
-                        num7 = num6 * (num6 - 2f * num12) + num5 * (num5 + 2f * num2) + sqrMagnitude;
+                        s1 = extent1;
+                        sqrDist = s1 * (s1 - 2f * tmpS1) + s0 * (s0 + 2f * b0) + c;
                     }
                 }
                 else
                 {
-                    num6 = extent1;
-                    float num11 = -(num * num6 + num2);
-                    if (num11 > extent0)
+                    s1 = extent1;
+                    float tmpS0 = -(a01 * s1 + b0);
+                    if (tmpS0 > extent0)
                     {
-                        num5 = extent0;
-                        num7 = num5 * (num5 - 2f * num11) + num6 * (num6 + 2f * num3) + sqrMagnitude;
+                        s0 = extent0;
+                        sqrDist = s0 * (s0 - 2f * tmpS0) + s1 * (s1 + 2f * b1) + c;
                     }
-                    else if (num11 >= -extent0)
+                    else if (tmpS0 >= -extent0)
                     {
-                        num5 = num11;
-                        num7 = -num5 * num5 + num6 * (num6 + 2f * num3) + sqrMagnitude;
+                        s0 = tmpS0;
+                        sqrDist = -s0 * s0 + s1 * (s1 + 2f * b1) + c;
                     }
                     else
                     {
-                        num5 = -extent0;
-                        float num12 = -(num * num5 + num3);
-                        if (num12 < -extent1)
+                        s0 = -extent0;
+                        float tmpS1 = -(a01 * s0 + b1);
+                        if (tmpS1 < -extent1)
                         {
-                            num6 = -extent1;
-                            num7 = num6 * (num6 - 2f * num12) + num5 * (num5 + 2f * num2) + sqrMagnitude;
+                            s1 = -extent1;
+                            sqrDist = s1 * (s1 - 2f * tmpS1) + s0 * (s0 + 2f * b0) + c;
                         }
-                        else if (num12 <= extent1)
+                        else if (tmpS1 <= extent1)
                         {
-                            num6 = num12;
-                            num7 = -num6 * num6 + num5 * (num5 + 2f * num2) + sqrMagnitude;
+                            s1 = tmpS1;
+                            sqrDist = -s1 * s1 + s0 * (s0 + 2f * b0) + c;
                         }
                         else
                         {
-                            num6 = extent1;
-                            num7 = num6 * (num6 - 2f * num12) + num5 * (num5 + 2f * num2) + sqrMagnitude;
+                            s1 = extent1;
+                            sqrDist = s1 * (s1 - 2f * tmpS1) + s0 * (s0 + 2f * b0) + c;
                         }
                     }
                 }
             }
             else
             {
-                num6 = -extent1;
-                float num11 = -(num * num6 + num2);
-                if (num11 > extent0)
+                s1 = -extent1;
+                float tmpS0 = -(a01 * s1 + b0);
+                if (tmpS0 > extent0)
                 {
-                    num5 = extent0;
-                    num7 = num5 * (num5 - 2f * num11) + num6 * (num6 + 2f * num3) + sqrMagnitude;
+                    s0 = extent0;
+                    sqrDist = s0 * (s0 - 2f * tmpS0) + s1 * (s1 + 2f * b1) + c;
                 }
-                else if (num11 >= -extent0)
+                else if (tmpS0 >= -extent0)
                 {
-                    num5 = num11;
-                    num7 = -num5 * num5 + num6 * (num6 + 2f * num3) + sqrMagnitude;
+                    s0 = tmpS0;
+                    sqrDist = -s0 * s0 + s1 * (s1 + 2f * b1) + c;
                 }
                 else
                 {
-                    num5 = -extent0;
-                    float num12 = -(num * num5 + num3);
-                    if (num12 < -extent1)
+                    s0 = -extent0;
+                    float tmpS1 = -(a01 * s0 + b1);
+                    if (tmpS1 < -extent1)
                     {
-                        num6 = -extent1;
-                        num7 = num6 * (num6 - 2f * num12) + num5 * (num5 + 2f * num2) + sqrMagnitude;
+                        s1 = -extent1;
+                        sqrDist = s1 * (s1 - 2f * tmpS1) + s0 * (s0 + 2f * b0) + c;
                     }
-                    else if (num12 <= extent1)
+                    else if (tmpS1 <= extent1)
                     {
-                        num6 = num12;
-                        num7 = -num6 * num6 + num5 * (num5 + 2f * num2) + sqrMagnitude;
+                        s1 = tmpS1;
+                        sqrDist = -s1 * s1 + s0 * (s0 + 2f * b0) + c;
                     }
                     else
                     {
-                        num6 = extent1;
-                        num7 = num6 * (num6 - 2f * num12) + num5 * (num5 + 2f * num2) + sqrMagnitude;
+                        s1 = extent1;
+                        sqrDist = s1 * (s1 - 2f * tmpS1) + s0 * (s0 + 2f * b0) + c;
                     }
                 }
             }
         }
         else
         {
-            float num13 = extent0 + extent1;
-            float num14 = (num > 0f) ? -1f : 1f;
-            float num15 = 0.5f * (num2 - num14 * num3);
-            float num16 = -num15;
-            if (num16 < -num13)
+            float e0pe1 = extent0 + extent1;
+            float sign = (a01 > 0f) ? -1f : 1f;
+            float b0Avg = 0.5f * (b0 - sign * b1);
+            float lambda = -b0Avg;
+            if (lambda < -e0pe1)
             {
-                num16 = -num13;
+                lambda = -e0pe1;
             }
-            else if (num16 > num13)
+            else if (lambda > e0pe1)
             {
-                num16 = num13;
+                lambda = e0pe1;
             }
-            num6 = -num14 * num16 * extent1 / num13;
-            num5 = num16 + num14 * num6;
-            num7 = num16 * (num16 + 2f * num15) + sqrMagnitude;
+            s1 = -sign * lambda * extent1 / e0pe1;
+            s0 = lambda + sign * s1;
+            sqrDist = lambda * (lambda + 2f * b0Avg) + c;
         }
-        u = num5;
-        v = num6;
-        return Mathf.Max(0f, num7);
+        u = s0;
+        v = s1;
+        return Mathf.Max(0f, sqrDist);
     }
 
     public static float GetDistanceOfSegment2SegmentSquared(Vector3 origin0, Vector3 extent0, Vector3 origin1, Vector3 extent1, ref float u, ref float v)
     {
-        Vector3 dir = extent0;
-        Vector3 origin2 = origin0 + extent0 * 0.5f;
-        float num = extent0.magnitude;
-        bool flag = !num.Equals(0f);
-        float num2 = 0f;
-        if (flag)
+        Vector3 dir0 = extent0;
+        Vector3 center0 = origin0 + extent0 * 0.5f;
+        float length0 = extent0.magnitude;
+        bool hasLength0 = !length0.Equals(0f);
+        float invLength0 = 0f;
+        if (hasLength0)
         {
-            num2 = 1f / num;
-            dir *= num2;
-            num *= 0.5f;
+            invLength0 = 1f / length0;
+            dir0 *= invLength0;
+            length0 *= 0.5f;
         }
-        Vector3 dir2 = extent1;
-        Vector3 origin3 = origin1 + extent1 * 0.5f;
-        float num3 = extent1.magnitude;
-        bool flag2 = !num3.Equals(0f);
-        float num4 = 0f;
-        if (flag2)
+        Vector3 dir1 = extent1;
+        Vector3 center1 = origin1 + extent1 * 0.5f;
+        float length1 = extent1.magnitude;
+        bool hasLength1 = !length1.Equals(0f);
+        float invLength1 = 0f;
+        if (hasLength1)
         {
-            num4 = 1f / num3;
-            dir2 *= num4;
-            num3 *= 0.5f;
+            invLength1 = 1f / length1;
+            dir1 *= invLength1;
+            length1 *= 0.5f;
         }
-        float distanceOfSegment2SegmentSquared = GetDistanceOfSegment2SegmentSquared2(origin2, dir, num, origin3, dir2, num3, ref u, ref v);
-        u = (flag ? ((num + u) * num2) : 0f);
-        v = (flag2 ? ((num3 + v) * num4) : 0f);
-        return distanceOfSegment2SegmentSquared;
+        float sqrDist = GetDistanceOfSegment2SegmentSquared2(center0, dir0, length0, center1, dir1, length1, ref u, ref v);
+        u = (hasLength0 ? ((length0 + u) * invLength0) : 0f);
+        v = (hasLength1 ? ((length1 + v) * invLength1) : 0f);
+        return sqrDist;
     }
 
     private static void UpdateClosestDistance(float fSqrDist0, float fR0, float fS0, float fT0, ref float fSqrDist, ref float fR, ref float fS, ref float fT)
@@ -422,381 +422,381 @@ public class MathUtils
     public static float GetSegment2TriangleSquared(Vector3 origin, Vector3 dir, Vector3 p0, Vector3 triEdge0, Vector3 triEdge1, ref Vector3 triNormal, ref float t, ref float u, ref float v)
     {
         FeatureCode code = FeatureCode.FC_UNDEFINED;
-        float sqrMagnitude = dir.sqrMagnitude;
-        if (sqrMagnitude < ZERO_TOLERANCE_SQUARE)
+        float a00 = dir.sqrMagnitude;
+        if (a00 < ZERO_TOLERANCE_SQUARE)
         {
             t = 0f;
             triNormal = Vector3.Cross(triEdge0, triEdge1);
             return GetClosestPoint2TriangleSquared(origin, p0, triEdge0, triEdge1, ref code, ref u, ref v);
         }
-        Vector3 lhs = p0 - origin;
-        float num = -Vector3.Dot(dir, triEdge0);
-        float num2 = -Vector3.Dot(dir, triEdge1);
-        float sqrMagnitude2 = triEdge0.sqrMagnitude;
-        float num3 = Vector3.Dot(triEdge0, triEdge1);
-        float sqrMagnitude3 = triEdge1.sqrMagnitude;
-        float num4 = -Vector3.Dot(lhs, dir);
-        float num5 = Vector3.Dot(lhs, triEdge0);
-        float num6 = Vector3.Dot(lhs, triEdge1);
-        float num7 = sqrMagnitude2 * sqrMagnitude3 - num3 * num3;
-        float num8 = num2 * num3 - num * sqrMagnitude3;
-        float num9 = num * num3 - num2 * sqrMagnitude2;
-        float num10 = sqrMagnitude * num7 + num * num8 + num2 * num9;
-        float num19 = 0f;
-        float num20 = 0f;
-        float num21 = 0f;
-        float num22 = 0f;
-        float num23 = 0f;
-        float num24 = 0f;
+        Vector3 diff = p0 - origin;
+        float a01 = -Vector3.Dot(dir, triEdge0);
+        float a02 = -Vector3.Dot(dir, triEdge1);
+        float a11 = triEdge0.sqrMagnitude;
+        float a12 = Vector3.Dot(triEdge0, triEdge1);
+        float a22 = triEdge1.sqrMagnitude;
+        float b0 = -Vector3.Dot(diff, dir);
+        float b1 = Vector3.Dot(diff, triEdge0);
+        float b2 = Vector3.Dot(diff, triEdge1);
+        float cof00 = a11 * a22 - a12 * a12;
+        float cof01 = a02 * a12 - a01 * a22;
+        float cof02 = a01 * a12 - a02 * a11;
+        float det = a00 * cof00 + a01 * cof01 + a02 * cof02;
+        float closestT = 0f;
+        float closestU = 0f;
+        float closestV = 0f;
+        float sqrDist = 0f;
+        float candidateSqrDist = 0f;
+        float candidateT = 0f;
         float candidateU = 0f;
         float candidateV = 0f;
-        Vector3 vector = Vector3.Cross(triEdge0, triEdge1);
-        triNormal = vector;
-        float num25 = Vector3.Dot(vector, dir);
-        if (num25 * num25 >= 1E-06f * dir.sqrMagnitude * vector.sqrMagnitude)
+        Vector3 normal = Vector3.Cross(triEdge0, triEdge1);
+        triNormal = normal;
+        float normalDotDir = Vector3.Dot(normal, dir);
+        if (normalDotDir * normalDotDir >= 1E-06f * dir.sqrMagnitude * normal.sqrMagnitude)
         {
-            float num26 = sqrMagnitude * sqrMagnitude3 - num2 * num2;
-            float num27 = num2 * num - sqrMagnitude * num3;
-            float num28 = sqrMagnitude * sqrMagnitude2 - num * num;
-            float num29 = (num10 == 0f) ? 0f : (1f / num10);
-            float num30 = -num4 * num29;
-            float num31 = -num5 * num29;
-            float num32 = -num6 * num29;
-            num19 = num7 * num30 + num8 * num31 + num9 * num32;
-            num20 = num8 * num30 + num26 * num31 + num27 * num32;
-            num21 = num9 * num30 + num27 * num31 + num28 * num32;
-            if (num19 < 0f)
+            float cof11 = a00 * a22 - a02 * a02;
+            float cof12 = a02 * a01 - a00 * a12;
+            float cof22 = a00 * a11 - a01 * a01;
+            float invDet = (det == 0f) ? 0f : (1f / det);
+            float rhs0 = -b0 * invDet;
+            float rhs1 = -b1 * invDet;
+            float rhs2 = -b2 * invDet;
+            closestT = cof00 * rhs0 + cof01 * rhs1 + cof02 * rhs2;
+            closestU = cof01 * rhs0 + cof11 * rhs1 + cof12 * rhs2;
+            closestV = cof02 * rhs0 + cof12 * rhs1 + cof22 * rhs2;
+            if (closestT < 0f)
             {
-                if (num20 + num21 <= 1f)
+                if (closestU + closestV <= 1f)
                 {
-                    if (num20 < 0f)
+                    if (closestU < 0f)
                     {
-                        if (num21 < 0f)
+                        if (closestV < 0f)
                         {
-                            num22 = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge1, ref num19, ref num21);
-                            num20 = 0f;
-                            num23 = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge0, ref num24, ref candidateU);
+                            sqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge1, ref closestT, ref closestV);
+                            closestU = 0f;
+                            candidateSqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge0, ref candidateT, ref candidateU);
                             candidateV = 0f;
-                            UpdateClosestDistance(num23, num24, candidateU, candidateV, ref num22, ref num19, ref num20, ref num21);
+                            UpdateClosestDistance(candidateSqrDist, candidateT, candidateU, candidateV, ref sqrDist, ref closestT, ref closestU, ref closestV);
                         }
                         else
                         {
-                            num22 = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge1, ref num19, ref num21);
-                            num20 = 0f;
+                            sqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge1, ref closestT, ref closestV);
+                            closestU = 0f;
                         }
-                        num23 = GetClosestPoint2TriangleSquared(origin, p0, triEdge0, triEdge1, ref code, ref candidateU, ref candidateV);
-                        num24 = 0f;
-                        UpdateClosestDistance(num23, num24, candidateU, candidateV, ref num22, ref num19, ref num20, ref num21);
+                        candidateSqrDist = GetClosestPoint2TriangleSquared(origin, p0, triEdge0, triEdge1, ref code, ref candidateU, ref candidateV);
+                        candidateT = 0f;
+                        UpdateClosestDistance(candidateSqrDist, candidateT, candidateU, candidateV, ref sqrDist, ref closestT, ref closestU, ref closestV);
                     }
-                    else if (num21 < 0f)
+                    else if (closestV < 0f)
                     {
-                        num22 = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge0, ref num19, ref num20);
-                        num21 = 0f;
-                        num23 = GetClosestPoint2TriangleSquared(origin, p0, triEdge0, triEdge1, ref code, ref candidateU, ref candidateV);
-                        num24 = 0f;
-                        UpdateClosestDistance(num23, num24, candidateU, candidateV, ref num22, ref num19, ref num20, ref num21);
+                        sqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge0, ref closestT, ref closestU);
+                        closestV = 0f;
+                        candidateSqrDist = GetClosestPoint2TriangleSquared(origin, p0, triEdge0, triEdge1, ref code, ref candidateU, ref candidateV);
+                        candidateT = 0f;
+                        UpdateClosestDistance(candidateSqrDist, candidateT, candidateU, candidateV, ref sqrDist, ref closestT, ref closestU, ref closestV);
                     }
                     else
                     {
-                        num22 = GetClosestPoint2TriangleSquared(origin, p0, triEdge0, triEdge1, ref code, ref num20, ref num21);
-                        num19 = 0f;
+                        sqrDist = GetClosestPoint2TriangleSquared(origin, p0, triEdge0, triEdge1, ref code, ref closestU, ref closestV);
+                        closestT = 0f;
                     }
                 }
                 else
                 {
-                    if (num20 < 0f)
+                    if (closestU < 0f)
                     {
-                        num22 = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge1, ref num19, ref num21);
-                        num20 = 0f;
-                        Vector3 origin2 = p0 + triEdge0;
-                        Vector3 extent = triEdge1 - triEdge0;
-                        num23 = GetDistanceOfSegment2SegmentSquared(origin, dir, origin2, extent, ref num24, ref candidateV);
+                        sqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge1, ref closestT, ref closestV);
+                        closestU = 0f;
+                        Vector3 edgeOrigin = p0 + triEdge0;
+                        Vector3 edgeExtent = triEdge1 - triEdge0;
+                        candidateSqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, edgeOrigin, edgeExtent, ref candidateT, ref candidateV);
                         candidateU = 1f - candidateV;
-                        UpdateClosestDistance(num23, num24, candidateU, candidateV, ref num22, ref num19, ref num20, ref num21);
+                        UpdateClosestDistance(candidateSqrDist, candidateT, candidateU, candidateV, ref sqrDist, ref closestT, ref closestU, ref closestV);
                     }
-                    else if (num21 < 0f)
+                    else if (closestV < 0f)
                     {
-                        num22 = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge0, ref num19, ref num20);
-                        num21 = 0f;
-                        Vector3 origin3 = p0 + triEdge0;
-                        Vector3 extent2 = triEdge1 - triEdge0;
-                        num23 = GetDistanceOfSegment2SegmentSquared(origin, dir, origin3, extent2, ref num24, ref candidateV);
+                        sqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge0, ref closestT, ref closestU);
+                        closestV = 0f;
+                        Vector3 edgeOrigin = p0 + triEdge0;
+                        Vector3 edgeExtent = triEdge1 - triEdge0;
+                        candidateSqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, edgeOrigin, edgeExtent, ref candidateT, ref candidateV);
                         candidateU = 1f - candidateV;
-                        UpdateClosestDistance(num23, num24, candidateU, candidateV, ref num22, ref num19, ref num20, ref num21);
+                        UpdateClosestDistance(candidateSqrDist, candidateT, candidateU, candidateV, ref sqrDist, ref closestT, ref closestU, ref closestV);
                     }
                     else
                     {
-                        Vector3 origin4 = p0 + triEdge0;
-                        Vector3 extent3 = triEdge1 - triEdge0;
-                        num22 = GetDistanceOfSegment2SegmentSquared(origin, dir, origin4, extent3, ref num19, ref num21);
-                        num20 = 1f - num21;
+                        Vector3 edgeOrigin = p0 + triEdge0;
+                        Vector3 edgeExtent = triEdge1 - triEdge0;
+                        sqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, edgeOrigin, edgeExtent, ref closestT, ref closestV);
+                        closestU = 1f - closestV;
                     }
-                    num23 = GetClosestPoint2TriangleSquared(origin, p0, triEdge0, triEdge1, ref code, ref candidateU, ref candidateV);
-                    num24 = 0f;
-                    UpdateClosestDistance(num23, num24, candidateU, candidateV, ref num22, ref num19, ref num20, ref num21);
+                    candidateSqrDist = GetClosestPoint2TriangleSquared(origin, p0, triEdge0, triEdge1, ref code, ref candidateU, ref candidateV);
+                    candidateT = 0f;
+                    UpdateClosestDistance(candidateSqrDist, candidateT, candidateU, candidateV, ref sqrDist, ref closestT, ref closestU, ref closestV);
                 }
             }
-            else if (num19 <= 1f)
+            else if (closestT <= 1f)
             {
-                if (num20 + num21 <= 1f)
+                if (closestU + closestV <= 1f)
                 {
-                    if (num20 < 0f)
+                    if (closestU < 0f)
                     {
-                        if (num21 < 0f)
+                        if (closestV < 0f)
                         {
-                            num22 = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge1, ref num19, ref num21);
-                            num20 = 0f;
-                            num23 = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge0, ref num24, ref candidateU);
+                            sqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge1, ref closestT, ref closestV);
+                            closestU = 0f;
+                            candidateSqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge0, ref candidateT, ref candidateU);
                             candidateV = 0f;
-                            UpdateClosestDistance(num23, num24, candidateU, candidateV, ref num22, ref num19, ref num20, ref num21);
+                            UpdateClosestDistance(candidateSqrDist, candidateT, candidateU, candidateV, ref sqrDist, ref closestT, ref closestU, ref closestV);
                         }
                         else
                         {
-                            num22 = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge1, ref num19, ref num21);
-                            num20 = 0f;
+                            sqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge1, ref closestT, ref closestV);
+                            closestU = 0f;
                         }
                     }
-                    else if (num21 < 0f)
+                    else if (closestV < 0f)
                     {
-                        num22 = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge0, ref num19, ref num20);
-                        num21 = 0f;
+                        sqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge0, ref closestT, ref closestU);
+                        closestV = 0f;
                     }
                     else
                     {
-                        num22 = num19 * (sqrMagnitude * num19 + num * num20 + num2 * num21 + 2f * num4) + num20 * (num * num19 + sqrMagnitude2 * num20 + num3 * num21 + 2f * num5) + num21 * (num2 * num19 + num3 * num20 + sqrMagnitude3 * num21 + 2f * num6) + lhs.sqrMagnitude;
+                        sqrDist = closestT * (a00 * closestT + a01 * closestU + a02 * closestV + 2f * b0) + closestU * (a01 * closestT + a11 * closestU + a12 * closestV + 2f * b1) + closestV * (a02 * closestT + a12 * closestU + a22 * closestV + 2f * b2) + diff.sqrMagnitude;
                     }
                 }
-                else if (num20 < 0f)
+                else if (closestU < 0f)
                 {
-                    num22 = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge1, ref num19, ref num21);
-                    num20 = 0f;
-                    Vector3 origin5 = p0 + triEdge0;
-                    Vector3 extent4 = triEdge1 - triEdge0;
-                    num23 = GetDistanceOfSegment2SegmentSquared(origin, dir, origin5, extent4, ref num24, ref candidateV);
+                    sqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge1, ref closestT, ref closestV);
+                    closestU = 0f;
+                    Vector3 edgeOrigin = p0 + triEdge0;
+                    Vector3 edgeExtent = triEdge1 - triEdge0;
+                    candidateSqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, edgeOrigin, edgeExtent, ref candidateT, ref candidateV);
                     candidateU = 1f - candidateV;
-                    UpdateClosestDistance(num23, num24, candidateU, candidateV, ref num22, ref num19, ref num20, ref num21);
+                    UpdateClosestDistance(candidateSqrDist, candidateT, candidateU, candidateV, ref sqrDist, ref closestT, ref closestU, ref closestV);
                 }
-                else if (num21 < 0f)
+                else if (closestV < 0f)
                 {
-                    num22 = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge0, ref num19, ref num20);
-                    num21 = 0f;
-                    Vector3 origin6 = p0 + triEdge0;
-                    Vector3 extent5 = triEdge1 - triEdge0;
-                    num23 = GetDistanceOfSegment2SegmentSquared(origin, dir, origin6, extent5, ref num24, ref candidateV);
+                    sqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge0, ref closestT, ref closestU);
+                    closestV = 0f;
+                    Vector3 edgeOrigin = p0 + triEdge0;
+                    Vector3 edgeExtent = triEdge1 - triEdge0;
+                    candidateSqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, edgeOrigin, edgeExtent, ref candidateT, ref candidateV);
                     candidateU = 1f - candidateV;
-                    UpdateClosestDistance(num23, num24, candidateU, candidateV, ref num22, ref num19, ref num20, ref num21);
+                    UpdateClosestDistance(candidateSqrDist, candidateT, candidateU, candidateV, ref sqrDist, ref closestT, ref closestU, ref closestV);
                 }
                 else
                 {
-                    Vector3 origin7 = p0 + triEdge0;
-                    Vector3 extent6 = triEdge1 - triEdge0;
-                    num22 = GetDistanceOfSegment2SegmentSquared(origin, dir, origin7, extent6, ref num19, ref num21);
-                    num20 = 1f - num21;
+                    Vector3 edgeOrigin = p0 + triEdge0;
+                    Vector3 edgeExtent = triEdge1 - triEdge0;
+                    sqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, edgeOrigin, edgeExtent, ref closestT, ref closestV);
+                    closestU = 1f - closestV;
                 }
             }
-            else if (num20 + num21 <= 1f)
+            else if (closestU + closestV <= 1f)
             {
-                if (num20 < 0f)
+                if (closestU < 0f)
                 {
-                    if (num21 < 0f)
+                    if (closestV < 0f)
                     {
-                        num22 = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge1, ref num19, ref num21);
-                        num20 = 0f;
-                        num23 = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge0, ref num24, ref candidateU);
+                        sqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge1, ref closestT, ref closestV);
+                        closestU = 0f;
+                        candidateSqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge0, ref candidateT, ref candidateU);
                         candidateV = 0f;
-                        UpdateClosestDistance(num23, num24, candidateU, candidateV, ref num22, ref num19, ref num20, ref num21);
+                        UpdateClosestDistance(candidateSqrDist, candidateT, candidateU, candidateV, ref sqrDist, ref closestT, ref closestU, ref closestV);
                     }
                     else
                     {
-                        num22 = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge1, ref num19, ref num21);
-                        num20 = 0f;
+                        sqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge1, ref closestT, ref closestV);
+                        closestU = 0f;
                     }
-                    Vector3 origin8 = origin + dir;
-                    num23 = GetClosestPoint2TriangleSquared(origin8, p0, triEdge0, triEdge1, ref code, ref candidateU, ref candidateV);
-                    num24 = 1f;
-                    UpdateClosestDistance(num23, num24, candidateU, candidateV, ref num22, ref num19, ref num20, ref num21);
+                    Vector3 segmentEnd = origin + dir;
+                    candidateSqrDist = GetClosestPoint2TriangleSquared(segmentEnd, p0, triEdge0, triEdge1, ref code, ref candidateU, ref candidateV);
+                    candidateT = 1f;
+                    UpdateClosestDistance(candidateSqrDist, candidateT, candidateU, candidateV, ref sqrDist, ref closestT, ref closestU, ref closestV);
                 }
-                else if (num21 < 0f)
+                else if (closestV < 0f)
                 {
-                    num22 = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge0, ref num19, ref num20);
-                    num21 = 0f;
-                    Vector3 origin9 = origin + dir;
-                    num23 = GetClosestPoint2TriangleSquared(origin9, p0, triEdge0, triEdge1, ref code, ref candidateU, ref candidateV);
-                    num24 = 1f;
-                    UpdateClosestDistance(num23, num24, candidateU, candidateV, ref num22, ref num19, ref num20, ref num21);
+                    sqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge0, ref closestT, ref closestU);
+                    closestV = 0f;
+                    Vector3 segmentEnd = origin + dir;
+                    candidateSqrDist = GetClosestPoint2TriangleSquared(segmentEnd, p0, triEdge0, triEdge1, ref code, ref candidateU, ref candidateV);
+                    candidateT = 1f;
+                    UpdateClosestDistance(candidateSqrDist, candidateT, candidateU, candidateV, ref sqrDist, ref closestT, ref closestU, ref closestV);
                 }
                 else
                 {
-                    Vector3 origin10 = origin + dir;
-                    num22 = GetClosestPoint2TriangleSquared(origin10, p0, triEdge0, triEdge1, ref code, ref num20, ref num21);
-                    num19 = 1f;
+                    Vector3 segmentEnd = origin + dir;
+                    sqrDist = GetClosestPoint2TriangleSquared(segmentEnd, p0, triEdge0, triEdge1, ref code, ref closestU, ref closestV);
+                    closestT = 1f;
                 }
             }
             else
             {
-                if (num20 < 0f)
+                if (closestU < 0f)
                 {
-                    num22 = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge1, ref num19, ref num21);
-                    num20 = 0f;
-                    Vector3 origin11 = p0 + triEdge0;
-                    Vector3 extent7 = triEdge1 - triEdge0;
-                    num23 = GetDistanceOfSegment2SegmentSquared(origin, dir, origin11, extent7, ref num24, ref candidateV);
+                    sqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge1, ref closestT, ref closestV);
+                    closestU = 0f;
+                    Vector3 edgeOrigin = p0 + triEdge0;
+                    Vector3 edgeExtent = triEdge1 - triEdge0;
+                    candidateSqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, edgeOrigin, edgeExtent, ref candidateT, ref candidateV);
                     candidateU = 1f - candidateV;
-                    UpdateClosestDistance(num23, num24, candidateU, candidateV, ref num22, ref num19, ref num20, ref num21);
+                    UpdateClosestDistance(candidateSqrDist, candidateT, candidateU, candidateV, ref sqrDist, ref closestT, ref closestU, ref closestV);
                 }
-                else if (num21 < 0f)
+                else if (closestV < 0f)
                 {
-                    num22 = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge0, ref num19, ref num20);
-                    num21 = 0f;
-                    Vector3 origin12 = p0 + triEdge0;
-                    Vector3 extent8 = triEdge1 - triEdge0;
-                    num23 = GetDistanceOfSegment2SegmentSquared(origin, dir, origin12, extent8, ref num24, ref candidateV);
+                    sqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge0, ref closestT, ref closestU);
+                    closestV = 0f;
+                    Vector3 edgeOrigin = p0 + triEdge0;
+                    Vector3 edgeExtent = triEdge1 - triEdge0;
+                    candidateSqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, edgeOrigin, edgeExtent, ref candidateT, ref candidateV);
                     candidateU = 1f - candidateV;
-                    UpdateClosestDistance(num23, num24, candidateU, candidateV, ref num22, ref num19, ref num20, ref num21);
+                    UpdateClosestDistance(candidateSqrDist, candidateT, candidateU, candidateV, ref sqrDist, ref closestT, ref closestU, ref closestV);
                 }
                 else
                 {
-                    Vector3 origin13 = p0 + triEdge0;
-                    Vector3 extent9 = triEdge1 - triEdge0;
-                    num22 = GetDistanceOfSegment2SegmentSquared(origin, dir, origin13, extent9, ref num19, ref num21);
-                    num20 = 1f - num21;
+                    Vector3 edgeOrigin = p0 + triEdge0;
+                    Vector3 edgeExtent = triEdge1 - triEdge0;
+                    sqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, edgeOrigin, edgeExtent, ref closestT, ref closestV);
+                    closestU = 1f - closestV;
                 }
-                Vector3 origin14 = origin + dir;
-                num23 = GetClosestPoint2TriangleSquared(origin14, p0, triEdge0, triEdge1, ref code, ref candidateU, ref candidateV);
-                num24 = 1f;
-                UpdateClosestDistance(num23, num24, candidateU, candidateV, ref num22, ref num19, ref num20, ref num21);
+                Vector3 segmentEnd = origin + dir;
+                candidateSqrDist = GetClosestPoint2TriangleSquared(segmentEnd, p0, triEdge0, triEdge1, ref code, ref candidateU, ref candidateV);
+                candidateT = 1f;
+                UpdateClosestDistance(candidateSqrDist, candidateT, candidateU, candidateV, ref sqrDist, ref closestT, ref closestU, ref closestV);
             }
         }
         else
         {
-            num22 = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge0, ref num19, ref num20);
-            num21 = 0f;
-            num23 = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge1, ref num24, ref candidateV);
+            sqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge0, ref closestT, ref closestU);
+            closestV = 0f;
+            candidateSqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, p0, triEdge1, ref candidateT, ref candidateV);
             candidateU = 0f;
-            UpdateClosestDistance(num23, num24, candidateU, candidateV, ref num22, ref num19, ref num20, ref num21);
-            Vector3 origin15 = p0 + triEdge0;
-            Vector3 extent10 = triEdge1 - triEdge0;
-            num23 = GetDistanceOfSegment2SegmentSquared(origin, dir, origin15, extent10, ref num24, ref candidateV);
+            UpdateClosestDistance(candidateSqrDist, candidateT, candidateU, candidateV, ref sqrDist, ref closestT, ref closestU, ref closestV);
+            Vector3 edgeOrigin = p0 + triEdge0;
+            Vector3 edgeExtent = triEdge1 - triEdge0;
+            candidateSqrDist = GetDistanceOfSegment2SegmentSquared(origin, dir, edgeOrigin, edgeExtent, ref candidateT, ref candidateV);
             candidateU = 1f - candidateV;
-            UpdateClosestDistance(num23, num24, candidateU, candidateV, ref num22, ref num19, ref num20, ref num21);
-            num23 = GetClosestPoint2TriangleSquared(origin, p0, triEdge0, triEdge1, ref code, ref candidateU, ref candidateV);
-            num24 = 0f;
-            UpdateClosestDistance(num23, num24, candidateU, candidateV, ref num22, ref num19, ref num20, ref num21);
-            Vector3 origin16 = origin + dir;
-            num23 = GetClosestPoint2TriangleSquared(origin16, p0, triEdge0, triEdge1, ref code, ref candidateU, ref candidateV);
-            num24 = 1f;
-            UpdateClosestDistance(num23, num24, candidateU, candidateV, ref num22, ref num19, ref num20, ref num21);
+            UpdateClosestDistance(candidateSqrDist, candidateT, candidateU, candidateV, ref sqrDist, ref closestT, ref closestU, ref closestV);
+            candidateSqrDist = GetClosestPoint2TriangleSquared(origin, p0, triEdge0, triEdge1, ref code, ref candidateU, ref candidateV);
+            candidateT = 0f;
+            UpdateClosestDistance(candidateSqrDist, candidateT, candidateU, candidateV, ref sqrDist, ref closestT, ref closestU, ref closestV);
+            Vector3 segmentEnd = origin + dir;
+            candidateSqrDist = GetClosestPoint2TriangleSquared(segmentEnd, p0, triEdge0, triEdge1, ref code, ref candidateU, ref candidateV);
+            candidateT = 1f;
+            UpdateClosestDistance(candidateSqrDist, candidateT, candidateU, candidateV, ref sqrDist, ref closestT, ref closestU, ref closestV);
         }
-        t = num19;
-        u = num20;
-        v = num21;
-        return Mathf.Max(0f, num22);
+        t = closestT;
+        u = closestU;
+        v = closestV;
+        return Mathf.Max(0f, sqrDist);
     }
 
     public static Vector3 GetClosestPoint(Vector3 linePointA, Vector3 linePointB, Vector3 a, Vector3 b, Vector3 c, out Vector3 closestPoint)
     {
-        float d;
-        float d2;
-        float num = IntersectLineTri(linePointA, linePointB - linePointA, a, b, c, out d, out d2);
-        if (num >= 0f && num <= 1f)
+        float triU;
+        float triV;
+        float lineT = IntersectLineTri(linePointA, linePointB - linePointA, a, b, c, out triU, out triV);
+        if (lineT >= 0f && lineT <= 1f)
         {
-            closestPoint = (1f - num) * linePointA + num * linePointB;
-            return a + ((b - a) * d + (c - a) * d2);
+            closestPoint = (1f - lineT) * linePointA + lineT * linePointB;
+            return a + ((b - a) * triU + (c - a) * triV);
         }
-        float d3;
-        float num2;
-        float d4;
-        Vector3 vector = ClosestPointToTriangleEdge(linePointA, linePointB, a, b, c, out d3, out num2, out d4);
-        Vector3 vector2 = ClosestPoint(a, b, c, linePointA);
-        Vector3 vector3 = ClosestPoint(a, b, c, linePointB);
-        Vector3 vector4 = GetPoint(linePointA, linePointB, d4);
-        float sqrMagnitude = (vector - vector4).sqrMagnitude;
-        float sqrMagnitude2 = (vector2 - linePointA).sqrMagnitude;
-        float sqrMagnitude3 = (vector3 - linePointB).sqrMagnitude;
-        if (sqrMagnitude <= sqrMagnitude2 && sqrMagnitude <= sqrMagnitude3)
+        float edgeU;
+        float edgeV;
+        float edgeLineT;
+        Vector3 edgePoint = ClosestPointToTriangleEdge(linePointA, linePointB, a, b, c, out edgeU, out edgeV, out edgeLineT);
+        Vector3 pointNearA = ClosestPoint(a, b, c, linePointA);
+        Vector3 pointNearB = ClosestPoint(a, b, c, linePointB);
+        Vector3 edgeLinePoint = GetPoint(linePointA, linePointB, edgeLineT);
+        float edgeSqrDist = (edgePoint - edgeLinePoint).sqrMagnitude;
+        float sqrDistA = (pointNearA - linePointA).sqrMagnitude;
+        float sqrDistB = (pointNearB - linePointB).sqrMagnitude;
+        if (edgeSqrDist <= sqrDistA && edgeSqrDist <= sqrDistB)
         {
-            closestPoint = vector4;
-            return vector;
+            closestPoint = edgeLinePoint;
+            return edgePoint;
         }
-        if (sqrMagnitude2 <= sqrMagnitude3)
+        if (sqrDistA <= sqrDistB)
         {
             closestPoint = linePointA;
-            return vector2;
+            return pointNearA;
         }
         closestPoint = linePointB;
-        return vector3;
+        return pointNearB;
     }
 
     public static Vector3 ClosestPointToTriangleEdge(Vector3 linePointA, Vector3 linePointB, Vector3 a, Vector3 b, Vector3 c, out float u, out float v, out float d)
     {
-        float num2;
-        float num4;
-        Vector3 vector = ClosestPoint(a, b, linePointA, linePointB, out num2, out num4);
-        float num3;
-        float num5;
-        float num6;
-        Vector3 vector2 = ClosestPoint(b, c, linePointA, linePointB, out num3, out num5);
-        Vector3 vector3 = ClosestPoint(c, a, linePointA, linePointB, out num6, out float num7);
-        Vector3 vector4 = GetPoint(linePointA, linePointB, num4);
-        Vector3 vector5 = GetPoint(linePointA, linePointB, num5);
-        Vector3 vector6 = GetPoint(linePointA, linePointB, num7);
-        float sqrMagnitude = (vector - vector4).sqrMagnitude;
-        float sqrMagnitude2 = (vector2 - vector5).sqrMagnitude;
-        float sqrMagnitude3 = (vector3 - vector6).sqrMagnitude;
-        if (sqrMagnitude <= sqrMagnitude2 && sqrMagnitude <= sqrMagnitude3)
+        float tAB;
+        float lineTAB;
+        Vector3 pointAB = ClosestPoint(a, b, linePointA, linePointB, out tAB, out lineTAB);
+        float tBC;
+        float lineTBC;
+        float tCA;
+        Vector3 pointBC = ClosestPoint(b, c, linePointA, linePointB, out tBC, out lineTBC);
+        Vector3 pointCA = ClosestPoint(c, a, linePointA, linePointB, out tCA, out float lineTCA);
+        Vector3 linePointAB = GetPoint(linePointA, linePointB, lineTAB);
+        Vector3 linePointBC = GetPoint(linePointA, linePointB, lineTBC);
+        Vector3 linePointCA = GetPoint(linePointA, linePointB, lineTCA);
+        float sqrDistAB = (pointAB - linePointAB).sqrMagnitude;
+        float sqrDistBC = (pointBC - linePointBC).sqrMagnitude;
+        float sqrDistCA = (pointCA - linePointCA).sqrMagnitude;
+        if (sqrDistAB <= sqrDistBC && sqrDistAB <= sqrDistCA)
         {
-            Vector3 vector7 = BarycentricUVW(a, b, c, vector);
-            u = vector7.x;
-            v = vector7.y;
-            d = num4;
-            return vector;
+            Vector3 uvwAB = BarycentricUVW(a, b, c, pointAB);
+            u = uvwAB.x;
+            v = uvwAB.y;
+            d = lineTAB;
+            return pointAB;
         }
-        if (sqrMagnitude2 <= sqrMagnitude3)
+        if (sqrDistBC <= sqrDistCA)
         {
-            Vector3 vector8 = BarycentricUVW(a, b, c, vector2);
-            u = vector8.x;
-            v = vector8.y;
-            d = num5;
-            return vector2;
+            Vector3 uvwBC = BarycentricUVW(a, b, c, pointBC);
+            u = uvwBC.x;
+            v = uvwBC.y;
+            d = lineTBC;
+            return pointBC;
         }
-        Vector3 vector9 = BarycentricUVW(a, b, c, vector3);
-        u = vector9.x;
-        v = vector9.y;
-        d = num7;
-        return vector3;
+        Vector3 uvwCA = BarycentricUVW(a, b, c, pointCA);
+        u = uvwCA.x;
+        v = uvwCA.y;
+        d = lineTCA;
+        return pointCA;
     }
 
     public static Vector3 BarycentricUVW(Vector3 a, Vector3 b, Vector3 c, Vector3 point)
     {
-        Vector3 lhs = Vector3.Cross(b - a, c - a);
-        float d;
-        float d2;
-        float num;
-        float num2 = Mathf.Abs(lhs.x);
-        float num3 = Mathf.Abs(lhs.y);
-        float num4 = Mathf.Abs(lhs.z);
-        if (num2 >= num3 && num2 >= num4)
+        Vector3 normal = Vector3.Cross(b - a, c - a);
+        float nu;
+        float nv;
+        float ood;
+        float absX = Mathf.Abs(normal.x);
+        float absY = Mathf.Abs(normal.y);
+        float absZ = Mathf.Abs(normal.z);
+        if (absX >= absY && absX >= absZ)
         {
-            d = TriArea2D(point.y, point.z, b.y, b.z, c.y, c.z);
-            d2 = TriArea2D(point.y, point.z, c.y, c.z, a.y, a.z);
-            num = 1f / lhs.x;
+            nu = TriArea2D(point.y, point.z, b.y, b.z, c.y, c.z);
+            nv = TriArea2D(point.y, point.z, c.y, c.z, a.y, a.z);
+            ood = 1f / normal.x;
         }
-        else if (num3 >= num4)
+        else if (absY >= absZ)
         {
-            d = TriArea2D(point.x, point.z, b.x, b.z, c.x, c.z);
-            d2 = TriArea2D(point.x, point.z, c.x, c.z, a.x, a.z);
-            num = 1f / -lhs.y;
+            nu = TriArea2D(point.x, point.z, b.x, b.z, c.x, c.z);
+            nv = TriArea2D(point.x, point.z, c.x, c.z, a.x, a.z);
+            ood = 1f / -normal.y;
         }
         else
         {
-            d = TriArea2D(point.x, point.y, b.x, b.y, c.x, c.y);
-            d2 = TriArea2D(point.x, point.y, c.x, c.y, a.x, a.y);
-            num = 1f / lhs.z;
+            nu = TriArea2D(point.x, point.y, b.x, b.y, c.x, c.y);
+            nv = TriArea2D(point.x, point.y, c.x, c.y, a.x, a.y);
+            ood = 1f / normal.z;
         }
-        float num5 = d * num;
-        float num6 = d2 * num;
-        float num7 = 1f - num5 - num6;
-        return new Vector3(num5, num6, num7);
+        float u = nu * ood;
+        float v = nv * ood;
+        float w = 1f - u - v;
+        return new Vector3(u, v, w);
     }
 
     public static float TriArea2D(float x1, float y1, float x2, float y2, float x3, float y3)
@@ -806,11 +806,10 @@ public class MathUtils
 
     public static float Distance(Vector3 lineA0, Vector3 lineB0, Vector3 lineA1, Vector3 lineB1, ref float t, ref float s)
     {
-        Vector3 vector = ClosestPoint(lineA0, lineB0, lineA1, lineB1, out t, out s);
-        Vector3 point = GetPoint(lineA0, lineB0, t);
-        Vector3 point2 = GetPoint(lineA1, lineB1, s);
-        Vector3 vector2 = point - point2;
-        return vector2.magnitude;
+        ClosestPoint(lineA0, lineB0, lineA1, lineB1, out t, out s);
+        Vector3 point0 = GetPoint(lineA0, lineB0, t);
+        Vector3 point1 = GetPoint(lineA1, lineB1, s);
+        return (point0 - point1).magnitude;
     }
 
     public static Vector3 GetPoint(Vector3 lineA, Vector3 lineB, float d)
@@ -822,103 +821,103 @@ public class MathUtils
     {
         u = 0f;
         v = 0f;
-        Vector3 vector = b - a;
-        Vector3 vector2 = c - a;
-        Vector3 vector3 = Vector3.Cross(lineDir, vector2);
-        float num = Vector3.Dot(vector, vector3);
-        if (Mathf.Abs(num) <= ZERO_TOLERANCE)
+        Vector3 edge1 = b - a;
+        Vector3 edge2 = c - a;
+        Vector3 pvec = Vector3.Cross(lineDir, edge2);
+        float det = Vector3.Dot(edge1, pvec);
+        if (Mathf.Abs(det) <= ZERO_TOLERANCE)
         {
             return float.PositiveInfinity;
         }
-        float num2 = 1f / num;
-        Vector3 vector4 = linePointA - a;
-        u = Vector3.Dot(vector4, vector3) * num2;
+        float invDet = 1f / det;
+        Vector3 tvec = linePointA - a;
+        u = Vector3.Dot(tvec, pvec) * invDet;
         if (u < -ZERO_TOLERANCE || u > 1f + ZERO_TOLERANCE)
         {
             return float.PositiveInfinity;
         }
-        Vector3 vector5 = Vector3.Cross(vector4, vector);
-        v = Vector3.Dot(lineDir, vector5) * num2;
+        Vector3 qvec = Vector3.Cross(tvec, edge1);
+        v = Vector3.Dot(lineDir, qvec) * invDet;
         if (v < -ZERO_TOLERANCE || u + v > 1f + ZERO_TOLERANCE)
         {
             return float.PositiveInfinity;
         }
-        return Vector3.Dot(vector2, vector5) * num2;
+        return Vector3.Dot(edge2, qvec) * invDet;
     }
 
     public static Vector3 ClosestPoint(Vector3 lineA0, Vector3 lineB0, Vector3 lineA1, Vector3 lineB1, out float d, out float d2)
     {
-        Vector3 v = lineB0 - lineA0;
-        Vector3 v2 = lineB1 - lineA1;
-        ClosestPointLineLine(lineA0, v, lineA1, v2, out d, out d2);
+        Vector3 dir0 = lineB0 - lineA0;
+        Vector3 dir1 = lineB1 - lineA1;
+        ClosestPointLineLine(lineA0, dir0, lineA1, dir1, out d, out d2);
         if (d >= 0f && d <= 1f && d2 >= 0f && d2 <= 1f)
         {
-            return lineA0 + d * v;
+            return lineA0 + d * dir0;
         }
         if (d >= 0f && d <= 1f)
         {
-            Vector3 point;
+            Vector3 end1;
             if (d2 < 0f)
             {
                 d2 = 0f;
-                point = lineA1;
+                end1 = lineA1;
             }
             else
             {
                 d2 = 1f;
-                point = lineB1;
+                end1 = lineB1;
             }
-            return ClosestPoint(lineA0, lineB0, ref point, ref d);
+            return ClosestPoint(lineA0, lineB0, ref end1, ref d);
         }
         if (d2 >= 0f && d2 <= 1f)
         {
-            Vector3 lineA2;
+            Vector3 end0;
             if (d < 0f)
             {
                 d = 0f;
-                lineA2 = lineA0;
+                end0 = lineA0;
             }
             else
             {
                 d = 1f;
-                lineA2 = lineB0;
+                end0 = lineB0;
             }
-            ClosestPoint(lineA1, lineB1, ref lineA2, ref d2);
-            return lineA2;
+            ClosestPoint(lineA1, lineB1, ref end0, ref d2);
+            return end0;
         }
-        Vector3 point2;
+        Vector3 corner0;
         if (d < 0f)
         {
-            point2 = lineA0;
+            corner0 = lineA0;
             d = 0f;
         }
         else
         {
-            point2 = lineB0;
+            corner0 = lineB0;
             d = 1f;
         }
-        Vector3 lineA3;
+        Vector3 corner1;
         if (d2 < 0f)
         {
-            lineA3 = lineA1;
+            corner1 = lineA1;
             d2 = 0f;
         }
         else
         {
-            lineA3 = lineB1;
+            corner1 = lineB1;
             d2 = 1f;
         }
-        float num3 = 0f;
-        float num4 = 0f;
-        Vector3 result = ClosestPoint(lineA0, lineB0, ref lineA3, ref num3);
-        Vector3 result2 = ClosestPoint(lineA1, lineB1, ref point2, ref num4);
-        if ((result - lineA3).sqrMagnitude <= (result2 - point2).sqrMagnitude)
+        float t0 = 0f;
+        float t1 = 0f;
+        Vector3 closest0 = ClosestPoint(lineA0, lineB0, ref corner1, ref t0);
+        Vector3 closest1 = ClosestPoint(lineA1, lineB1, ref corner0, ref t1);
+        if ((closest0 - corner1).sqrMagnitude <= (closest1 - corner0).sqrMagnitude)
         {
-            d = num3;
-            return result;
+            d = t0;
+            return closest0;
         }
-        d2 = num4;
-        return point2;
+        d2 = t1;
+        return corner0;
     }
 
     public static void ClosestPointLineLine(Vector3 v0, Vector3 v10, Vector3 v2, Vector3 v32, out float d, out float d2)
@@ -932,108 +931,106 @@ public class MathUtils
         {
             return;
         }
-        Vector3 vector = v0 - v2;
-        float num = Vector3.Dot(vector, v32);
-        float num2 = Vector3.Dot(v32, v10);
-        float num3 = Vector3.Dot(v32, v32);
-        if (num3 == 0f)
+        Vector3 p13 = v0 - v2;
+        float d1343 = Vector3.Dot(p13, v32);
+        float d4321 = Vector3.Dot(v32, v10);
+        float d4343 = Vector3.Dot(v32, v32);
+        if (d4343 == 0f)
         {
             return;
         }
-        float num4 = Vector3.Dot(vector, v10);
-        float num5 = Vector3.Dot(v10, v10);
-        float num6 = num5 * num3 - num2 * num2;
-        if (num6 != 0f)
+        float d1321 = Vector3.Dot(p13, v10);
+        float d2121 = Vector3.Dot(v10, v10);
+        float denom = d2121 * d4343 - d4321 * d4321;
+        if (denom != 0f)
         {
-            d = (num * num2 - num4 * num3) / num6;
+            d = (d1343 * d4321 - d1321 * d4343) / denom;
         }
         else
         {
             d = 0f;
         }
-        d2 = (num + d * num2) / num3;
+        d2 = (d1343 + d * d4321) / d4343;
     }
 
     public static Vector3 ClosestPoint(Vector3 lineA, Vector3 lineB, ref Vector3 point, ref float d)
     {
-        Vector3 lhs = lineB - lineA;
-        d = Mathf.Clamp01(Vector3.Dot(point - lineA, lhs) / lhs.sqrMagnitude);
-        return lineA + d * lhs;
+        Vector3 dir = lineB - lineA;
+        d = Mathf.Clamp01(Vector3.Dot(point - lineA, dir) / dir.sqrMagnitude);
+        return lineA + d * dir;
     }
 
     public static Vector3 ClosestPoint(Vector3 a, Vector3 b, Vector3 c, Vector3 p)
     {
-        Vector3 lhs = b - a;
-        Vector3 rhs = c - a;
-        Vector3 lhs2 = p - a;
-        float num = Vector3.Dot(lhs, lhs2);
-        float num2 = Vector3.Dot(rhs, lhs2);
-        if (num <= 0f && num2 <= 0f)
+        Vector3 ab = b - a;
+        Vector3 ac = c - a;
+        Vector3 ap = p - a;
+        float d1 = Vector3.Dot(ab, ap);
+        float d2 = Vector3.Dot(ac, ap);
+        if (d1 <= 0f && d2 <= 0f)
         {
             return a;
         }
-        Vector3 rhs2 = p - b;
-        float num3 = Vector3.Dot(lhs, rhs2);
-        float num4 = Vector3.Dot(rhs, rhs2);
-        if (num3 >= 0f && num4 <= num3)
+        Vector3 bp = p - b;
+        float d3 = Vector3.Dot(ab, bp);
+        float d4 = Vector3.Dot(ac, bp);
+        if (d3 >= 0f && d4 <= d3)
         {
             return b;
         }
-        float num5 = num * num4 - num3 * num2;
-        if (num5 <= 0f && num >= 0f && num3 <= 0f)
+        float vc = d1 * d4 - d3 * d2;
+        if (vc <= 0f && d1 >= 0f && d3 <= 0f)
         {
-            float num6 = num / (num - num3);
-            return a + num6 * lhs;
+            float t01 = d1 / (d1 - d3);
+            return a + t01 * ab;
         }
-        Vector3 rhs3 = p - c;
-        float num7 = Vector3.Dot(lhs, rhs3);
-        float num8 = Vector3.Dot(rhs, rhs3);
-        if (num8 >= 0f && num7 <= num8)
+        Vector3 cp = p - c;
+        float d5 = Vector3.Dot(ab, cp);
+        float d6 = Vector3.Dot(ac, cp);
+        if (d6 >= 0f && d5 <= d6)
         {
             return c;
         }
-        float num9 = num7 * num2 - num * num8;
-        if (num9 <= 0f && num2 >= 0f && num8 <= 0f)
+        float vb = d5 * d2 - d1 * d6;
+        if (vb <= 0f && d2 >= 0f && d6 <= 0f)
         {
-            float num10 = num2 / (num2 - num8);
-            return a + num10 * rhs;
+            float t20 = d2 / (d2 - d6);
+            return a + t20 * ac;
         }
-        float num11 = num3 * num8 - num7 * num4;
-        if (num11 <= 0f && num4 - num3 >= 0f && num7 - num8 >= 0f)
+        float va = d3 * d6 - d5 * d4;
+        if (va <= 0f && d4 - d3 >= 0f && d5 - d6 >= 0f)
         {
-            float num12 = (num4 - num3) / (num4 - num3 + num7 - num8);
-            return b + num12 * (c - b);
+            float t12 = (d4 - d3) / (d4 - d3 + d5 - d6);
+            return b + t12 * (c - b);
         }
-        float num13 = 1f / (num11 + num9 + num5);
-        float num14 = num9 * num13;
-        float num15 = num5 * num13;
-        return a + lhs * num14 + rhs * num15;
+        float denom = 1f / (va + vb + vc);
+        float v = vb * denom;
+        float w = vc * denom;
+        return a + ab * v + ac * w;
     }
 
     public static float InverseSqrtFast(float x)
     {
-        float num = 0.5f * x;
+        float xHalf = 0.5f * x;
         byte[] bytes = BitConverter.GetBytes(x);
-        int value = BitConverter.ToInt32(bytes, 0);
-        int value2 = 1597463174 - (value >> 1);
-        bytes = BitConverter.GetBytes(value2);
+        int bits = BitConverter.ToInt32(bytes, 0);
+        int approxBits = 1597463174 - (bits >> 1);
+        bytes = BitConverter.GetBytes(approxBits);
         x = BitConverter.ToSingle(bytes, 0);
-        x *= 1.5f - num * x * x;
+        x *= 1.5f - xHalf * x * x;
         return x;
     }
 
     private static float intBitsToFloat(int i)
     {
         byte[] bytes = BitConverter.GetBytes(i);
-        float result = BitConverter.ToSingle(bytes, 0);
-        return result;
+        return BitConverter.ToSingle(bytes, 0);
     }
 
     private static int floatToIntBits(float x)
     {
         byte[] bytes = BitConverter.GetBytes(x);
-        int result = BitConverter.ToInt32(bytes, 0);
-        return result;
+        return BitConverter.ToInt32(bytes, 0);
     }
 
     public static float SqrtFast(float va)
@@ -1043,23 +1040,23 @@ public class MathUtils
 
     public static void NormalizedFast(ref Vector3 va)
     {
-        float num = va.x;
-        float num2 = va.y;
-        float num3 = va.z;
-        float num4 = num * num + num2 * num2 + num3 * num3;
-        float num5 = InverseSqrtFast(num4);
-        va.x = num * num5;
-        va.y = num2 * num5;
-        va.z = num3 * num5;
+        float x = va.x;
+        float y = va.y;
+        float z = va.z;
+        float sqrMagnitude = x * x + y * y + z * z;
+        float invLength = InverseSqrtFast(sqrMagnitude);
+        va.x = x * invLength;
+        va.y = y * invLength;
+        va.z = z * invLength;
     }
 
     public static float MagnitudeFast(Vector3 va)
     {
-        float num = va.x;
-        float num2 = va.y;
-        float num3 = va.z;
-        float num4 = num * num + num2 * num2 + num3 * num3;
-        return InverseSqrtFast(num4) * num4;
+        float x = va.x;
+        float y = va.y;
+        float z = va.z;
+        float sqrMagnitude = x * x + y * y + z * z;
+        return InverseSqrtFast(sqrMagnitude) * sqrMagnitude;
     }
 
     public static float MagnitudeFastBySqr(float va)
@@ -1069,9 +1066,9 @@ public class MathUtils
 
     public static void NormalizedFastBySqr(ref Vector3 va, float sqrt)
     {
-        float num = InverseSqrtFast(sqrt);
-        va.x *= num;
-        va.y *= num;
-        va.z *= num;
+        float invLength = InverseSqrtFast(sqrt);
+        va.x *= invLength;
+        va.y *= invLength;
+        va.z *= invLength;
     }
 }
