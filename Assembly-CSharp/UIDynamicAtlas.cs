@@ -80,10 +80,10 @@ public class UIDynamicAtlas : MonoBehaviour
 		{
 			if (uiTextureMap.ContainsKey(uiTexture))
 			{
-				string text = uiTextureMap[uiTexture];
-				if (textureAssetMap.ContainsKey(text))
+				string textureName = uiTextureMap[uiTexture];
+				if (textureAssetMap.ContainsKey(textureName))
 				{
-					TextureAsset textureAsset = textureAssetMap[text];
+					TextureAsset textureAsset = textureAssetMap[textureName];
 					outer.x = textureAsset.x;
 					outer.y = textureAsset.y;
 					outer.width = textureAsset.width;
@@ -154,7 +154,7 @@ public class UIDynamicAtlas : MonoBehaviour
 
 		private void TryRemoveUITextureRefByName(string textureName)
 		{
-			List<UITexture> list = new List<UITexture>();
+			List<UITexture> removedTextures = new List<UITexture>();
 			foreach (KeyValuePair<UITexture, string> item in uiTextureMap)
 			{
 				if (item.Value == textureName)
@@ -163,12 +163,12 @@ public class UIDynamicAtlas : MonoBehaviour
 					{
 						item.Key.mainTexture = null;
 					}
-					list.Add(item.Key);
+					removedTextures.Add(item.Key);
 				}
 			}
-			foreach (UITexture item2 in list)
+			foreach (UITexture uiTexture in removedTextures)
 			{
-				uiTextureMap.Remove(item2);
+				uiTextureMap.Remove(uiTexture);
 			}
 		}
 	}
@@ -458,14 +458,14 @@ public class UIDynamicAtlas : MonoBehaviour
 
 	public void AddTexture(Texture tex)
 	{
-		string text = tex.name;
-		if (iconTextureMap.ContainsKey(text) || atlasTextureMap.ContainsKey(text))
+		string textureName = tex.name;
+		if (iconTextureMap.ContainsKey(textureName) || atlasTextureMap.ContainsKey(textureName))
 		{
-			QLog.Log("[warning]warning happen when AddTexture in UIDynamicAtlas, warning message is : add a textName {0} which is already in dynamic", text);
+			QLog.Log("[warning]warning happen when AddTexture in UIDynamicAtlas, warning message is : add a textName {0} which is already in dynamic", textureName);
 			return;
 		}
-		ReleaseTexture(text);
-		iconTextureMap.Add(text, tex);
+		ReleaseTexture(textureName);
+		iconTextureMap.Add(textureName, tex);
 		_rebuild = true;
 	}
 
@@ -481,33 +481,33 @@ public class UIDynamicAtlas : MonoBehaviour
 		{
 			if (uiTextureIconMap.ContainsKey(uiTexture))
 			{
-				string text = uiTextureIconMap[uiTexture];
+				string iconName = uiTextureIconMap[uiTexture];
 				uiTextureIconMap.Remove(uiTexture);
-				int num = 0;
+				int iconRefCount = 0;
 				foreach (KeyValuePair<UITexture, string> item in uiTextureIconMap)
 				{
-					if (item.Value == text)
+					if (item.Value == iconName)
 					{
-						num++;
+						iconRefCount++;
 						break;
 					}
 				}
-				if (num == 0)
+				if (iconRefCount == 0)
 				{
-					if (!removeRefMap.ContainsKey(text))
+					if (!removeRefMap.ContainsKey(iconName))
 					{
 						RemoveResInfo removeResInfo = new RemoveResInfo();
-						removeResInfo.name = text;
+						removeResInfo.name = iconName;
 						removeResInfo.refCount = 0;
 						removeResInfo.resType = ResType.ICON;
 						removeResInfo.removeTime = Time.realtimeSinceStartup + CacheTime;
-						removeRefMap.Add(text, removeResInfo);
+						removeRefMap.Add(iconName, removeResInfo);
 					}
 					else
 					{
-						removeRefMap[text].resType = ResType.ICON;
-						removeRefMap[text].refCount = 0;
-						removeRefMap[text].removeTime = Time.realtimeSinceStartup + CacheTime;
+						removeRefMap[iconName].resType = ResType.ICON;
+						removeRefMap[iconName].refCount = 0;
+						removeRefMap[iconName].removeTime = Time.realtimeSinceStartup + CacheTime;
 					}
 				}
 			}
@@ -515,33 +515,33 @@ public class UIDynamicAtlas : MonoBehaviour
 			{
 				return;
 			}
-			string text2 = uiTextureAtlasMap[uiTexture];
+			string atlasName = uiTextureAtlasMap[uiTexture];
 			uiTextureAtlasMap.Remove(uiTexture);
-			int num2 = 0;
-			foreach (KeyValuePair<UITexture, string> item2 in uiTextureAtlasMap)
+			int atlasRefCount = 0;
+			foreach (KeyValuePair<UITexture, string> item in uiTextureAtlasMap)
 			{
-				if (item2.Value == text2)
+				if (item.Value == atlasName)
 				{
-					num2++;
+					atlasRefCount++;
 					break;
 				}
 			}
-			if (num2 == 0)
+			if (atlasRefCount == 0)
 			{
-				if (!removeRefMap.ContainsKey(text2))
+				if (!removeRefMap.ContainsKey(atlasName))
 				{
-					RemoveResInfo removeResInfo2 = new RemoveResInfo();
-					removeResInfo2.name = text2;
-					removeResInfo2.refCount = 0;
-					removeResInfo2.resType = ResType.ATLAS;
-					removeResInfo2.removeTime = Time.realtimeSinceStartup + CacheTime;
-					removeRefMap.Add(text2, removeResInfo2);
+					RemoveResInfo removeResInfo = new RemoveResInfo();
+					removeResInfo.name = atlasName;
+					removeResInfo.refCount = 0;
+					removeResInfo.resType = ResType.ATLAS;
+					removeResInfo.removeTime = Time.realtimeSinceStartup + CacheTime;
+					removeRefMap.Add(atlasName, removeResInfo);
 				}
 				else
 				{
-					removeRefMap[text2].resType = ResType.ATLAS;
-					removeRefMap[text2].refCount = 0;
-					removeRefMap[text2].removeTime = Time.realtimeSinceStartup + CacheTime;
+					removeRefMap[atlasName].resType = ResType.ATLAS;
+					removeRefMap[atlasName].refCount = 0;
+					removeRefMap[atlasName].removeTime = Time.realtimeSinceStartup + CacheTime;
 				}
 			}
 		}
@@ -557,27 +557,27 @@ public class UIDynamicAtlas : MonoBehaviour
 			}
 		}
 		atlasTextureMap.Clear();
-		foreach (KeyValuePair<string, Texture> item2 in iconTextureMap)
+		foreach (KeyValuePair<string, Texture> item in iconTextureMap)
 		{
-			if (item2.Value != null)
+			if (item.Value != null)
 			{
-				Object.DestroyImmediate(item2.Value);
+				Object.DestroyImmediate(item.Value);
 			}
 		}
 		iconTextureMap.Clear();
-		foreach (KeyValuePair<UITexture, string> item3 in uiTextureIconMap)
+		foreach (KeyValuePair<UITexture, string> item in uiTextureIconMap)
 		{
-			if (item3.Key != null && destoryUITexture)
+			if (item.Key != null && destoryUITexture)
 			{
-				Object.DestroyImmediate(item3.Key);
+				Object.DestroyImmediate(item.Key);
 			}
 		}
 		uiTextureIconMap.Clear();
-		foreach (KeyValuePair<UITexture, string> item4 in uiTextureAtlasMap)
+		foreach (KeyValuePair<UITexture, string> item in uiTextureAtlasMap)
 		{
-			if (item4.Key != null && destoryUITexture)
+			if (item.Key != null && destoryUITexture)
 			{
-				Object.DestroyImmediate(item4.Key);
+				Object.DestroyImmediate(item.Key);
 			}
 		}
 		uiTextureAtlasMap.Clear();
@@ -618,37 +618,37 @@ public class UIDynamicAtlas : MonoBehaviour
 			_rebuild = false;
 			return false;
 		}
-		Dictionary<string, Texture> dictionary = new Dictionary<string, Texture>();
+		Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
 		foreach (KeyValuePair<string, Texture> item in iconTextureMap)
 		{
-			dictionary.Add(item.Key, item.Value);
+			textures.Add(item.Key, item.Value);
 		}
-		if (CreatePack(dictionary))
+		if (CreatePack(textures))
 		{
 			_realFrame = 0;
 			_rebuild = false;
 			if (releaseTextures != null && releaseTextures.Count > 0)
 			{
-				List<UITexture> list = new List<UITexture>();
-				foreach (KeyValuePair<UITexture, string> item2 in uiTextureIconMap)
+				List<UITexture> packedTextures = new List<UITexture>();
+				foreach (KeyValuePair<UITexture, string> item in uiTextureIconMap)
 				{
-					if (releaseTextures.Contains(item2.Value))
+					if (releaseTextures.Contains(item.Value))
 					{
-						UITexture key = item2.Key;
+						UITexture uiTexture = item.Key;
 						bool resetDC = false;
-						if (SetUITextureFromAtlasTexture(key, ref resetDC, item2.Value))
+						if (SetUITextureFromAtlasTexture(uiTexture, ref resetDC, item.Value))
 						{
-							list.Add(key);
+							packedTextures.Add(uiTexture);
 							if (resetDC)
 							{
-								key.RebindPanel();
+								uiTexture.RebindPanel();
 							}
 						}
 					}
 				}
-				foreach (UITexture item3 in list)
+				foreach (UITexture uiTexture in packedTextures)
 				{
-					uiTextureIconMap.Remove(item3);
+					uiTextureIconMap.Remove(uiTexture);
 				}
 				foreach (string releaseTexture in releaseTextures)
 				{
@@ -656,7 +656,7 @@ public class UIDynamicAtlas : MonoBehaviour
 				}
 				releaseTextures.Clear();
 			}
-			dictionary.Clear();
+			textures.Clear();
 			return true;
 		}
 		return false;
@@ -664,14 +664,14 @@ public class UIDynamicAtlas : MonoBehaviour
 
 	public bool GetTexture(string bundleName, string iconName, UITexture uiTexture)
 	{
-		bool flag = false;
+		bool found = false;
 		bool resetDC = false;
-		string text = bundleName + "/" + iconName;
-		Texture value = null;
-		if (atlasTextureMap.ContainsKey(text))
+		string textureName = bundleName + "/" + iconName;
+		Texture iconTexture = null;
+		if (atlasTextureMap.ContainsKey(textureName))
 		{
-			flag = SetUITextureFromAtlasTexture(uiTexture, ref resetDC, text);
-			if (flag)
+			found = SetUITextureFromAtlasTexture(uiTexture, ref resetDC, textureName);
+			if (found)
 			{
 				if (uiTextureIconMap.ContainsKey(uiTexture))
 				{
@@ -680,18 +680,18 @@ public class UIDynamicAtlas : MonoBehaviour
 			}
 			else
 			{
-				QLog.Log("[warning]warning when GetTexture in UIDynamicAtlas, warning message is : get texture error while atlasTextureMap contains {0}", text);
+				QLog.Log("[warning]warning when GetTexture in UIDynamicAtlas, warning message is : get texture error while atlasTextureMap contains {0}", textureName);
 			}
 		}
-		if (!flag && iconTextureMap.TryGetValue(text, out value) && value != null)
+		if (!found && iconTextureMap.TryGetValue(textureName, out iconTexture) && iconTexture != null)
 		{
-			if (removeRefMap.ContainsKey(text))
+			if (removeRefMap.ContainsKey(textureName))
 			{
-				removeRefMap.Remove(text);
+				removeRefMap.Remove(textureName);
 			}
-			if (uiTexture.mainTexture != value)
+			if (uiTexture.mainTexture != iconTexture)
 			{
-				uiTexture.mainTexture = value;
+				uiTexture.mainTexture = iconTexture;
 				resetDC = true;
 			}
 			SetMaterialAndShader(uiTexture, ref resetDC);
@@ -708,15 +708,15 @@ public class UIDynamicAtlas : MonoBehaviour
 			}
 			if (!uiTextureIconMap.ContainsKey(uiTexture))
 			{
-				uiTextureIconMap.Add(uiTexture, text);
+				uiTextureIconMap.Add(uiTexture, textureName);
 			}
 			else
 			{
-				uiTextureIconMap[uiTexture] = text;
+				uiTextureIconMap[uiTexture] = textureName;
 			}
-			flag = true;
+			found = true;
 		}
-		if (flag)
+		if (found)
 		{
 			uiTexture.dynamicAtlas = this;
 			if (resetDC)
@@ -724,19 +724,19 @@ public class UIDynamicAtlas : MonoBehaviour
 				uiTexture.RebindPanel();
 			}
 		}
-		else if (atlasTextureMap.ContainsKey(text) || iconTextureMap.ContainsKey(text))
+		else if (atlasTextureMap.ContainsKey(textureName) || iconTextureMap.ContainsKey(textureName))
 		{
-			QLog.LogError("[error]error happen when GetTexture in UIDynamicAtlas, error message is : get texture error while atlasTextureMap or iconTextureMap contains {0}", text);
+			QLog.LogError("[error]error happen when GetTexture in UIDynamicAtlas, error message is : get texture error while atlasTextureMap or iconTextureMap contains {0}", textureName);
 			return false;
 		}
-		if (!flag)
+		if (!found)
 		{
-			AssetBundle value2 = null;
-			if (assetBundleMap.TryGetValue(bundleName, out value2) && value2 != null)
+			AssetBundle bundle = null;
+			if (assetBundleMap.TryGetValue(bundleName, out bundle) && bundle != null)
 			{
-				if (value2.Contains(iconName))
+				if (bundle.Contains(iconName))
 				{
-					TextAsset textAsset = value2.LoadAsset(iconName) as TextAsset;
+					TextAsset textAsset = bundle.LoadAsset(iconName) as TextAsset;
 					if (textAsset != null)
 					{
 						Texture2D texture2D = null;
@@ -747,9 +747,9 @@ public class UIDynamicAtlas : MonoBehaviour
 						Resources.UnloadAsset(textAsset);
 						if (texture2D != null)
 						{
-							texture2D.name = text;
+							texture2D.name = textureName;
 							AddTexture(texture2D);
-							flag = GetTexture(bundleName, iconName, uiTexture);
+							found = GetTexture(bundleName, iconName, uiTexture);
 						}
 					}
 				}
@@ -763,18 +763,18 @@ public class UIDynamicAtlas : MonoBehaviour
 				QLog.LogError("[error]error happen when GetTexture in UIDynamicAtlas, error message is : without a AssetBundle named {0} in assetBundleMap or AssetBundle named {1} is null", bundleName, bundleName);
 			}
 		}
-		return flag;
+		return found;
 	}
 
 	public bool GetouterAndInner(UITexture uiTexture, ref Rect outer, ref Rect inner)
 	{
 		if (uiTextureAtlasMap.ContainsKey(uiTexture))
 		{
-			string key = uiTextureAtlasMap[uiTexture];
-			AtlasTemplate value = null;
-			if (atlasTextureMap.TryGetValue(key, out value) && value != null)
+			string atlasName = uiTextureAtlasMap[uiTexture];
+			AtlasTemplate atlasTemplate = null;
+			if (atlasTextureMap.TryGetValue(atlasName, out atlasTemplate) && atlasTemplate != null)
 			{
-				return value.GetouterAndInner(uiTexture, ref outer, ref inner);
+				return atlasTemplate.GetouterAndInner(uiTexture, ref outer, ref inner);
 			}
 		}
 		return false;
@@ -786,7 +786,7 @@ public class UIDynamicAtlas : MonoBehaviour
 		{
 			AtlasTemplate atlasTemplate = atlasTextureMap[textureName];
 			Texture mTexture = atlasTemplate.atlasTexture;
-			List<UITexture> list = new List<UITexture>();
+			List<UITexture> removedTextures = new List<UITexture>();
 			foreach (KeyValuePair<UITexture, string> item in uiTextureAtlasMap)
 			{
 				if (item.Value == textureName)
@@ -795,12 +795,12 @@ public class UIDynamicAtlas : MonoBehaviour
 					{
 						item.Key.mainTexture = null;
 					}
-					list.Add(item.Key);
+					removedTextures.Add(item.Key);
 				}
 			}
-			foreach (UITexture item2 in list)
+			foreach (UITexture uiTexture in removedTextures)
 			{
-				uiTextureAtlasMap.Remove(item2);
+				uiTextureAtlasMap.Remove(uiTexture);
 			}
 			if (atlasTemplate != null)
 			{
@@ -815,7 +815,7 @@ public class UIDynamicAtlas : MonoBehaviour
 		if (iconTextureMap.ContainsKey(textureName))
 		{
 			Texture texture = iconTextureMap[textureName];
-			List<UITexture> list = new List<UITexture>();
+			List<UITexture> removedTextures = new List<UITexture>();
 			foreach (KeyValuePair<UITexture, string> item in uiTextureIconMap)
 			{
 				if (item.Value == textureName)
@@ -824,14 +824,14 @@ public class UIDynamicAtlas : MonoBehaviour
 					{
 						item.Key.mainTexture = null;
 					}
-					list.Add(item.Key);
+					removedTextures.Add(item.Key);
 				}
 			}
-			if (list.Count > 0)
+			if (removedTextures.Count > 0)
 			{
-				foreach (UITexture item2 in list)
+				foreach (UITexture uiTexture in removedTextures)
 				{
-					uiTextureIconMap.Remove(item2);
+					uiTextureIconMap.Remove(uiTexture);
 				}
 			}
 			if (texture != null)
@@ -845,15 +845,15 @@ public class UIDynamicAtlas : MonoBehaviour
 
 	private bool CreatePack(Dictionary<string, Texture> allTextures)
 	{
-		List<Texture2D> list = new List<Texture2D>();
-		List<string> list2 = new List<string>();
-		List<Rect> list3 = new List<Rect>();
+		List<Texture2D> textures = new List<Texture2D>();
+		List<string> textureNames = new List<string>();
+		List<Rect> rects = new List<Rect>();
 		foreach (KeyValuePair<string, Texture> allTexture in allTextures)
 		{
-			list.Add((Texture2D)allTexture.Value);
-			list2.Add(allTexture.Key);
+			textures.Add((Texture2D)allTexture.Value);
+			textureNames.Add(allTexture.Key);
 		}
-		while (list.Count >= _packGradient)
+		while (textures.Count >= _packGradient)
 		{
 			AtlasTemplate atlasTemplate = new AtlasTemplate();
 			atlasTemplate.name = base.name + " atlasTexture " + _currentAtlasId;
@@ -861,42 +861,42 @@ public class UIDynamicAtlas : MonoBehaviour
 			Texture2D tex = null;
 			int requiredWidth = 64;
 			int requiredHeight = 64;
-			RectanglePacker.PackTextures(ref tex, list, ref requiredWidth, ref requiredHeight, 1, MaxAtlasSize, list3);
+			RectanglePacker.PackTextures(ref tex, textures, ref requiredWidth, ref requiredHeight, 1, MaxAtlasSize, rects);
 			atlasTemplate.width = requiredWidth;
 			atlasTemplate.height = requiredHeight;
-			if (list3.Count > 0)
+			if (rects.Count > 0)
 			{
-				for (int i = 0; i < list3.Count; i++)
+				for (int i = 0; i < rects.Count; i++)
 				{
-					Rect rect = list3[i];
+					Rect rect = rects[i];
 					TextureAsset textureAsset = new TextureAsset();
 					textureAsset.x = rect.x;
 					textureAsset.y = rect.y;
 					textureAsset.width = rect.width;
 					textureAsset.height = rect.height;
-					textureAsset.name = list2[i];
-					if (!atlasTemplate.textureAssetMap.ContainsKey(list2[i]))
+					textureAsset.name = textureNames[i];
+					if (!atlasTemplate.textureAssetMap.ContainsKey(textureNames[i]))
 					{
-						atlasTemplate.textureAssetMap.Add(list2[i], textureAsset);
+						atlasTemplate.textureAssetMap.Add(textureNames[i], textureAsset);
 					}
 					else
 					{
-						atlasTemplate.textureAssetMap[list2[i]] = textureAsset;
+						atlasTemplate.textureAssetMap[textureNames[i]] = textureAsset;
 					}
-					if (atlasTextureMap.ContainsKey(list2[i]))
+					if (atlasTextureMap.ContainsKey(textureNames[i]))
 					{
-						atlasTextureMap[list2[i]] = atlasTemplate;
+						atlasTextureMap[textureNames[i]] = atlasTemplate;
 					}
 					else
 					{
-						atlasTextureMap.Add(list2[i], atlasTemplate);
+						atlasTextureMap.Add(textureNames[i], atlasTemplate);
 					}
-					releaseTextures.Add(list2[i]);
+					releaseTextures.Add(textureNames[i]);
 				}
-				for (int num = list3.Count - 1; num >= 0; num--)
+				for (int i = rects.Count - 1; i >= 0; i--)
 				{
-					list.RemoveAt(num);
-					list2.RemoveAt(num);
+					textures.RemoveAt(i);
+					textureNames.RemoveAt(i);
 				}
 				tex.name = atlasTemplate.name;
 				atlasTemplate.atlasTexture = tex;
@@ -937,20 +937,20 @@ public class UIDynamicAtlas : MonoBehaviour
 
 	private bool SetUITextureFromAtlasTexture(UITexture uiTexture, ref bool resetDC, string textureName)
 	{
-		AtlasTemplate value = null;
-		if (atlasTextureMap.TryGetValue(textureName, out value))
+		AtlasTemplate atlasTemplate = null;
+		if (atlasTextureMap.TryGetValue(textureName, out atlasTemplate))
 		{
-			if (value.IsContains(textureName))
+			if (atlasTemplate.IsContains(textureName))
 			{
 				if (uiTextureAtlasMap.ContainsKey(uiTexture))
 				{
-					string text = uiTextureAtlasMap[uiTexture];
-					if (text != textureName)
+					string oldTextureName = uiTextureAtlasMap[uiTexture];
+					if (oldTextureName != textureName)
 					{
-						AtlasTemplate value2 = null;
-						if (atlasTextureMap.TryGetValue(text, out value2) && value2 != null)
+						AtlasTemplate oldAtlasTemplate = null;
+						if (atlasTextureMap.TryGetValue(oldTextureName, out oldAtlasTemplate) && oldAtlasTemplate != null)
 						{
-							value2.ReduceUITextureRef(uiTexture, CacheTime <= 0f);
+							oldAtlasTemplate.ReduceUITextureRef(uiTexture, CacheTime <= 0f);
 						}
 					}
 					else
@@ -958,7 +958,7 @@ public class UIDynamicAtlas : MonoBehaviour
 						return true;
 					}
 				}
-				if (value.SetTextureByName(uiTexture, textureName, ref resetDC))
+				if (atlasTemplate.SetTextureByName(uiTexture, textureName, ref resetDC))
 				{
 					if (removeRefMap.ContainsKey(textureName))
 					{
@@ -990,15 +990,15 @@ public class UIDynamicAtlas : MonoBehaviour
 	private int GetAtlasSize(List<Rect> rectangles)
 	{
 		int count = rectangles.Count;
-		int num = GetSizeByNum(count);
+		int size = GetSizeByNum(count);
 		foreach (Rect rectangle in rectangles)
 		{
-			if (!(rectangle.width <= (float)num) || !(rectangle.height <= (float)num))
+			if (!(rectangle.width <= size) || !(rectangle.height <= size))
 			{
-				num = ((!(rectangle.width > (float)_maxPackerSize) && !(rectangle.height > (float)_maxPackerSize)) ? _maxPackerSize : (-1));
+				size = ((!(rectangle.width > _maxPackerSize) && !(rectangle.height > _maxPackerSize)) ? _maxPackerSize : (-1));
 			}
 		}
-		return num;
+		return size;
 	}
 
 	private int GetSizeByNum(int iconNum)
