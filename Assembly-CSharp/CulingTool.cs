@@ -52,28 +52,28 @@ public class CulingTool : MonoBehaviour
         // One entry per Unity layer. A layer whose name is not found gets -1 from NameToLayer and
         // is skipped, leaving its entry at 0, which makes the camera use its far clip plane for
         // that layer.
-        float[] array = new float[32];
+        float[] distances = new float[32];
         if (buildingLayer >= 0)
         {
-            array[buildingLayer] = building_cut;
+            distances[buildingLayer] = building_cut;
         }
         if (sceneItemLayer >= 0)
         {
-            array[sceneItemLayer] = sceneItem_cut;
+            distances[sceneItemLayer] = sceneItem_cut;
         }
         if (plantsLayer >= 0)
         {
-            array[plantsLayer] = plants_cut;
+            distances[plantsLayer] = plants_cut;
         }
         if (terrainLayer >= 0)
         {
-            array[terrainLayer] = Terrain_cut;
+            distances[terrainLayer] = Terrain_cut;
         }
 		if(mountainLayer >=0)
 		{
-			array[mountainLayer] = Mountain_cut;
+			distances[mountainLayer] = Mountain_cut;
 		}
-        main.layerCullDistances = array;
+        main.layerCullDistances = distances;
     }
 
     private void Update()

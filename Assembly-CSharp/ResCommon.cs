@@ -140,12 +140,12 @@ public class ResCommon
         };
         mInstance.getbundleInStreamingAsset = delegate (string path)
         {
-            string text = Application.dataPath + "/../StreamingAssets/" + path;
-            if (File.Exists(text))
+            string fullPath = Application.dataPath + "/../StreamingAssets/" + path;
+            if (File.Exists(fullPath))
             {
-                return AssetBundle.LoadFromFile(text);
+                return AssetBundle.LoadFromFile(fullPath);
             }
-            QLog.LogError("[keypath] getbundleInStreamingAsset: file not exist, path = {0}", new object[] { text });
+            QLog.LogError("[keypath] getbundleInStreamingAsset: file not exist, path = {0}", new object[] { fullPath });
             return null;
         };
         mInstance.getIcon = delegate (UITexture t, string n, string p, voidDelegate f, bool l)
@@ -193,7 +193,7 @@ public class ResCommon
                 return;
             }
             LitJson.JsonData json = LitJson.JsonMapper.ToObject(File.ReadAllText(path));
-            System.Func<LitJson.JsonData, float> num = delegate (LitJson.JsonData d)
+            System.Func<LitJson.JsonData, float> toFloat = delegate (LitJson.JsonData d)
             {
                 return d.IsDouble ? (float)(double)d : (int)d;
             };
@@ -221,14 +221,14 @@ public class ResCommon
                 LitJson.JsonData instances = groups[i]["instances"];
                 GrassGroup group = new GrassGroup(i, instances.Count);
                 group.assetIndex = (int)groups[i]["assetIndex"];
-                group.boundRadius = num(groups[i]["boundRadius"]);
+                group.boundRadius = toFloat(groups[i]["boundRadius"]);
                 LitJson.JsonData center = groups[i]["position"];
-                group.position = new Vector3(num(center[0]), num(center[1]), num(center[2]));
+                group.position = new Vector3(toFloat(center[0]), toFloat(center[1]), toFloat(center[2]));
                 for (int j = 0; j < instances.Count; j++)
                 {
                     LitJson.JsonData p = instances[j];
-                    float scale = num(p[3]);
-                    group.matrixArray[j] = Matrix4x4.TRS(new Vector3(num(p[0]), num(p[1]), num(p[2])), Quaternion.identity, new Vector3(scale, scale, scale));
+                    float scale = toFloat(p[3]);
+                    group.matrixArray[j] = Matrix4x4.TRS(new Vector3(toFloat(p[0]), toFloat(p[1]), toFloat(p[2])), Quaternion.identity, new Vector3(scale, scale, scale));
                 }
                 grassData.mGrassGroupList.Add(group);
             }

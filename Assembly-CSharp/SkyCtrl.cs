@@ -107,21 +107,21 @@ public class SkyCtrl:MonoBehaviour
 	    // Light colour is always sampled with solar time, even at night when the intensity curve
 	    // switches to lunar time.
 	    MainLight.color = setting.LightColor.Evaluate(tCtrl.GameTime.solarTime);
-		float num;
+		float intensity;
 
 		// By day DirectLight copies the sun's rotation, and at night the moon's. The moon matrices
 		// and _SunDirReal therefore follow whichever body is active.
 		if (!tCtrl.isNight)
 		{
-	        num = setting.directLightSunIntensity.Evaluate(tCtrl.GameTime.solarTime);
+	        intensity = setting.directLightSunIntensity.Evaluate(tCtrl.GameTime.solarTime);
             DirectLight.rotation = tCtrl.Sun.transform.rotation;
 		}
 		else
 		{
-	        num = setting.directLightMoonIntensity.Evaluate(tCtrl.GameTime.lunarTime);
+	        intensity = setting.directLightMoonIntensity.Evaluate(tCtrl.GameTime.lunarTime);
             DirectLight.rotation = tCtrl.Moon.transform.rotation;
 		}
-        MainLight.intensity = num;
+        MainLight.intensity = intensity;
         // SunLight always follows the sun, even at night, so SunDir and the values built from it
         // (uMuS, DayTime) track the real sun position.
         SunLight.transform.rotation = tCtrl.Sun.transform.rotation;
@@ -189,19 +189,19 @@ public class SkyCtrl:MonoBehaviour
 
         mat.SetFloat("_OuterSpaceIntensity", setting.OuterSpaceIntensity);
         mat.SetTexture("_WeatherMap", cloudsSettings.customWeatherMap);
-        float num = cloudsSettings.bottomCloudHeight + cloudsSettings.cloudsHeightMod;
-        float num2 = cloudsSettings.topCloudHeight + cloudsSettings.cloudsHeightMod;
+        float cloudBottom = cloudsSettings.bottomCloudHeight + cloudsSettings.cloudsHeightMod;
+        float cloudTop = cloudsSettings.topCloudHeight + cloudsSettings.cloudsHeightMod;
         // Packed as (bottom, top, thickness, sphere scale). Example: bottom 1500, top 3500 and mod
         // 0 give (1500, 3500, 2000, cloudsWorldScale*10).
-        mat.SetVector("_CloudsParameter", new Vector4(num, num2, (num2 - num), cloudsSettings.cloudsWorldScale * 10f));
+        mat.SetVector("_CloudsParameter", new Vector4(cloudBottom, cloudTop, (cloudTop - cloudBottom), cloudsSettings.cloudsWorldScale * 10f));
 
         // The sphere is centred cloudsWorldScale*10 below the camera's x/z, and its radius is that
         // depth plus the cloud base. Its top therefore sits at the cloud-base height, and the ray
         // toward the light finds where it crosses that curved base.
-        float d = ComputeBothSphereIntersections1(myCam.transform.position, -DirectLight.transform.forward, new Vector3(myCam.transform.position.x, -cloudsSettings.cloudsWorldScale * 10f, myCam.transform.position.z), cloudsSettings.cloudsWorldScale * 10f + num);
-        Vector3 vector = myCam.transform.position + d * -DirectLight.transform.forward;
+        float d = ComputeBothSphereIntersections1(myCam.transform.position, -DirectLight.transform.forward, new Vector3(myCam.transform.position.x, -cloudsSettings.cloudsWorldScale * 10f, myCam.transform.position.z), cloudsSettings.cloudsWorldScale * 10f + cloudBottom);
+        Vector3 sunHitPos = myCam.transform.position + d * -DirectLight.transform.forward;
 
-        mat.SetVector("_SunHitPos",vector);
+        mat.SetVector("_SunHitPos",sunHitPos);
 
         // Terms (1-g², 1+g², 2g) of the Henyey-Greenstein phase function, with g = hgPhase; g =
         // 0.5 gives (0.75, 1.25, 1).

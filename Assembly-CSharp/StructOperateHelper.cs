@@ -21,10 +21,10 @@ public class StructOperateHelper
 		int size = Marshal.SizeOf(obj);
 		IntPtr intPtr = Marshal.AllocHGlobal(size);
 		Marshal.StructureToPtr(obj, intPtr, fDeleteOld: false);
-		byte[] array = new byte[size];
-		Marshal.Copy(intPtr, array, 0, array.Length);
+		byte[] bytes = new byte[size];
+		Marshal.Copy(intPtr, bytes, 0, bytes.Length);
 		Marshal.FreeHGlobal(intPtr);
-		return array;
+		return bytes;
 	}
 	/// <summary>
 	/// Returns null when bytes is shorter than the type's marshaled size; any bytes past that size

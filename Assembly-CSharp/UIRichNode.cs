@@ -71,10 +71,10 @@ public class UIRichNode
         mStringBuilder.Length = 0;
         mStringBuilder.Append(s, 1, s.Length - 1);      //截去最开始的'#'符号
 
-        float num = 0.003921569f;
+        float oneOver255 = 0.003921569f;
         for (int i = 0, imax = mStringBuilder.Length / 2; i < imax; i++)
         {
-            ret[i] = System.Convert.ToInt32(mStringBuilder.ToString(i * 2, 2), 16) * num;
+            ret[i] = System.Convert.ToInt32(mStringBuilder.ToString(i * 2, 2), 16) * oneOver255;
         }
 
         return ret;

@@ -136,7 +136,7 @@ public class WindowMarker
 
 	public static WindowRankInfo[] GetWindowRankList()
 	{
-		List<WindowRankInfo> list = new List<WindowRankInfo>();
+		List<WindowRankInfo> rankInfos = new List<WindowRankInfo>();
 		foreach (WindowMarker sortedMarker in WindowMarker.sortedMarkerList)
 		{
 			if (sortedMarker.finished)
@@ -147,78 +147,78 @@ public class WindowMarker
 				windowRankInfo.scriptCount = sortedMarker.ScriptsCount;
 				windowRankInfo.layoutCallbackUse = (int)(sortedMarker.layoutCallbackUse * 1000.0);
 				windowRankInfo.loadUse = (int)((sortedMarker.loadLayoutBundleUse + sortedMarker.loadGameObjectUse + sortedMarker.initWidgetUse + sortedMarker.instantiateLayoutUse) * 1000.0);
-				list.Add(windowRankInfo);
+				rankInfos.Add(windowRankInfo);
 			}
 		}
-		return list.ToArray();
+		return rankInfos.ToArray();
 	}
 
 	public static void AnalysisData()
 	{
-		List<WindowMarker> list = new List<WindowMarker>();
+		List<WindowMarker> sortedMarkers = new List<WindowMarker>();
 		UIProfiler.unusedStopwatch.Clear();
-		list.AddRange(WindowMarker.sortedMarkerList);
+		sortedMarkers.AddRange(WindowMarker.sortedMarkerList);
 		WindowMarker.sortedMarkerList.Clear();
-		List<string> list2 = new List<string>();
-		list2.AddRange(WindowMarker.againReadMarkList);
+		List<string> againReadMarks = new List<string>();
+		againReadMarks.AddRange(WindowMarker.againReadMarkList);
 		WindowMarker.againReadMarkList.Clear();
-		Dictionary<string, WindowMarker> dictionary = new Dictionary<string, WindowMarker>();
-		Dictionary<string, WindowMarker>.Enumerator enumerator = WindowMarker.markerList.GetEnumerator();
-		while (enumerator.MoveNext())
+		Dictionary<string, WindowMarker> markers = new Dictionary<string, WindowMarker>();
+		Dictionary<string, WindowMarker>.Enumerator markerEnumerator = WindowMarker.markerList.GetEnumerator();
+		while (markerEnumerator.MoveNext())
 		{
-			dictionary.Add(enumerator.Current.Key, enumerator.Current.Value);
+			markers.Add(markerEnumerator.Current.Key, markerEnumerator.Current.Value);
 		}
 		WindowMarker.markerList.Clear();
-		enumerator.Dispose();
-		Dictionary<string, WindowMarker>.Enumerator enumerator2 = WindowMarker.againMarketList.GetEnumerator();
-		while (enumerator2.MoveNext())
+		markerEnumerator.Dispose();
+		Dictionary<string, WindowMarker>.Enumerator againEnumerator = WindowMarker.againMarketList.GetEnumerator();
+		while (againEnumerator.MoveNext())
 		{
-			dictionary.Add(enumerator2.Current.Key + "_Again_Open", enumerator2.Current.Value);
-			WindowMarker.againReadMarkList.Add(enumerator2.Current.Key);
+			markers.Add(againEnumerator.Current.Key + "_Again_Open", againEnumerator.Current.Value);
+			WindowMarker.againReadMarkList.Add(againEnumerator.Current.Key);
 		}
 		WindowMarker.againMarketList.Clear();
-		enumerator2.Dispose();
-		List<WindowMarker> list3 = new List<WindowMarker>();
-		list3.AddRange(WindowMarker.unFinishMarker);
+		againEnumerator.Dispose();
+		List<WindowMarker> unFinishMarkers = new List<WindowMarker>();
+		unFinishMarkers.AddRange(WindowMarker.unFinishMarker);
 		WindowMarker.unFinishMarker.Clear();
-		List<int> list4 = new List<int>();
-		for (int i = 0; i < list.Count; i++)
+		List<int> unfinishedIndexes = new List<int>();
+		for (int i = 0; i < sortedMarkers.Count; i++)
 		{
-			WindowMarker windowMarker = list[i];
-			if (windowMarker.WindowState[17] == 0.0)
+			WindowMarker windowMarker = sortedMarkers[i];
+			if (windowMarker.WindowState[(int)WindowOpenStat.OPEN_WINDOW_END] == 0.0)
 			{
-				list4.Add(i);
+				unfinishedIndexes.Add(i);
 			}
 		}
-		List<WindowMarker> list5 = new List<WindowMarker>();
-		for (int num = list4.Count - 1; num >= 0; num--)
+		List<WindowMarker> unfinishedMarkers = new List<WindowMarker>();
+		for (int index = unfinishedIndexes.Count - 1; index >= 0; index--)
 		{
-			list5.Add(list[list4[num]]);
-			list.RemoveAt(list4[num]);
+			unfinishedMarkers.Add(sortedMarkers[unfinishedIndexes[index]]);
+			sortedMarkers.RemoveAt(unfinishedIndexes[index]);
 		}
 		string path = $"{Application.persistentDataPath}/ProfilerReporter.json";
-		string contents = JsonHelper.ToJson(list);
+		string contents = JsonHelper.ToJson(sortedMarkers);
 		File.WriteAllText(path, contents);
-		WindowMarker.sortedMarkerList.AddRange(list);
-		WindowMarker.sortedMarkerList.AddRange(list5);
-		Dictionary<string, WindowMarker>.Enumerator enumerator3 = dictionary.GetEnumerator();
-		while (enumerator3.MoveNext())
+		WindowMarker.sortedMarkerList.AddRange(sortedMarkers);
+		WindowMarker.sortedMarkerList.AddRange(unfinishedMarkers);
+		Dictionary<string, WindowMarker>.Enumerator savedEnumerator = markers.GetEnumerator();
+		while (savedEnumerator.MoveNext())
 		{
-			if (enumerator3.Current.Key.EndsWith("_Again_Open"))
+			if (savedEnumerator.Current.Key.EndsWith("_Again_Open"))
 			{
-				WindowMarker.againMarketList.Add(enumerator3.Current.Key.Replace("_Again_Open", string.Empty), enumerator3.Current.Value);
+				WindowMarker.againMarketList.Add(savedEnumerator.Current.Key.Replace("_Again_Open", string.Empty), savedEnumerator.Current.Value);
 			}
 			else
 			{
-				WindowMarker.markerList.Add(enumerator3.Current.Key, enumerator3.Current.Value);
+				WindowMarker.markerList.Add(savedEnumerator.Current.Key, savedEnumerator.Current.Value);
 			}
 		}
-		dictionary.Clear();
-		enumerator3.Dispose();
-		WindowMarker.unFinishMarker.AddRange(list3);
-		WindowMarker.againReadMarkList.AddRange(list2);
-		list3.Clear();
-		list.Clear();
+		markers.Clear();
+		savedEnumerator.Dispose();
+		WindowMarker.unFinishMarker.AddRange(unFinishMarkers);
+		WindowMarker.againReadMarkList.AddRange(againReadMarks);
+		unFinishMarkers.Clear();
+		sortedMarkers.Clear();
 	}
 
 	[DoNotToLua]
@@ -226,7 +226,7 @@ public class WindowMarker
 	{
 		get
 		{
-			return GetStandardTime(WindowState[17], WindowState[0]);
+			return GetStandardTime(WindowState[(int)WindowOpenStat.OPEN_WINDOW_END], WindowState[(int)WindowOpenStat.OPEN_WINDOW_BEGIN]);
 		}
 	}
 
@@ -235,7 +235,7 @@ public class WindowMarker
 	{
 		get
 		{
-			return GetStandardTime(WindowState[2], WindowState[1]);
+			return GetStandardTime(WindowState[(int)WindowOpenStat.LOAD_LAYOUT_BUNDLE_END], WindowState[(int)WindowOpenStat.LOAD_LAYOUT_BUNDLE_BEGIN]);
 		}
 	}
 
@@ -244,7 +244,7 @@ public class WindowMarker
 	{
 		get
 		{
-			return GetStandardTime(WindowState[4], WindowState[3]);
+			return GetStandardTime(WindowState[(int)WindowOpenStat.LOAD_GAMEOBJECT_END], WindowState[(int)WindowOpenStat.LOAD_GAMEOBJECT_BEGIN]);
 		}
 	}
 
@@ -253,7 +253,7 @@ public class WindowMarker
 	{
 		get
 		{
-			return GetStandardTime(WindowState[6], WindowState[5]);
+			return GetStandardTime(WindowState[(int)WindowOpenStat.INSTANTIATE_LAYOUT_END], WindowState[(int)WindowOpenStat.INSTANTIATE_LAYOUT_BEGIN]);
 		}
 	}
 
@@ -262,7 +262,7 @@ public class WindowMarker
 	{
 		get
 		{
-			return GetStandardTime(WindowState[8], WindowState[7]);
+			return GetStandardTime(WindowState[(int)WindowOpenStat.LAYOUT_CALLBACK_END], WindowState[(int)WindowOpenStat.LAYOUT_CALLBACK_BEGIN]);
 		}
 	}
 
@@ -271,7 +271,7 @@ public class WindowMarker
 	{
 		get
 		{
-			return GetStandardTime(WindowState[10], WindowState[9]);
+			return GetStandardTime(WindowState[(int)WindowOpenStat.LOAD_RELY_ATLAS_BUNDLE_END], WindowState[(int)WindowOpenStat.LOAD_RELY_ATLAS_BUNDLE_BEGIN]);
 		}
 	}
 
@@ -280,7 +280,7 @@ public class WindowMarker
 	{
 		get
 		{
-			return GetStandardTime(WindowState[12], WindowState[11]);
+			return GetStandardTime(WindowState[(int)WindowOpenStat.INIT_RELY_ATLAS_END], WindowState[(int)WindowOpenStat.INIT_RELY_ATLAS_BEGIN]);
 		}
 	}
 
@@ -289,7 +289,7 @@ public class WindowMarker
 	{
 		get
 		{
-			return GetStandardTime(WindowState[14], WindowState[13]);
+			return GetStandardTime(WindowState[(int)WindowOpenStat.INIT_WIDGET_END], WindowState[(int)WindowOpenStat.INIT_WIDGET_BEGIN]);
 		}
 	}
 
@@ -298,7 +298,7 @@ public class WindowMarker
 	{
 		get
 		{
-			return GetStandardTime(WindowState[16], WindowState[15]);
+			return GetStandardTime(WindowState[(int)WindowOpenStat.ON_DISPLAY_END], WindowState[(int)WindowOpenStat.ON_DISPLAY_BEGIN]);
 		}
 	}
 
@@ -307,7 +307,7 @@ public class WindowMarker
 	{
 		get
 		{
-			return WindowState[16] > 0.0;
+			return WindowState[(int)WindowOpenStat.ON_DISPLAY_END] > 0.0;
 		}
 	}
 
@@ -496,8 +496,8 @@ public class WindowMarker
 	[DoNotToLua]
 	private static double GetStandardTime(double endtime, double starttime)
 	{
-		double num = endtime - starttime;
-		string s = num.ToString("f8");
+		double elapsed = endtime - starttime;
+		string s = elapsed.ToString("f8");
 		return double.Parse(s);
 	}
 }
