@@ -119,7 +119,7 @@ public class DyBoneSphereCollision : DyBoneCollisionBase
             hitPoint = cp;
             linePoint = lps;
             // Depth is radius minus distance, e.g. radius 1 at distance 0.6 gives 0.4.
-            minDist = mRadius - (float)Mathf.Sqrt(distsq);
+            minDist = mRadius - Mathf.Sqrt(distsq);
             triNormal = Vector3.Cross(v21, v31);
             return true;
         }

@@ -9,7 +9,7 @@ public class ROTEncrypt
     {  
             System.Random roundSeedRandom = new System.Random(key);
             System.Text.StringBuilder result = new StringBuilder();  
-            for (int i = 0; i < (int)text.Length; i++)  
+            for (int i = 0; i < text.Length; i++)  
             {  
                  char character = Convert.ToChar(text.Substring(i, 1));  
                  int offset = (int)character;  

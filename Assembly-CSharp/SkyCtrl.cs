@@ -137,7 +137,7 @@ public class SkyCtrl:MonoBehaviour
     // 计算球体与射线相交距离，
     //射线原点_Pos,射线方向_Direction,球体位置_SphereCenter,球体半径_SphereRadius
     // returns distance of the second intersection.
-    private float ComputeBothSphereIntersections1(Vector3 _Pos, Vector3 _Direction,Vector3 _SphereCenter, float _SphereRadius)
+    private float ComputeFarSphereIntersection(Vector3 _Pos, Vector3 _Direction,Vector3 _SphereCenter, float _SphereRadius)
     {
         //云层位置到相机的向量,（射线起点减去球体中心）
         Vector3 relCameraPos = _Pos - _SphereCenter;
@@ -198,7 +198,7 @@ public class SkyCtrl:MonoBehaviour
         // The sphere is centred cloudsWorldScale*10 below the camera's x/z, and its radius is that
         // depth plus the cloud base. Its top therefore sits at the cloud-base height, and the ray
         // toward the light finds where it crosses that curved base.
-        float d = ComputeBothSphereIntersections1(myCam.transform.position, -DirectLight.transform.forward, new Vector3(myCam.transform.position.x, -cloudsSettings.cloudsWorldScale * 10f, myCam.transform.position.z), cloudsSettings.cloudsWorldScale * 10f + cloudBottom);
+        float d = ComputeFarSphereIntersection(myCam.transform.position, -DirectLight.transform.forward, new Vector3(myCam.transform.position.x, -cloudsSettings.cloudsWorldScale * 10f, myCam.transform.position.z), cloudsSettings.cloudsWorldScale * 10f + cloudBottom);
         Vector3 sunHitPos = myCam.transform.position + d * -DirectLight.transform.forward;
 
         mat.SetVector("_SunHitPos",sunHitPos);

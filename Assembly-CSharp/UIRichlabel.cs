@@ -479,8 +479,8 @@ public class UIRichlabel : UIWidget
         mLabel.color = txtNode.color;
         mLabel.effectColor = txtNode.effectColor;
         mLabel.effectStyle = txtNode.effectStyle;
-        mLabel.mEffectDistance.x = (float)txtNode.offsetX;
-        mLabel.mEffectDistance.y = (float)txtNode.offsetY;
+        mLabel.mEffectDistance.x = txtNode.offsetX;
+        mLabel.mEffectDistance.y = txtNode.offsetY;
         mLabel.effectOutlineDilate = txtNode.effectSize;
         mLabel.effectUnderlayDilate = txtNode.underlaySize;
         mLabel.fontSize = txtNode.fontSize;
