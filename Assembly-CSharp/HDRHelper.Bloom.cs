@@ -111,17 +111,17 @@ public partial class HDRHelper : MonoBehaviour
         RenderTargetIdentifier tempTarget = source;
         for (int i = 0; i < pyramidLevel; i++)
         {
-            int rk = m_Pyramid[i].down;
-            int rk2 = m_Pyramid[i].up;
+            int mipDown = m_Pyramid[i].down;
+            int mipUp = m_Pyramid[i].up;
             int pass = i == 0 ? 0 : 1;
-            GetScreenSpaceTemporaryRT(mCMB, rk, 0, rtFormat, RenderTextureReadWrite.Default, FilterMode.Bilinear, width, height) ;
-            GetScreenSpaceTemporaryRT(mCMB, rk2, 0,
+            GetScreenSpaceTemporaryRT(mCMB, mipDown, 0, rtFormat, RenderTextureReadWrite.Default, FilterMode.Bilinear, width, height) ;
+            GetScreenSpaceTemporaryRT(mCMB, mipUp, 0,
                 rtFormat, RenderTextureReadWrite.Default, FilterMode.Bilinear, width, height);
                 
             mCMB.SetGlobalTexture(MainTex, tempTarget);
-            mCMB.SetRenderTarget(rk);
+            mCMB.SetRenderTarget(mipDown);
             mCMB.DrawMesh(fullscreenTriangle, Matrix4x4.identity, bloomMat, 0, pass);
-            tempTarget = rk;
+            tempTarget = mipDown;
 
             width = Mathf.Max(width / 2, 1);
             height = Mathf.Max(height / 2, 1);

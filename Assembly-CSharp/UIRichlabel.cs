@@ -342,7 +342,7 @@ public class UIRichlabel : UIWidget
 
     public static bool isWordWrapEnabled = false;
 
-    bool isAlphet(char ch)
+    bool isAlphabet(char ch)
     {
         if (!isWordWrapEnabled) return false;
         if (ch >= 0x4E00 && ch <= 0x9FBB || ch == ' ') //中文，汉字空格不处理
@@ -371,11 +371,11 @@ public class UIRichlabel : UIWidget
         validCount = result;
         if (saveResult > 0)
         {
-            if (isAlphet(txtNode.text[saveResult]) && (saveResult + 1 < size && isAlphet(txtNode.text[saveResult + 1])))
+            if (isAlphabet(txtNode.text[saveResult]) && (saveResult + 1 < size && isAlphabet(txtNode.text[saveResult + 1])))
             {
                 while (result > 0)
                 {
-                    if (isAlphet(txtNode.text[saveResult]))
+                    if (isAlphabet(txtNode.text[saveResult]))
                     {
                         saveResult--;
                         result--;
