@@ -739,16 +739,16 @@ public class UIDynamicAtlas : MonoBehaviour
 					TextAsset textAsset = bundle.LoadAsset(iconName) as TextAsset;
 					if (textAsset != null)
 					{
-						Texture2D texture2D = null;
+						Texture2D decodedTexture = null;
 						if (ResCommon.instance.convertWebpTexture != null)
 						{
-							texture2D = ResCommon.instance.convertWebpTexture.Invoke(textAsset.bytes, 4, true, false);
+							decodedTexture = ResCommon.instance.convertWebpTexture.Invoke(textAsset.bytes, 4, true, false);
 						}
 						Resources.UnloadAsset(textAsset);
-						if (texture2D != null)
+						if (decodedTexture != null)
 						{
-							texture2D.name = textureName;
-							AddTexture(texture2D);
+							decodedTexture.name = textureName;
+							AddTexture(decodedTexture);
 							found = GetTexture(bundleName, iconName, uiTexture);
 						}
 					}
