@@ -178,8 +178,8 @@ public class WindowMarker
 		}
 		WindowMarker.againMarketList.Clear();
 		againEnumerator.Dispose();
-		List<WindowMarker> unFinishMarkers = new List<WindowMarker>();
-		unFinishMarkers.AddRange(WindowMarker.unFinishMarker);
+		List<WindowMarker> savedUnFinishMarkers = new List<WindowMarker>();
+		savedUnFinishMarkers.AddRange(WindowMarker.unFinishMarker);
 		WindowMarker.unFinishMarker.Clear();
 		List<int> unfinishedIndexes = new List<int>();
 		for (int i = 0; i < sortedMarkers.Count; i++)
@@ -215,9 +215,9 @@ public class WindowMarker
 		}
 		markers.Clear();
 		savedEnumerator.Dispose();
-		WindowMarker.unFinishMarker.AddRange(unFinishMarkers);
+		WindowMarker.unFinishMarker.AddRange(savedUnFinishMarkers);
 		WindowMarker.againReadMarkList.AddRange(againReadMarks);
-		unFinishMarkers.Clear();
+		savedUnFinishMarkers.Clear();
 		sortedMarkers.Clear();
 	}
 
